@@ -1,0 +1,31 @@
+using GarroRa.Models;
+
+namespace GarroRa.Commands.InfoChangedCells
+{
+    /// <summary>
+    /// 保存表格调整文件内容。<br />
+    /// </summary>
+    class SaveFileDataCommand : NY.Common.Bus.Command
+    {
+
+        /// <summary>
+        /// 获取或设置部件Id。<br />
+        /// </summary>
+        public long UnitProjectId { get; set; }
+
+        /// <summary>
+        /// 获取或设置文件Id。<br />
+        /// </summary>
+        public long InfoId { get; set; }
+
+        /// <summary>
+        /// 获取或设置文件类型。<br />
+        /// </summary>
+        public InfoCellFileType CellFileType { get; set; }
+
+        /// <summary>
+        /// 获取或设置文件数据。<br />
+        /// </summary>
+        public byte[] FileData { get; set; }
+    }
+}

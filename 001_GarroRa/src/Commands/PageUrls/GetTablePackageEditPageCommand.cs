@@ -1,0 +1,18 @@
+namespace GarroRa.Commands.PageUrls
+{
+    /// <summary>
+    /// 获取表格包编辑页面Url命令。<br />
+    /// </summary>
+    class GetTablePackageEditPageCommand : NY.Common.Bus.Command
+    {
+        /// <summary>
+        /// 获取或设置表格包Id。<br />
+        /// </summary>
+        public long TablePackageId { get; set; }
+
+        /// <summary>
+        /// 获取或设置返回Url。<br />
+        /// </summary>
+        public string ReturnUrl { get; set; }
+    }
+}

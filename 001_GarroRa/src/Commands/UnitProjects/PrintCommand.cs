@@ -1,0 +1,11 @@
+using NY.Common.Bus;
+
+namespace GarroRa.Commands.UnitProjects
+{
+    /// <summary>
+    /// 打印
+    /// </summary>
+    internal class PrintCommand : Command
+    {
+    }
+}

@@ -1,0 +1,622 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+
+using AxCELL50LibU;
+
+using GarroRa.Commands.Apis.BaoYanDanMbs;
+using GarroRa.Commands.UnitProjects;
+using GarroRa.Commands.Apis.Common;
+using GarroRa.Commands.AppDatas;
+using GarroRa.Commands.AppSettings;
+using GarroRa.Commands.Common;
+using GarroRa.Commands.Files;
+using GarroRa.Commands.Infos;
+using GarroRa.Commands.Keeps;
+using GarroRa.Commands.Logs;
+using GarroRa.Commands.Mains;
+using GarroRa.Commands.Mbs;
+using GarroRa.Commands.SystemTables;
+using GarroRa.Commands.Users;
+using GarroRa.Contracts.Configs;
+using GarroRa.Contracts.Nodes;
+using GarroRa.Contracts.Packages;
+using GarroRa.Contracts.TablePackages;
+using GarroRa.Controls;
+using GarroRa.Events.Logs;
+using GarroRa.Events.Mains;
+using GarroRa.Events.Mbs;
+using GarroRa.Events.Infos;
+using GarroRa.Events.Packages;
+using GarroRa.Events.UnitProjects;
+using GarroRa.Forms.Common;
+using GarroRa.Forms.Infos;
+using GarroRa.Forms.Logs;
+using GarroRa.Models;
+using GarroRa.Utils;
+using GarroRa.Utils.Extensions;
+using GarroRa.Utils.Objects;
+
+using NY.Cell;
+using NY.Cell.Models;
+using NY.Common;
+using NY.Common.Bus;
+using NY.Common.Delegates;
+using NY.Common.Exceptions;
+using NY.Common.Extensions;
+using NY.Common.FileSafe.Commands;
+using NY.Common.Logging;
+using NY.Common.QrCode.Commands;
+using NY.Common.Utils;
+using NY.Common.WinForm;
+using NY.Common.WinForm.Forms;
+using NY.Common.WinForm.DataTrasfers;
+
+using BraroRia.BaoYan;
+using BraroRia.Commands.Common;
+using BraroRia.Events.MbFiles;
+using BraroRia.Links;
+using BraroRia.Utils;
+
+using NYAppCommon.Commands.CenterForms;
+using NYAppCommon.Commands.Controls;
+using NYAppCommon.Models;
+
+using NYKeep.Commands.Cells;
+using NYKeep.Commands.Savers;
+using NYKeep.Contracts.Entities;
+using NYKeep.Utils;
+
+namespace GarroRa.Forms
+{
+    /// <summary>
+    /// 工程项目窗体
+    /// </summary>
+    public partial class UnitProjectForm : Form,
+        ICommandHandler<CloseUnitProjectCommand>,
+        ICommandHandler<ShowAddTableCommand>,
+        ICommandHandler<ShowAddPackageCommand>,
+        ICommandHandler<ShowUnitProjectSelectCommand>,
+        ICommandHandler<ReloadDataCommand>,
+        ICommandHandler<ShowBuildBaoYanCommand>,
+        ICommandHandler<ShowBuildYuanShiCommand>,
+        ICommandHandler<ShowBuildCollectionCommand>,
+        ICommandHandler<ShowUnitProjectInfoEditCommand>,
+        ICommandHandler<TurnViewModeCommand>,
+        ICommandHandler<GetInfoMbNodeIdsCommand>,
+        ICommandHandler<GetInfoTablePackageIdsCommand>,
+        ICommandHandler<OpenUnitProjectCommand>,
+        ICommandHandler<PrintCommand>,
+        ICommandHandler<ImportCommand>,
+        ICommandHandler<ImportWbsCommand>,
+        ICommandHandler<GetMbUsedCountCommand>,
+        ICommandHandler<GetTablePackageUsedCountCommand>,
+        ICommandHandler<ShowProjectSettingFormCommand>,
+        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<ExportCommand>,
+        ICommandHandler<GetPrintNodesCommand>,
+        ICommandHandler<GetImportNodesCommand>,
+        ICommandHandler<GetImportTemplateNodesCommand>,
+        ICommandHandler<GetImportWbsMbNodesCommand>,
+        ICommandHandler<GetImportWbsPackageNodesCommand>,
+        ICommandHandler<RefreshAllTableCommand>,
+        ICommandHandler<ShowCurrentNodePropertyEditCommand>,
+        ICommandHandler<FastAddTableCommand>,
+        ICommandHandler<FastAddPackageCommand>,
+        ICommandHandler<ExportSummaryCommand>,
+        ICommandHandler<GetInfoModelCommand>,
+        ICommandHandler<GetQrCodeContentCommand>,
+        ICommandHandler<ChangeAuthorityCommand>,
+        ICommandHandler<ShowInfoSelectorCommand>,
+        ICommandHandler<GetCurrentViewModeCommand>,
+        ICommandHandler<GetInfoCellDataCommand>,
+        ICommandHandler<QueryInfoPackageCommand>,
+        IEventHandler<ChangeMbNodeEvent>,
+        IEventHandler<ChangePackageNodeEvent>,
+        IEventHandler<OpenUnitProjectEvent>,
+        IEventHandler<CloseUnitProjectEvent>,
+        IEventHandler<UpdateCellEvent>,
+        IEventHandler<RefreshDataEvent>
+    {
+        /// <summary>
+        /// 获取云南核验单元格位置
+        /// </summary>
+        /// <param name="cell"></param>
+        /// <returns></returns>
+        private CellPosition GetYunNanCellPosition(AxCell cell)
+        {
+            // A cell counts as the verification position only when its link note is one of these
+            // codes and the next cell in the row reads "资料号". Both conditions are required.
+            var parentsLinkCode = new List<string>()
+            {
+                "e70109","e70101","e70103","e70104","e70105","e70106","e70111","e70108","e70113","e70114","e70112","e70110","e70102","e70107",
+                "e70701","e70702","e70703","e70704","e70705","e70706","e70707","e70708"
+            };
+            List<VarInfo> varInfos = CellUtils.GetAllVars(cell);
+            foreach (var varInfo in varInfos)
+            {
+                CellPosition cp = LinkUtils.GetLinkPositionFromVarName(varInfo.Name);
+                if (cp != null)
+                {
+                    //读取当前变量名的链接内容
+                    LinkModel linkCode = LinkUtils.GetCellLinkModel(cell, cp);
+                    string nextCellString = string.Empty;
+                    // RowNoBeyondArea keeps the lookup within the row's area, so a link cell at
+                    // the row end gets an empty neighbour string and never matches.
+                    CellPosition nextPosition = CellUtils.GetNextPosition(cell, cp, CellUtils.NextPositionDirection.RowNoBeyondArea);
+                    if (nextPosition != null)
+                    {
+                        nextCellString = CellUtils.GetCellString(cell, nextPosition);
+                    }
+                    // linkCode is used without a null check. GetCellLinkModel must return a model
+                    // for every position that GetLinkPositionFromVarName resolves.
+                    if (parentsLinkCode.Contains(linkCode.Note) && nextCellString == "资料号")
+                    {
+                        return cp;
+                    }
+                }
+            }
+            // Null means the form has no cell that meets the rule above.
+            return null;
+        }
+
+        #region 节点复制
+
+        /// <summary>
+        /// 显示复制目标
+        /// </summary>
+        /// <param name="package"></param>
+        /// <param name="originalPartName"></param>
+        private void ShowCopyPackage(InfoPackageModel package, string originalPartName)
+        {
+            if (_unitProject == null) throw new UnOpenUnitProjectException();
+            //获取包表格信息
+            var packageItems = _commandSender.SendAndGetResult<List<UniteMbNodeModel>, GetCurrentPackageItemsCommand>(new GetCurrentPackageItemsCommand(), m => m.ReturnCurrentPackageItems);
+            // The null-conditional makes a null list skip this check, which lets later uses of
+            // packageItems fail instead. Only a non-null empty list raises the BizException.
+            if (packageItems?.Count == 0) throw new BizException("当前工序下无任何关联表格, 无法新建");
+            Info[] packageCheckedItemFinishedTables = null;
+
+            //选择工程部位
+            var parts = this.Invoke(ReloadPartDataFunc);
+            // ReloadPartDataFunc runs on the UI thread. A null or empty part list ends the copy
+            // quietly, with no message.
+            if (!(parts?.Count > 0)) return;
+
+            var addingModel = new AddingModel("Folder")
+            {
+                InfoPackage = new InfoPackageModel
+                {
+                    Id = package.Id,
+                    TablePackageId = package.TablePackageId,
+                    Name = package.Name,
+                    Items = packageCheckedItemFinishedTables
+                },
+                Current = 0,
+                Total = parts.Count
+            };
+
+            ProgressTaskForm.Start("正在初始化复制工序表格数据...", false, (progressReport, checkCancel, form) =>
+            {
+                progressReport.Invoke(-1, "");
+                //作为Dictionary的Key, 并且这个不为null, 所以如果作为key的对象, 不存在GetHashCode, 那么只能用对象的引用地址作为Hash Code
+                //记录表格已经复制次数, 
+                int outCount = 0;
+                // The UniteMbNodeModel instances act as keys, so entries match by the model's own
+                // equality. With no override that means by reference. This holds because existsIem
+                // is always taken from the same packageItems list.
+                var havaCopyCount = new Dictionary<UniteMbNodeModel, int>();
+                // Counts how many times each package table may still be copied. The first time a
+                // table appears, its allowance comes from NodeUtils.Node2Count(info2.Name) minus
+                // one, so a name giving 3 allows 2 more copies. The entry is flagged invalid once
+                // the allowance reaches zero or below.
+                foreach (var (_, info2) in package.Items)
+                {
+                    // FirstOrDefault returns null when no package item has a matching TableId, and
+                    // a null key makes ContainsKey throw. Every item in package.Items must
+                    // therefore match one of packageItems.
+                    var existsIem = packageItems.FirstOrDefault(m => m.Id == info2.TableId);
+                    // A repeated table decrements the shared outCount rather than the stored
+                    // dictionary value. The countdown is therefore only correct while repeats of
+                    // one table follow each other directly in package.Items.
+                    if (havaCopyCount.ContainsKey(existsIem))
+                    {
+                        existsIem.InvalidBecauseNoCopyCount = --outCount <= 0;
+                    }
+                    else
+                    {
+                        outCount = NodeUtils.Node2Count(info2.Name) - 1;
+                        existsIem.InvalidBecauseNoCopyCount = outCount <= 0;
+                        havaCopyCount.Add(existsIem, outCount);
+                    }
+                }
+
+                foreach (var part in parts)
+                {
+                    //如果中断了
+                    if (checkCancel.Invoke())
+                    { break; }
+                }
+                ProgressTaskForm.Close();
+            }, complete: () =>
+              {
+
+              }, errorCaller: null, cancelCaller: null
+              , _log, 500);
+        }
+        #endregion
+
+        // When fillAll is false, the command is left to choose which cells to fill. Values come
+        // only from the per-project link cache, so an id that was never saved yields null.
+        private void CellFillDefaultInfo(AxCell cell, bool fillAll)
+        {
+            _commandSender.Send(new FillLinkDefaultContentCommand()
+            {
+                Cell = cell,
+                AllFill = fillAll,
+                GetLinkFirstValueFunc =
+                (linkId) =>
+                {
+                    //得到需要显示的链接值
+                    var value = GetLinkContent(linkId);
+                    return value;
+                }
+            });
+        }
+
+        /// <summary>
+        /// 获取存在的联动数据
+        /// </summary>
+        /// <param name="linkId"></param>
+        /// <returns></returns>
+        private string GetLinkContent(string linkId)
+        {
+            // Returns null for an unknown link id, so callers see null for an unsaved value rather
+            // than an exception.
+            if (_unitProjectLinkContents.ContainsKey(linkId))
+            {
+                return _unitProjectLinkContents[linkId];
+            }
+            else
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// 保存联动内容
+        /// </summary>
+        /// <param name="linkId"></param>
+        /// <param name="linkContent"></param>
+        private void SaveLinkContent(string linkId, string linkContent)
+        {
+            if (_unitProjectLinkContents.ContainsKey(linkId))
+            {
+                // An unchanged value returns before any save is queued, which avoids a background
+                // write on every call.
+                if (_unitProjectLinkContents[linkId] == linkContent) return;
+                _unitProjectLinkContents[linkId] = linkContent;
+            }
+            else
+            {
+                _unitProjectLinkContents.Add(linkId, linkContent);
+            }
+            // The whole dictionary is persisted off the UI thread and the result is not awaited.
+            // The same dictionary instance is passed, so a later edit can change it while the save
+            // is still reading it. Any failure is only logged.
+            var result = ThreadPool.QueueUserWorkItem(obj =>
+            {
+                try
+                {
+                    _commandSender.Send(new SaveLinkSettingsCommand()
+                    {
+                        UnitProjectId = _unitProject.Id,
+                        LinkAndSettings = _unitProjectLinkContents
+                    });
+                }
+                catch (Exception ex)
+                {
+                    _log.Error(ex);
+                }
+            });
+
+        }
+
+        // Writes an inspection sheet for every selected node from one chosen template.
+        // buildedCallback receives the last node in the list, even if the run was cancelled
+        // earlier.
+        private void CreateBao(List<TreeNode> nodes, Action<TreeNode> buildedCallback)
+        {
+            if (_unitProject == null) throw new UnOpenUnitProjectException();
+            if (!(nodes?.Count > 0)) throw new BizException("请选择节点");
+            // Any open cell is saved first so that the generation below reads the current file
+            // contents.
+            _commandSender.Send(new SaveCellIfOpenCommand());
+            // Runs on the UI thread because it shows a modal dialog owned by this form.
+            this.Invoke(() =>
+            {
+                //获取系统报验单
+                var systemTables = _commandSender.SendAndGetResult<List<SystemTableModel>, GetBaoYanTablesCommand>
+                    (new GetBaoYanTablesCommand(), m => m.ReturnTables);
+                //获取报验单模板参数数据
+                var baoYanDanList = _commandSender.SendAndGetResult<List<BaoYanDanModel>, GetBaoYanDanListCommand>
+                    (new GetBaoYanDanListCommand(), m => m.ReturnBaoYanDanList) ?? new List<BaoYanDanModel>();
+                //工序
+                var firstNode = (InfoModel)ListExtensions.FirstOrDefault(nodes).Tag;
+                //表格参数数据
+                var mbNodeInfo = _commandSender.SendAndGetResult<UniteMbNodeModel, GetMbNodeInfoCommand>(new GetMbNodeInfoCommand()
+                {
+                    MbNodeId = firstNode.MbNodeId,
+                    OfficialMb = firstNode.OfficialMb
+                }, m => m.ReturnInfo);
+
+                var defaultTableId = _commandSender.SendAndGetResult<string, GetDefaultBydCommand>(new GetDefaultBydCommand(), m => m.ReturnTableId);
+
+                // The sheet's part name, table name and work name come from the first node only.
+                // Each node's own values are written later, inside the loop.
+                var bydInfoPartName = IsBuZhiXiang(mbNodeInfo.NodeType) ? string.Empty : firstNode.Title;
+                var bydInfoFbfxName = mbNodeInfo?.TableName;
+                var bydInfoWorkName = mbNodeInfo?.Title;
+                // Template entries use Title as their Id, so two system tables with the same title
+                // cannot be told apart by Id. Cell data is fetched lazily, only when the dialog
+                // asks for it.
+                using (var selectTableForm = new SelectTableForBYDDialog(_commandSender, _logFactory, bydInfoFbfxName, bydInfoPartName, bydInfoWorkName, systemTables.Mapping(m => new SelectTableModel()
+                {
+                    Id = m.Title,
+                    ParentId = null,
+                    IsFolder = false,
+                    Title = m.Title,
+                    GetCellFunc = () => _commandSender.SendAndGetResult<byte[], GetMbCellDataCommand>(new GetMbCellDataCommand() { CellInfoId = m.CellInfoId }, m2 => m2.ReturnCellData)
+                }), baoYanDanList, GetLinkContent, SaveLinkContent, defaultTableId))
+                {
+                    selectTableForm.StartPosition = FormStartPosition.CenterParent;
+                    if (selectTableForm.ShowDialog(this) != DialogResult.OK)
+                    {
+                        return;
+                    }
+                    //获取选择模板的内容  
+                    byte[] content = selectTableForm.ReturnResult.CellContent;
+
+                    var userSettings = _commandSender.SendAndGetResult<GetSettingsCommand.Setting, GetSettingsCommand>(new GetSettingsCommand(), m => m.ReturnSetting);
+
+                    ProgressTaskForm.Start("生成报验单", true, (progressReport, checkCancel, form) =>
+                    {
+                        progressReport.Invoke(-1, "");
+
+
+                        var cell1 = CellUtils.GetCell();
+                        // Loading and then re-reading the content normalises the template once.
+                        // Every node afterwards starts from this same byte array.
+                        CellUtils.SetContent(cell1, content);
+                        content = CellUtils.GetContent(cell1);
+                        //创建报验单默认单元格配置
+                        var bydTableNameDataSettings = BydTableNameDataSettings.GetBaoYanSettingFromCell(cell1);
+                        var bydWorkNameDataSettings = BydWorkNameDataSettings.GetBaoYanSettingFromCell(cell1);
+                        // When the template carries no saved settings, defaults are built from the
+                        // first node's names. If the command returns null settings, the variable
+                        // stays null and the later per-node replacement is skipped.
+                        if (bydTableNameDataSettings == null)
+                        {
+                            var createBydDefaultDataSettingsViaDataCommandResultModel = _commandSender.SendAndGetResult<CreateBydDefaultDataSettingsViaDataCommand.ResultModel, CreateBydDefaultDataSettingsViaDataCommand>
+                            (new CreateBydDefaultDataSettingsViaDataCommand()
+                            {
+                                ParamModel = new CreateBydDefaultDataSettingsViaDataCommand.DefaultDataFromParm()
+                                {
+                                    Cell = cell1,
+                                    PartNameFromInfo = bydInfoPartName,
+                                    FbfxNameFromInfo = bydInfoFbfxName
+                                }
+                            }, m => m.ReturnResult);
+                            if (createBydDefaultDataSettingsViaDataCommandResultModel.BydTableNameDataSettings != null)
+                            {
+                                bydTableNameDataSettings = createBydDefaultDataSettingsViaDataCommandResultModel.BydTableNameDataSettings;
+                            }
+                        }
+                        if (bydWorkNameDataSettings == null)
+                        {
+                            var createBydDefaultDataSettingsViaDataCommandResultModel = _commandSender.SendAndGetResult<CreateBydDefaultDataSettingsViaDataCommand.ResultModel, CreateBydDefaultDataSettingsViaDataCommand>
+                           (new CreateBydDefaultDataSettingsViaDataCommand()
+                           {
+                               ParamModel = new CreateBydDefaultDataSettingsViaDataCommand.DefaultDataFromParm()
+                               {
+                                   Cell = cell1,
+                                   PartNameFromInfo = bydInfoPartName,
+                                   FbfxNameFromInfo = bydInfoFbfxName 
+                               }
+                           }, m => m.ReturnResult);
+                            if (createBydDefaultDataSettingsViaDataCommandResultModel.BydWorkNameDataSettings != null)
+                            {
+                                bydWorkNameDataSettings = createBydDefaultDataSettingsViaDataCommandResultModel.BydWorkNameDataSettings;
+                            }
+                        }
+                        int current = 0, total = nodes.Count;
+                        foreach (var node in nodes)
+                        {
+                            if (checkCancel.Invoke())
+                            {
+                                break;
+                            }
+                            var nodeData = node.Tag as InfoModel;
+                            // The template is reset before each node so that one node's filled
+                            // values never carry over into the next.
+                            CellUtils.SetContent(cell1, content);
+                            var mbNodeInfo2 = _commandSender.SendAndGetResult<UniteMbNodeModel, GetMbNodeInfoCommand>(new GetMbNodeInfoCommand()
+                            {
+                                MbNodeId = nodeData.MbNodeId,
+                                OfficialMb = nodeData.OfficialMb
+                            }, m => m.ReturnInfo);
+                            // Nodes whose template node can't be found are skipped, and they are
+                            // not counted in the progress.
+                            if (mbNodeInfo2 == null) continue;
+                            //填报变量
+                            _commandSender.Send(new FillInfoForCreatePrimaryTableCommand()
+                            {
+                                Cell = cell1,
+                                PartName = IsBuZhiXiang(mbNodeInfo2.NodeType) ? string.Empty : nodeData.Title,
+                                GetProjectInfoFbfxBuZiName = () => _commandSender.SendAndGetResult<string, GetFbfxNameCommand>(new GetFbfxNameCommand()
+                                {
+                                    MbNodeId = mbNodeInfo2.Id,
+                                    OfficialMb = mbNodeInfo2.OfficialMb
+                                }, m => m.ReturnName),
+                                GetProjectInfoFbfxName = () => mbNodeInfo2?.TableName,
+                                GetProjectInfoFbfxNumber = () => mbNodeInfo2?.TableNumber,
+                            });
+                            //报验是否开启资料号
+                            if (userSettings.AutoFillTableNumber)
+                            {
+                                _commandSender.Send(new FillSerialNumberCommand()
+                                {
+                                    Cell = cell1,
+                                    SerialNumber = nodeData.SerialNumber
+                                });
+                            }
+                            //报验开启字体
+                            if (!string.IsNullOrEmpty(userSettings.TableFont) || !string.IsNullOrEmpty(userSettings.UserFont))
+                            {
+                                UpdateCellFont(cell1, userSettings.TableFont, userSettings.UserFont);
+                            }
+
+                            //如果操作 则替换表号里的模板数据                        
+                            if (bydTableNameDataSettings != null)
+                            {
+                                // The shared settings object is overwritten for each node and
+                                // saved back into that node's cell.
+                                bydTableNameDataSettings.TableNameDefault = mbNodeInfo2?.TableName;
+                                bydTableNameDataSettings?.ResaveThisBaoYanSettings2Cell(cell1);
+                            }
+                            if (bydWorkNameDataSettings != null)
+                            {
+                                bydWorkNameDataSettings.TableNameDefault = mbNodeInfo2?.TableName;
+                                bydWorkNameDataSettings.PartNameDefault = IsBuZhiXiang(mbNodeInfo2.NodeType) ? string.Empty : nodeData.Title;
+                                bydWorkNameDataSettings?.ResaveThisBaoYanSettings2Cell(cell1);
+                            }
+                            //报验单工作联系单填报
+                            _commandSender.Send(new FillBydInfoCommand()
+                            {
+                                Cell = cell1,
+                                BydWorkNameDataSettingsModel = bydWorkNameDataSettings,
+                                BydTableNameDataSettingsModel= bydTableNameDataSettings,
+                                FillTableTitle = true,
+                                TableTitle = mbNodeInfo2?.Title,
+                            });
+                            //新报验填报附加信息
+                            _commandSender.Send(new FillPartNameCommand()
+                            {
+                                Cell = cell1,
+                                PartName = nodeData.Title
+                            });
+
+                            // The sheet is saved first. The date step below then reloads the saved
+                            // file, writes the date, and saves again only if at least one date
+                            // position was filled.
+                            SaveBaoYanCell(nodeData, CellUtils.GetContent(cell1));
+                            #region 临时新增日期填报
+                            var primaryDate = GetPrimaryDate(nodeData);
+                            if (nodeData.BaoYanCellFileId != null && primaryDate != null)
+                            {
+                                var cellContent = GetFileData(nodeData.Id, InfoCellFileType.BaoYan, nodeData.BaoYanCellFileId.Value);
+                                CellUtils.SetContent(cell1, cellContent);
+                                var dateLocationFillAmount = _commandSender.SendAndGetResult<int, FillBaoYanDateTimeCommand>
+                                (new FillBaoYanDateTimeCommand()
+                                {
+                                    Cell = cell1,
+                                    DateTime = primaryDate
+                                }, m => m.ReturnFillAmount);
+                                if (dateLocationFillAmount > 0)
+                                {
+                                    SaveBaoYanCell(nodeData, CellUtils.GetContent(cell1));
+                                }
+                                // Cancelling here returns without releasing cell1 and without
+                                // invoking buildedCallback. A cancel at the top of the loop only
+                                // breaks out, so both still happen.
+                                if (checkCancel.Invoke())
+                                {
+                                    return;
+                                }
+
+                            }
+                            #endregion
+
+                            this.Invoke(() =>
+                            {
+                                node.EnsureVisible();
+                            });
+                            current++;
+                            progressReport.Invoke(NumberUtils.GetPercentage(current, total), $"{current}/{total}");
+                        }
+                        CellUtils.Release(cell1);
+                        buildedCallback?.Invoke(nodes[nodes.Count - 1]);
+                    }, null, null, null, _log, 500);
+                }
+            });
+        }
+
+        // Only nodes that already have an inspection sheet file are cleared. Every node still
+        // counts toward progress, and the callback receives the last node.
+        private void ClearBao(List<TreeNode> nodes, Action<TreeNode> clearedCallback)
+        {
+            if (_unitProject == null) throw new UnOpenUnitProjectException();
+            if (!(nodes?.Count > 0)) throw new BizException("请选择节点");
+            _commandSender.Send(new SaveCellIfOpenCommand());
+            // Unlike creation, this loop never checks for cancellation.
+            ProgressTaskForm.Start("清除报验单", true, (progressReport, checkCancel, form) =>
+            {
+                progressReport.Invoke(-1, "");
+                int current = 0, total = nodes.Count;
+                foreach (var node in nodes)
+                {
+                    var nodeData = (InfoModel)node.Tag;
+                    if (nodeData.BaoYanCellFileId.HasValue)
+                    {
+                        ClearBaoYuanCell(nodeData);
+                        this.Invoke(() =>
+                        {
+                            node.EnsureVisible();
+                        });
+                    }
+                    current++;
+                    progressReport.Invoke(NumberUtils.GetPercentage(current, total), $"{current}/{total}");
+                }
+                clearedCallback?.Invoke(nodes[nodes.Count - 1]);
+                progressReport.Invoke(100, "");
+            }, null, null, null, _log, 500);
+        }
+
+        /// <summary>
+        /// 获取单元格新报验日期
+        /// </summary>
+        /// <returns></returns>
+        private DateTime? GetPrimaryDate(InfoModel info)
+        {
+            var cell1 = CellUtils.GetCell();
+            //use TableData
+            var cellContent = GetFileData(info.Id, InfoCellFileType.Table, info.TableCellFileId);
+            if (cellContent != null)
+            {
+                CellUtils.SetContent(cell1, cellContent);
+                //从单元格中取得日期格式
+                var buildDate = LinkUtils.GetFirstContentByLinkCode(cell1, "e13");
+                if (string.IsNullOrEmpty(buildDate))
+                {
+                    buildDate = LinkUtils.GetFirstContentByLinkCode(cell1, "edw001001001001");
+                }
+
+                if (!string.IsNullOrEmpty(buildDate))
+                {
+                    string[] formats = { "yyyy年MM月dd日" };
+                    DateTime outDt;
+                    if (DateTime.TryParseExact(buildDate, formats, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out outDt))
+                    {
+                        CellUtils.Release(cell1);
+                        return outDt;
+                    }
+                }
+            }
+
+            CellUtils.Release(cell1);
+            return null;
+        }
+    }
+}
