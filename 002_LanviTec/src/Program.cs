@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -16,7 +17,7 @@ namespace LanviTec
         const string _exeFileName = "云上资料编制软件.exe";
 
         const string _newVersion = "2.0.2.1";
-        static readonly string _resUrl = "http://updates.example/software/zly/upgrader/2.0.2.1/";
+        static readonly string _resUrl = ConfigurationManager.AppSettings["updateUrl"] ?? "http://updates.example/software/zly/upgrader/2.0.2.1/";
         static readonly List<string> _resFileNameList = new List<string>() {
             "AxInterop.CELL50LibU.dll",
             "ImageComboBox.dll",

@@ -12,43 +12,28 @@ using NY.Common.WinForm.Forms;
 using GarroRa.Commands.Mbs;
 using GarroRa.Events.Mbs;
 using GarroRa.Events.UnitProjects;
-using GarroRa.Forms.Api;
 using GarroRa.Models;
 using GarroRa.Utils;
 using GarroRa.Commands.Apis.Mb;
-using GarroRa.Commands.CommonPanel;
 using GarroRa.Commands.UnitProjects;
 using GarroRa.Commands.MbCells;
 using System.Net;
-using GarroRa.Resources;
-using GarroRa.Commands.Apis.Mbs;
-using GarroRa.Models.Apis;
 using GarroRa.Events.Mains;
-using GarroRa.Utils.Compares;
-using GarroRa.Events.Collects;
-using GarroRa.Commands.Collects;
-using GarroRa.Commands.Volumes;
-using GarroRa.Models.Collects;
-using GarroRa.Commands.VerifyManages;
-using GarroRa.Forms.Bases;
-using GarroRa.Forms.Collects;
-using GarroRa.Commands.Reports;
-using MyTreeNode = GarroRa.Forms.Collects.MyTreeNode;
 
 namespace GarroRa.Forms
 {
     public partial class MbForm : Form, ICommandHandler<GetMbNodeCellDataCommand>, ICommandHandler<ShowMbSelectCommand>, ICommandHandler<ShowSelectMbManagerTypeFormCommand>
         , ICommandHandler<GetMbNodeInfoCommand>, ICommandHandler<GetOfficialMbNodeCommand>, ICommandHandler<GetFbfxNameCommand>, ICommandHandler<GetFbfxPathCommand>, ICommandHandler<GetChildMbsCommand>, ICommandHandler<GetMbCellDataCommand>
         , ICommandHandler<GetOpendMbsCommand>, ICommandHandler<GetOpenedMbNodesCommand>, ICommandHandler<GetOpenedSelfMbNodesCommand>, ICommandHandler<GetMbIdsCommand>
-        , ICommandHandler<ClearMbNodeInfoBufferCommand>, ICommandHandler<RefreshDataCommand>, ICommandHandler<ReloadSelfMbCommand>, ICommandHandler<GetMbHasTableCommand>, ICommandHandler<GetMbInfoCommand>, ICommandHandler<GetUserProvinceInfoForBYDCommand> 
+        , ICommandHandler<ClearMbNodeInfoBufferCommand>, ICommandHandler<Commands.Mbs.RefreshDataCommand>, ICommandHandler<ReloadSelfMbCommand>, ICommandHandler<GetMbHasTableCommand>, ICommandHandler<GetMbInfoCommand>, ICommandHandler<GetUserProvinceInfoForBYDCommand> 
         , ICommandHandler<ShowMbNodeByIdCommand>, ICommandHandler<SearchMbCommand>, ICommandHandler<StartAddingMbCommand>
         , IEventHandler<ChangeMbUsedCountEvent>, IEventHandler<RefreshDataEvent>, IEventHandler<OpenUnitProjectEvent>, IEventHandler<OpenSearchFormEvent>
     {
         #region 打开所有模板
         /// <summary>
         /// Builds a tree holding only templates that are in use, plus every ancestor of each one,
-        /// so each used node can still be reached from a root. Runs off the UI thread, so every
-        /// change to TreeView1 goes through Invoke.
+        /// so each used node can still be reached from a root. May run off the UI thread, so every
+        /// change to MBForHasTableTreeView goes through Invoke.
         /// </summary>
         private void ReloadHasTableMbs(XFunc<bool> checkCancel, XAction<int, int, string> progressReport = null)
         {
@@ -118,14 +103,15 @@ namespace GarroRa.Forms
             this.Invoke(() =>
             {
                 // The three roots are added in this order, so the official root always sits above
-                // the self-built and inspection-request roots.
-                _officeRootTreeNode = CreateOfficialNode();
-                TreeView1.Nodes.Add(_officeRootTreeNode);
+                // the self-built and inspection-request roots. They are the has-table roots; the
+                // main tree keeps its own.
+                MBForHasTableTreeView.Nodes.Clear();
+                _officeHasTableRootTreeNode = CreateOfficialNode();
+                MBForHasTableTreeView.Nodes.Add(_officeHasTableRootTreeNode);
 
-                _selfRootTreeNode = CreateSelfRootNode();
-                TreeView1.Nodes.Add(_selfRootTreeNode);
-                _baoYanDanMbRootTreeNode = CreateBaoYanDanMbRootNode();
-                TreeView1.Nodes.Add(_baoYanDanMbRootTreeNode);
+                _selfHasTableRootTreeNode = CreateSelfRootNode();
+                MBForHasTableTreeView.Nodes.Add(_selfHasTableRootTreeNode);
+                MBForHasTableTreeView.Nodes.Add(CreateBaoYanDanMbRootNode());
 
                 // Set before any node is mapped, so the Mapping*NodeTreeNode methods add the usage
                 // count to node titles while this mode is active.
@@ -149,20 +135,22 @@ namespace GarroRa.Forms
                         {
                             var node = MappingMbTreeNode(mb);
                             mbTreeNode.Nodes.Add(node);
+                            BindMbTreeView(node, nodes.FindAll(m => m.MbId == mb.MbId), (current, total) => !checkCancel());
                         });
                     }
                     this.Invoke(() =>
                     {
                         // The type node is attached only after all its templates are added. Its
                         // children are filled before it appears under the official root.
-                        _officeRootTreeNode.Nodes.Add(mbTreeNode);
+                        _officeHasTableRootTreeNode.Nodes.Add(mbTreeNode);
                     });
                 }
             }
 
             //返回刷新数据
             this.Invoke(() => {
-                RefreshDataInView();
+                BindSelfMbTreeView(_selfHasTableRootTreeNode, selfNodes, (total, current) => !checkCancel());
+                MBForHasTableTreeView.ExpandAll();
             });
             
         }

@@ -1,25 +1,19 @@
 using NY.Common.Bus;
-using NY.Common.Http;
-using NY.Common.Json;
 using NY.Common.Logging;
 using NY.Common.WinForm.Dialogs;
-using WelvoZo.Commands.CenterForms;
+using NYAppCommon.Commands.CenterForms;
 using GarroRa.Commands.GuiFans;
 using GarroRa.Commands.Lis;
-using GarroRa.Commands.Main;
 using GarroRa.Commands.MbCellCache;
-using GarroRa.Commands.MbCellCache.Mbs;
 using GarroRa.Commands.MbCellCache.SelfMbCells;
 using GarroRa.Commands.Mbs;
 using GarroRa.Commands.PageUrls;
 using GarroRa.Commands.Remark;
-using GarroRa.Commands.Splash;
 using GarroRa.Commands.UnitProjects;
 using GarroRa.Events.Mains;
 using GarroRa.Events.Mbs;
 using GarroRa.Events.UnitProjects;
 using GarroRa.Models;
-using GarroRa.Models.DataModels;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -28,19 +22,13 @@ using NY.Cell.Models;
 using NY.Common;
 using NY.Common.Delegates;
 using NY.Common.Securitys;
+using NY.Common.Utils;
 using NY.Cell;
-using NY.Common.DbSqlites;
-using GarroRa.Commands.Apis.Mbs;
 using GarroRa.Utils;
 using AxCELL50LibU;
-using WelvoZo.Commands.Main;
-using WelvoZo.Commands.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using WelvoZo.Commands.Environments;
-using GarroRa.Commands.Dwgcl;
 using GarroRa.Commands.Apis.Common;
-using GarroRa.Commands.Sources;
 
 namespace GarroRa.Forms
 {
@@ -60,7 +48,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetOpenedSelfMbNodesCommand>,
         ICommandHandler<GetMbIdsCommand>,
         ICommandHandler<ClearMbNodeInfoBufferCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<Commands.Mbs.RefreshDataCommand>,
         ICommandHandler<ReloadSelfMbCommand>,
         ICommandHandler<GetMbHasTableCommand>,
         ICommandHandler<GetMbInfoCommand>,
@@ -165,7 +153,7 @@ namespace GarroRa.Forms
             // of editing.
             NY.Common.Delegates.XAction readonlyAction = () =>
             {
-                this.Execute(_log, _commandSender, () =>
+                ThreadUtils.Execute(this, _log, _commandSender, () =>
                 {
                     if (node.Tag is MbNodeModel || node.Tag is SelfMbNodeModel)
                     {

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using NY.Common.Extensions;
 using NY.Common.Logging;
-using NY.Common.WinForm.Addins;
 using NY.Common.WinForm.Forms;
 using GarroRa.Commands.Mains;
 using GarroRa.Commands.Mbs;
@@ -19,28 +18,16 @@ using NY.Common.Delegates;
 using NY.Common.Securitys;
 using NY.Common.Utils;
 using GarroRa.Commands.Apis.Mb;
-using GarroRa.Commands.Mbs.Tables;
 using GarroRa.Commands.PageUrls;
 using GarroRa.Commands.UnitProjects;
 using GarroRa.Events.UnitProjects;
 using GarroRa.Models;
-using GarroRa.Services;
 using GarroRa.Utils;
 using Newtonsoft.Json;
 using NYAppCommon.Commands.CenterForms;
-using NYAppCommon.Commands.Tables;
 using NY.Common.WinForm.UserControls;
-using GarroRa.Commands.OfflineDatas;
-using GarroRa.Commands.Tables;
-using GarroRa.Commands.Web;
-using NYAppCommon.Commands.Commons;
-using NYAppCommon.Commands.PageUrls;
-using NYAppCommon.Commands.Settings;
-using NYAppCommon.Commands.UserSettings;
-using NYAppCommon.Events.CenterForms;
 using GarroRa.Commands.Mbs;
 using GarroRa.Models;
-using NYAppCommon.Scripts;
 using GarroRa.Commands.UnitProjects;
 using System.ComponentModel;
 
@@ -61,7 +48,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetOpenedSelfMbNodesCommand>,
         ICommandHandler<GetMbIdsCommand>,
         ICommandHandler<ClearMbNodeInfoBufferCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<Commands.Mbs.RefreshDataCommand>,
         ICommandHandler<ReloadSelfMbCommand>,
         ICommandHandler<GetMbHasTableCommand>,
         ICommandHandler<GetMbInfoCommand>,
@@ -261,7 +248,7 @@ namespace GarroRa.Forms
 
                             if (_officeRootTreeNode.Nodes?.Count > 0)
                             {
-                                _commandSender.Send(new ShowProjectSettingFormCommand(){IsNullProject = true});
+                                _commandSender.Send(new Commands.UnitProjects.ShowProjectSettingFormCommand(){IsNullProject = true});
                                 // After the dialog, the first official table is expanded and
                                 // selected so the editor opens on real content.
                                 var firstMBTable = GetFirstMbTable(this.MbTreeView.Nodes[0]);
@@ -274,6 +261,26 @@ namespace GarroRa.Forms
                     });
                 }
             });
+        }
+        /// <summary>
+        /// The first official template table below the given node, depth first; null when there is
+        /// none.
+        /// </summary>
+        private TreeNode GetFirstMbTable(TreeNode parentNode)
+        {
+            foreach (TreeNode node in parentNode.Nodes)
+            {
+                if (node.Tag is MbNodeModel model && model.NodeType != MbNodeType.Folder)
+                {
+                    return node;
+                }
+                var table = GetFirstMbTable(node);
+                if (table != null)
+                {
+                    return table;
+                }
+            }
+            return null;
         }
         private void MBTreeView_TreeNodeChanged(TreeNode node, EventArgs args)
         {
@@ -321,8 +328,8 @@ namespace GarroRa.Forms
             {
                 case MbNodeType.Folder:
                     break;
-                case MbNodeType.FxTable:
-                case MbNodeType.FbfxTable:
+                case MbNodeType.Shi:
+                case MbNodeType.Jian:
                     if (!ClientLoginType.ReadOnly)
                     {
                         ThreadUtils.Execute(this, _log, _commandSender, () =>
@@ -338,7 +345,7 @@ namespace GarroRa.Forms
                     }
 
                     break;
-                case MbNodeType.Di:
+                case MbNodeType.Xiang:
                 case MbNodeType.Bu:
                 case MbNodeType.Zhi:
                     if (!ClientLoginType.ReadOnly)

@@ -2,21 +2,17 @@ using GarroRa.Commands.Mbs;
 using GarroRa.Commands.UnitProjects;
 using GarroRa.Events.Mains;
 using GarroRa.Events.UnitProjects;
-using GarroRa.Forms.Controls;
 using GarroRa.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using NY.Common.Bus;
-using NY.Common.Cell;
 using NY.Common.Delegates;
 using NY.Common.Extensions;
 using NY.Common.Logging;
 using NY.Common.Utils;
 using NY.Common.WinForm.Forms;
-using NY.Common.WinForm.Unit;
-using NYAppCommon2.Data.OfficialMb;
 using NY.Common.Exceptions;
 
 namespace GarroRa.Forms
@@ -36,7 +32,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetOpenedSelfMbNodesCommand>,
         IEventHandler<ChangeMbUsedCountEvent>,
         IEventHandler<RefreshDataEvent>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<Commands.Mbs.RefreshDataCommand>,
         ICommandHandler<ReloadSelfMbCommand>,
         ICommandHandler<GetMbHasTableCommand>,
         ICommandHandler<ShowSelectMbManagerTypeFormCommand>,
@@ -238,7 +234,7 @@ namespace GarroRa.Forms
                        if (checkCancel()) { }
                        else progressReport(100, "");
                    },
-                   complete: f => { Invoke(() => { if (!_officeRootTreeNode.IsExpanded) { _officeRootTreeNode.Expand(); } }); },
+                   complete: f => { this.Invoke(() => { if (!_officeRootTreeNode.IsExpanded) { _officeRootTreeNode.Expand(); } }); },
                    log: _log);
                     break;
                 case Manager.BaoYanDanMbManager:
@@ -257,10 +253,49 @@ namespace GarroRa.Forms
                        if (checkCancel()) { }
                        else progressReport(100, "");
                    },
-                   complete: f => { Invoke(() => { if (!_officeRootTreeNode.IsExpanded) { _officeRootTreeNode.Expand(); } }); },
+                   complete: f => { this.Invoke(() => { if (!_officeRootTreeNode.IsExpanded) { _officeRootTreeNode.Expand(); } }); },
                    log: _log);
                     break;
+                case Manager.OriginalRecordMbManager:
+                    _commandSender.Send(new Commands.Mbs.OriginalRecordMbs.ShowOriginalRecordMbManagerFormCommand());
+                    break;
             }
+        }
+
+        /// <summary>
+        /// The manager windows are modal over this form; the callers reload the trees they changed
+        /// once the window is closed.
+        /// </summary>
+        private void ShowManagerForm(Func<Form> createManagerForm)
+        {
+            this.Invoke(() =>
+            {
+                using (var managerForm = createManagerForm())
+                {
+                    managerForm.StartPosition = FormStartPosition.CenterParent;
+                    managerForm.ShowDialog(this);
+                }
+            });
+        }
+
+        void ICommandHandler<ShowSelfMbManageFormCommand>.Handle(ShowSelfMbManageFormCommand command)
+        {
+            ShowManagerForm(() => new SelfMbManagerForm(_commandSender, _eventPublisher, _logFactory));
+        }
+
+        void ICommandHandler<Commands.Mbs.UserTableMbs.ShowUserTableMbManagerFormCommand>.Handle(Commands.Mbs.UserTableMbs.ShowUserTableMbManagerFormCommand command)
+        {
+            ShowManagerForm(() => new SelfMbManagerForm(_commandSender, _eventPublisher, _logFactory));
+        }
+
+        void ICommandHandler<Commands.Mbs.BaoYanDanMbs.ShowBaoYanDanMbManagerFormCommand>.Handle(Commands.Mbs.BaoYanDanMbs.ShowBaoYanDanMbManagerFormCommand command)
+        {
+            ShowManagerForm(() => new BaoYanDanMbManagerForm(_commandSender, _eventPublisher, _logFactory));
+        }
+
+        void ICommandHandler<Commands.Mbs.OriginalRecordMbs.ShowOriginalRecordMbManagerFormCommand>.Handle(Commands.Mbs.OriginalRecordMbs.ShowOriginalRecordMbManagerFormCommand command)
+        {
+            ShowManagerForm(() => new OriginalRecordMbManagerForm(_commandSender, _eventPublisher, _logFactory));
         }
 
         /// <summary>
@@ -269,7 +304,7 @@ namespace GarroRa.Forms
         /// </summary>
         void ICommandHandler<ShowSelectMbManagerTypeFormCommand>.Handle(ShowSelectMbManagerTypeFormCommand command)
         {
-            Invoke(() =>
+            this.Invoke(() =>
             {
                 using (var form = new SelectMbManagerTypeDialog(_commandSender, _eventPublisher, _logFactory))
                 {
@@ -302,7 +337,7 @@ namespace GarroRa.Forms
                                                      if (checkCancel()) { }
                                                      else progressReport(100, "");
                                                  },
-                                                 complete: f => { Invoke(() => { if (!_officeRootTreeNode.IsExpanded) { _officeRootTreeNode.Expand(); } }); },
+                                                 complete: f => { this.Invoke(() => { if (!_officeRootTreeNode.IsExpanded) { _officeRootTreeNode.Expand(); } }); },
                                                  log: _log);
                 }
             });
@@ -374,7 +409,7 @@ namespace GarroRa.Forms
         /// The node info buffer is cleared through the bus before reloading, so cached node info is
         /// not served after the refresh.
         /// </summary>
-        void ICommandHandler<RefreshDataCommand>.Handle(RefreshDataCommand command)
+        void ICommandHandler<Commands.Mbs.RefreshDataCommand>.Handle(Commands.Mbs.RefreshDataCommand command)
         {
             _commandSender.Send(new ClearMbNodeInfoBufferCommand());
             ReloadMbs(null);
@@ -397,7 +432,7 @@ namespace GarroRa.Forms
                                              // after a cancel.
                                              progressReport(100, 100, "");
                                          },
-                                         complete: f => { Invoke(() => { _selfRootTreeNode.Expand(); }); },
+                                         complete: f => { this.Invoke(() => { _selfRootTreeNode.Expand(); }); },
                                          log: _log);
         }
     }

@@ -1,4 +1,3 @@
-using log4net;
 using NY.Common;
 using NY.Common.Bus;
 using NY.Common.Delegates;
@@ -10,24 +9,15 @@ using NY.Common.Utils;
 using NY.Common.WinForm;
 using NY.Common.WinForm.Forms;
 using NY.Common.WinForm.UserControls;
-using GarroRa.Client.Contracts;
 using GarroRa.Commands.Apis.BaoYanDanMbs;
 using GarroRa.Commands.Apis.Common;
-using GarroRa.Commands.Apis.DataItems;
-using GarroRa.Commands.Apis.LocalSettings;
-using GarroRa.Commands.Apis.Mbs;
-using GarroRa.Commands.Apis.OfficialMbs;
 using GarroRa.Commands.Apis.SelfMbs;
 using GarroRa.Commands.MbCellCache.BaoYanDanMbCells;
-using GarroRa.Commands.MbCellCache.OfficialMbCells;
 using GarroRa.Commands.MbCellCache.SelfMbCells;
 using GarroRa.Commands.Mbs;
 using GarroRa.Commands.UnitProjects;
-using GarroRa.Controls.TreeNodes;
-using GarroRa.Events.Common;
 using GarroRa.Events.Mains;
 using GarroRa.Events.UnitProjects;
-using GarroRa.Forms.Common;
 using GarroRa.Models;
 using GarroRa.Utils;
 using System;
@@ -52,7 +42,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetOpenedSelfMbNodesCommand>,
         ICommandHandler<GetMbIdsCommand>,
         ICommandHandler<ClearMbNodeInfoBufferCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<Commands.Mbs.RefreshDataCommand>,
         ICommandHandler<ReloadSelfMbCommand>,
         ICommandHandler<GetMbHasTableCommand>,
         ICommandHandler<GetMbInfoCommand>,
@@ -569,6 +559,74 @@ namespace GarroRa.Forms
                 this._searchForm.Hide();
                 this._searchForm.Show(this);
             }
+        }
+
+        /// <summary>
+        /// Filters the tree to the nodes whose title holds the keywords (with their folders) and
+        /// hands each matching official and self-built node to the callbacks, official ones first,
+        /// until CheckContinueFunc says stop.
+        /// </summary>
+        void ICommandHandler<SearchMbCommand>.Handle(SearchMbCommand command)
+        {
+            this.Invoke(() =>
+            {
+                FillMb(FillType.Keywords, command.Keywords);
+                ShowAllToolButton.Visible = true;
+                SearchToolButton.Visible = false;
+                HadTableToolButton.Visible = false;
+            });
+            foreach (var node in _nodes.FindAll(m => m.Title.Contains(command.Keywords)))
+            {
+                if (command.CheckContinueFunc?.Invoke() == false)
+                {
+                    return;
+                }
+                command.ReceiveSearchedMbCallback?.Invoke(node);
+            }
+            foreach (var node in _selfNodes.FindAll(m => m.Title.Contains(command.Keywords)))
+            {
+                if (command.CheckContinueFunc?.Invoke() == false)
+                {
+                    return;
+                }
+                command.ReceiveSearchedSelMbCallback?.Invoke(node);
+            }
+        }
+
+        /// <summary>
+        /// Brings the official or self-built node with this id into view, and makes it the current
+        /// node (which opens it) when IsSel is set. The first node in tree order with the id wins.
+        /// </summary>
+        void ICommandHandler<ShowMbNodeByIdCommand>.Handle(ShowMbNodeByIdCommand command)
+        {
+            this.Invoke(() =>
+            {
+                foreach (var treeNode in TreeNodeUtils.GetAllNodes(MbTreeView))
+                {
+                    var tag = treeNode.Tag;
+                    if ((tag is MbNodeModel && ((MbNodeModel)tag).Id == command.NodeId)
+                        || (tag is SelfMbNodeModel && ((SelfMbNodeModel)tag).Id == command.NodeId))
+                    {
+                        treeNode.EnsureVisible();
+                        if (command.IsSel)
+                        {
+                            MbTreeView.SetCurrentNode(treeNode, true);
+                        }
+                        break;
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// Adding tables from a template is turned off while a batch add runs and back on after it.
+        /// </summary>
+        void ICommandHandler<StartAddingMbCommand>.Handle(StartAddingMbCommand command)
+        {
+            this.Invoke(() =>
+            {
+                AddTableMenu.Enabled = command.Enabled;
+            });
         }
 
         #endregion

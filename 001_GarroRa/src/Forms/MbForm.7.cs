@@ -21,7 +21,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetOpenedSelfMbNodesCommand>,
         ICommandHandler<GetMbIdsCommand>,
         ICommandHandler<ClearMbNodeInfoBufferCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<Commands.Mbs.RefreshDataCommand>,
         ICommandHandler<ReloadSelfMbCommand>,
         ICommandHandler<GetMbHasTableCommand>,
         ICommandHandler<GetMbInfoCommand>,

@@ -16,7 +16,6 @@ using NY.Common.Securitys;
 using NY.Common.Utils;
 using NY.Common.WinForm.Forms;
 using NY.Common.WinForm.UserControls;
-using GarroRa.BizViews;
 using GarroRa.Commands.Apis.BaoYanDanMbs;
 using GarroRa.Commands.Apis.Mb;
 using GarroRa.Commands.Apis.SelfMbs;
@@ -25,10 +24,8 @@ using GarroRa.Commands.UnitProjects;
 using GarroRa.Events.Mains;
 using GarroRa.Events.UnitProjects;
 using GarroRa.Events.Mbs;
-using GarroRa.Forms.Common;
 using GarroRa.Models;
 using GarroRa.Utils;
-using GarroRa.Events.QuickYss;
 
 namespace GarroRa.Forms
 {
@@ -47,7 +44,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetOpenedSelfMbNodesCommand>,
         ICommandHandler<GetMbIdsCommand>, 
         ICommandHandler<ClearMbNodeInfoBufferCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<Commands.Mbs.RefreshDataCommand>,
         ICommandHandler<ReloadSelfMbCommand>,
         ICommandHandler<GetMbHasTableCommand>,
         ICommandHandler<GetMbInfoCommand>,
@@ -58,7 +55,11 @@ namespace GarroRa.Forms
         IEventHandler<RefreshDataEvent>, 
         IEventHandler<OpenUnitProjectEvent>,
         IEventHandler<OpenSearchFormEvent>,
-        ICommandHandler<StartAddingMbCommand>
+        ICommandHandler<StartAddingMbCommand>,
+        ICommandHandler<ShowSelfMbManageFormCommand>,
+        ICommandHandler<Commands.Mbs.UserTableMbs.ShowUserTableMbManagerFormCommand>,
+        ICommandHandler<Commands.Mbs.BaoYanDanMbs.ShowBaoYanDanMbManagerFormCommand>,
+        ICommandHandler<Commands.Mbs.OriginalRecordMbs.ShowOriginalRecordMbManagerFormCommand>
     {
         private ICommandSender _commandSender;
         private IEventPublisher _eventPublisher;
@@ -179,8 +180,8 @@ namespace GarroRa.Forms
         /// </summary>
         private void FillMb(FillType fillType, string keywords = null)
         {
-            // This is stored before the switch because the progress task below reads _fillType,
-            // not the parameter.
+            // This is stored before the switch because the Mapping*NodeTreeNode methods used below
+            // read _fillType, not the parameter.
             _fillType = fillType;
             if (fillType == FillType.Keywords)
             {
@@ -201,7 +202,7 @@ namespace GarroRa.Forms
                     // Each match is kept together with all of its ancestors, so a hit deep in the
                     // tree still shows under its folders. The Contains checks keep a node that is
                     // shared by several matches from being added twice.
-                    var findSelfNodes = _selfNodes.FindAll(m => m.SelfMbName.Contains(keywords));
+                    var findSelfNodes = _selfNodes.FindAll(m => m.Title.Contains(keywords));
                     foreach (var node in findSelfNodes)
                     {
                         if (!selfNodes.Contains(node))
@@ -219,7 +220,7 @@ namespace GarroRa.Forms
                         }
                     }
                     bydNodes = new List<BaoYanDanModel>();
-                    var findBaoYanDanNodes = _baoYanDanNodes.FindAll(m => m.MbName.Contains(keywords));
+                    var findBaoYanDanNodes = _baoYanDanNodes.FindAll(m => m.Title.Contains(keywords));
                     foreach (var node in findBaoYanDanNodes)
                     {
                         if (!bydNodes.Contains(node))
@@ -237,7 +238,7 @@ namespace GarroRa.Forms
                         }
                     }
                     nodes = new List<MbNodeModel>();
-                    var findNodes = _nodes.FindAll(m => m.Name.Contains(keywords));
+                    var findNodes = _nodes.FindAll(m => m.Title.Contains(keywords));
                     foreach (var node in findNodes)
                     {
                         if (!nodes.Contains(node))
@@ -269,9 +270,8 @@ namespace GarroRa.Forms
                    // self nodes are matched against this one list.
                    List<long> useMbNodeIds = _commandSender.SendAndGetResult<List<long>, GetInfoMbNodeIdsCommand>(new GetInfoMbNodeIdsCommand(), m => m.ReturnMbNodeIds);
                     selfNodes = new List<SelfMbNodeModel>();
-                    // A self node counts only if it is displayed, has at least one cell, and is
-                    // used in the project.
-                    var findSelfNodes1 = _selfNodes.FindAll(m => m.IsDisplay == true && m.CellCount > 0 && useMbNodeIds.Contains(m.SelfMbNodeId));
+                    // A self node counts when it is used in the project, as in ReloadHasTableMbs.
+                    var findSelfNodes1 = _selfNodes.FindAll(m => useMbNodeIds.Contains(m.Id));
                     foreach (var node in findSelfNodes1)
                     {
                         if (!selfNodes.Contains(node))
@@ -326,155 +326,39 @@ namespace GarroRa.Forms
                     throw new ArgumentOutOfRangeException(nameof(fillType));
             }
 
-            ProgressTaskForm.Start("加载模板", false, taskController =>
+            // The three branches are refilled on the UI thread with the binders that the reloads
+            // use: official nodes under their template, grouped by province and then profession.
+            this.Invoke(() =>
             {
-                UnitProjectModel pm = null;
-                List<long> hasTableMbNodeIds = null;
-                Action<int> progressReport = value => taskController.InvokeReportProgress(value, string.Empty);
-                var filterMbIds = new List<long>();
-                var filterSelfMbIds = new List<long>();
-                var filterMbNodeIdAndSelfMbNodeIds = new List<long>();
-                var commandSender = _commandSender;
-
-                #region 官方标准模板
-                progressReport(0);
-
-                progressReport(-1);
-                var filterMbs = mbs;
-                var allMbNodes = nodes;
-
-                // filterMbIds is filled only in HadTable mode. For that reason the official
-                // section below adds nodes only in that mode.
-                switch (_fillType)
+                _officeRootTreeNode.Nodes.Clear();
+                foreach (var provKv in CollectionUtils.Grouping(mbs.OrderBy(m => m.Province, true, m => m.SortNo, true), m => m.Province))
                 {
-                    case FillType.Keywords:
-                        break;
-                    case FillType.HadTable:
-                        filterMbIds = filterMbs.Select(m => m.MbId).ToList();
-                        filterMbNodeIdAndSelfMbNodeIds = allMbNodes
-                               .Where(m => filterMbIds.Contains(m.MbId))
-                               .Select(m => m.Id).ToList();
-                        // A self node is kept when it hangs under one of the kept official node
-                        // ids. Its own SelfMbNodeId then joins the same id list.
-                        filterMbNodeIdAndSelfMbNodeIds.AddRange(from m in selfNodes where filterMbNodeIdAndSelfMbNodeIds.Contains(m.MbNodeId) select m.SelfMbNodeId);
-                        break;
-                    case FillType.All:
-                        break;
-                    default:
-                        throw new ArgumentOutOfRangeException(nameof(_fillType), _fillType, null);
-                }
-
-                progressReport(-1);
-                if (filterMbIds.Count > 0)
-                {
-                    // If no node ids were collected, every node passed in is shown instead of an
-                    // empty tree.
-                    var mbNodeModels = filterMbNodeIdAndSelfMbNodeIds.Count <= 0 ? nodes : nodes.Where(m => filterMbNodeIdAndSelfMbNodeIds.Contains(m.Id)).ToList();
-
-                    // Tree nodes must be created and attached on the UI thread, while this task
-                    // body runs off it.
-                    _officeRootTreeNode.Invoke(delegate
+                    foreach (var profKv in CollectionUtils.Grouping(provKv.Value, m => m.Profession))
                     {
-                        var officeRootTreeNode = _officeRootTreeNode;
-                        taskController.InvokeStarting("官方 - 模板", mbNodeModels.Count);
-
-                        var officeTreeNodes = MappingMbTreeNodes2(mbNodeModels, mbNodeModels, () => false, value => taskController.InvokeReportProgressTaskStep(value));
-
-                        officeRootTreeNode.Nodes.AddRange(officeTreeNodes.ToArray());
-                        officeRootTreeNode.Expand();
-                    });
-                }
-                #endregion 官方标准模板
-
-                #region 自编模板
-                // Outside Keywords mode this replaces the id list built in the official step with
-                // the self-template selection. That selection is the used self nodes, every node
-                // of their templates, and the raw used ids.
-                if (_fillType != FillType.Keywords)
-                {
-                    hasTableMbNodeIds = commandSender.SendAndGetResult<List<long>, GetInfoMbNodeIdsCommand>(new GetInfoMbNodeIdsCommand(), m => m.ReturnMbNodeIds);
-                    filterSelfMbIds = selfNodes
-                        .Where(m => hasTableMbNodeIds.Contains(m.SelfMbNodeId)
-                         && m.IsDisplay == true && m.CellCount > 0)
-                        .Select(m => m.MbId)
-                        .ToList();
-                    filterMbNodeIdAndSelfMbNodeIds = selfNodes
-                        .Where(m => filterSelfMbIds.Contains(m.MbId))
-                        .Select(m => m.SelfMbNodeId)
-                        .ToList();
-                    filterMbNodeIdAndSelfMbNodeIds.AddRange(hasTableMbNodeIds);
-                }
-                IList<SelfMbNodeModel> allSelMbNodes = selfNodes;
-                // An empty id list means no filter, so all self nodes are shown.
-                if (filterMbNodeIdAndSelfMbNodeIds.Count > 0)
-                    allSelMbNodes = selfNodes.Where(m => filterMbNodeIdAndSelfMbNodeIds.Contains(m.SelfMbNodeId)).ToList();
-                _selfRootTreeNode.Invoke(delegate
-                {
-                    var selfRootTreeNode = _selfRootTreeNode;
-                    var provinceShows = ClientLoginType.ProvinceFilterConfig;
-                    // A ProvinceFilterConfig of -1 shows every province. Any other value filters
-                    // the full selfNodes list by province, and that list ignores the id filter
-                    // above.
-                    var selfMbNodes = provinceShows == -1 ? allSelMbNodes : selfNodes.Where(m => m.Province == provinceShows).ToList();
-                    var treeNodes = MappingSelfMbTreeNodes(selfMbNodes, 0, -1);
-                    // Only nodes of type MB become top-level entries. The rest are attached
-                    // beneath them by TreeNodeAddChildrenNode.
-                    var rootNodes = treeNodes.FindAll(m => m.Tag is SelfMbNodeModel node && (node.Type == SelfMbNodeType.MB) );
-                    foreach (var item in rootNodes)
-                    {
-                        TreeNodeAddChildrenNode(item, selfMbNodes);
-                    }
-
-                    selfRootTreeNode.Nodes.AddRange(rootNodes.ToArray());
-                    selfRootTreeNode.Expand();
-                });
-                // Project table data is consulted only when the global cache is enabled. Otherwise
-                // pm stays null and the report-set step skips marking used tables.
-                pm = GlobalCache.Data.CacheEnable
-                        ? SystemContext.CurrentUnitProject
-                        : null;
-                progressReport(-1);
-                #endregion 自编模板
-
-                #region 套表标准
-                _baoYanDanMbRootTreeNode.Invoke(delegate
-                {
-                    var bydRootTreeNode = _baoYanDanMbRootTreeNode;
-                    var provinceShows = ClientLoginType.ProvinceFilterConfig;
-                    var selfBaoYanDanMbNodes = provinceShows == -1 ? bydNodes : bydNodes.Where(m => m.Province == provinceShows).ToList();
-                    var treeNodes = MappingBaoYanDanMbTreeNodes(selfBaoYanDanMbNodes, 0, -1);
-
-                    if (pm != null)
-                    {
-                        // Report-set nodes whose table already exists in the open project are
-                        // revealed in the main tree through their generated node id.
-                        var hasTableNodes = treeNodes.FindAll(m => m.Tag is BaoYanDanModel tag && pm.HasBYDTable(tag.Id));
-                        foreach (var node in hasTableNodes)
+                        var mbTypeTreeNode = CreateMbTypeNode((Utils.Province)provKv.Key, (Profession)profKv.Key);
+                        _officeRootTreeNode.Nodes.Add(mbTypeTreeNode);
+                        foreach (var mb in profKv.Value.OrderBy(m => m.SortNo, true, m => m.MbId, true))
                         {
-                            if (node.Tag is BaoYanDanModel model)
-                            {
-                                ShowMbNodeForParent(this.MbTreeView, GenMbOfficialPjTreeNodeId(model.Id), model.Code);
-                            }
+                            var mbTreeNode = MappingMbTreeNode(mb);
+                            mbTypeTreeNode.Nodes.Add(mbTreeNode);
+                            BindMbTreeView(mbTreeNode, nodes.FindAll(m => m.MbId == mb.MbId), (current, total) => true);
                         }
+                        mbTypeTreeNode.Expand();
                     }
-
-                    // Only DyType and Zb nodes are roots here. Their descendants are attached from
-                    // selfBaoYanDanMbNodes.
-                    var rootNodes = treeNodes.FindAll(m => m.Tag is BaoYanDanModel node && (node.Type == MbNodeType.DyType || node.Type == MbNodeType.Zb));
-                    rootNodes.Each(item =>
-                    {
-                        TreeNodeAddBaoYanDanChildrenNode(item, selfBaoYanDanMbNodes);
-                    });
-                    bydRootTreeNode.Nodes.AddRange(rootNodes.ToArray());
-                    bydRootTreeNode.Expand();
-                    // The secondary tree panel is hidden after every fill.
-                    this.MBSplitContainer.Panel2Collapsed = true;
-                });
-
-                #endregion
-                taskController.InvokeReportProgressMainStep(100);
-            }, null, null, null, _log, 500);
-            // Listeners are told that the tree contents changed once the fill has been started.
+                }
+                _selfRootTreeNode.Nodes.Clear();
+                BindSelfMbTreeView(_selfRootTreeNode, selfNodes, (total, current) => true);
+                _baoYanDanMbRootTreeNode.Nodes.Clear();
+                // HadTable mode builds no report-set list, so that branch stays empty.
+                if (bydNodes != null)
+                    BindBaoYanDanMbTreeView(bydNodes, (total, current) => true);
+                _officeRootTreeNode.Expand();
+                _selfRootTreeNode.Expand();
+                _baoYanDanMbRootTreeNode.ExpandAll();
+                // The secondary tree panel is hidden after every fill.
+                this.MBSplitContainer.Panel2Collapsed = true;
+            });
+            // Listeners are told that the tree contents changed once the fill is done.
             _eventPublisher.Publish(new ChangeMbNodeEvent() { DateTime = DateTime.Now });
         }
         

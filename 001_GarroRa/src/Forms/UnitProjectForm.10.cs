@@ -5,61 +5,35 @@ using System.Linq.Expressions;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Windows.Forms;
+using BraroRia.Commands.Common;
 using BraroRia.Formulas;
 using NYAppCommon.Forms;
 using NYAppCommon.Forms.Common;
 using NY.Cell;
 using NY.Common;
 using NY.Common.Bus;
-using NY.Common.Bus.Standards;
 using NY.Common.Delegates;
 using NY.Common.Extensions;
 using NY.Common.Logging;
 using NY.Common.Securitys;
 using NY.Common.Utils;
-using NY.Common.WinForm.Controls;
 using NY.Common.WinForm.Dialogs;
-using NY.Common.WinForm.Events;
 using NY.Common.WinForm.Forms;
 using NY.Common.WinForm.UserControls;
 using GarroRa.Commands.AppSettings;
 using GarroRa.Commands.Apis;
 using GarroRa.Commands.Apis.Info;
-using GarroRa.Commands.Apis.Mbs;
 using GarroRa.Commands.Apis.TablePackages;
-using GarroRa.Commands.Apis.UnitProjects;
-using GarroRa.Commands.Apis.Works;
-using GarroRa.Commands.Cell;
-using GarroRa.Commands.CellUpdates;
-using GarroRa.Commands.Conditions;
-using GarroRa.Commands.FastRequests;
 using GarroRa.Commands.InfoCells;
-using GarroRa.Commands.Infos;
 using GarroRa.Commands.Mbs;
 using GarroRa.Commands.Mains;
-using GarroRa.Commands.Packages;
-using GarroRa.Commands.QrCodes;
-using GarroRa.Commands.Settings;
-using GarroRa.Commands.Settings.MbDefaultTitles;
-using GarroRa.Commands.Settings.MbDefaultWorks;
-using GarroRa.Commands.TablePackages;
-using GarroRa.Commands.TemplateSettings;
-using GarroRa.Commands.UIs.UnitProject;
 using GarroRa.Commands.UnitProjects;
-using GarroRa.Commands.UserFilePackages;
-using GarroRa.EventArgs;
-using GarroRa.Events.General;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Mains;
 using GarroRa.Events.Mbs;
 using GarroRa.Events.Packages;
-using GarroRa.Events.Settings;
-using GarroRa.Events.UIs.BasicUnit;
 using GarroRa.Events.UnitProjects;
-using GarroRa.Events.Updates;
-using GarroRa.Events.UserFilePackages;
 using GarroRa.Models;
-using GarroRa.UserControls;
 using GarroRa.Utils;
 
 namespace GarroRa.Forms
@@ -83,8 +57,8 @@ namespace GarroRa.Forms
         ICommandHandler<ImportWbsCommand>,
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
-        ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.ShowProjectSettingFormCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<GetPrintNodesCommand>,
         ICommandHandler<GetImportNodesCommand>,
@@ -177,6 +151,95 @@ namespace GarroRa.Forms
             return info;
         }
 
+        /// <summary>
+        /// 读取新建表格时暂存的表格文件，读后删除
+        /// </summary>
+        private byte[] ReadAddingDataFromFile(string filePath)
+        {
+            var data = System.IO.File.ReadAllBytes(filePath);
+            System.IO.File.Delete(filePath);
+            return data;
+        }
+
+        /// <summary>
+        /// 新建表格的准备：填写主表（及复制来的报验单、原始记录），内容暂存到文件，由 AddTableForUpload2 上传。
+        /// 三个取表回调可能共用一个单元格，所以每张表取出后先写入文件再取下一张。
+        /// </summary>
+        private AddingModel.AddingTemplateModel AddTableForFill2(UniteMbNodeModel mb, long? folderId, string part, int sortNo, int serialNumber,
+            XFunc<AxCELL50LibU.AxCell> tableCellFunc, XFunc<AxCELL50LibU.AxCell> byCellFunc, XFunc<AxCELL50LibU.AxCell> ysCellFunc,
+            bool autoFill, RandomFillingRangeType? randomRangeType)
+        {
+            var userSettings = _commandSender.SendAndGetResult(new GetSettingsCommand(), m => m.ReturnSetting);
+            var model = new AddingModel.AddingTemplateModel
+            {
+                Mb = mb,
+                FolderId = folderId,
+                PartName = part,
+                SortNo = sortNo,
+                SerialNumber = serialNumber
+            };
+
+            var cell = tableCellFunc();
+            CellFillDefaultInfo(cell, autoFill);
+            if (userSettings.AutoFillCurrentDataTime)
+            {
+                _commandSender.Send(new FillDateTimeCommand { Cell = cell, DateTime = DateTime.Now });
+            }
+            _commandSender.Send(new FillInfoForCreatePrimaryTableCommand()
+            {
+                Cell = cell,
+                PartName = part,
+                GetProjectInfoFbfxBuZiName = () => _commandSender.SendAndGetResult(new GetFbfxNameCommand { MbNodeId = mb.Id, OfficialMb = mb.OfficialMb }, m => m.ReturnName),
+                GetProjectInfoFbfxName = () => mb.TableName,
+                GetProjectInfoFbfxNumber = () => mb.TableNumber
+            });
+            if (userSettings.AutoFillTableNumber)
+            {
+                _commandSender.Send(new FillSerialNumberCommand { Cell = cell, SerialNumber = serialNumber });
+            }
+            _commandSender.Send(new FillPartNameCommand { Cell = cell, PartName = part });
+            if (userSettings.AutoFillRandom && randomRangeType != null)
+            {
+                _commandSender.Send(new FillRandomCommand(cell, randomRangeType.Value,
+                    () => RandomUtils.CreateRandom().Next(userSettings.RandomPassPercentStart, userSettings.RandomPassPercentEnd + 1), userSettings.RandomDecimalDigits, userSettings.RandomLess2DecimalDigits, userSettings.PassRateDecimalDigits,
+                    userSettings.JianCheckRecordFormat, userSettings.RandomPassPercentEnd > 0, userSettings.JianTFCheckRecordFormat,
+                    () => RandomUtils.CreateRandom().Next(userSettings.TFPrimaryProjectRandomQualifiedPercentStart, userSettings.TFPrimaryProjectRandomQualifiedPercentEnd + 1),
+                    () => RandomUtils.CreateRandom().Next(userSettings.TFCommonProjectRandomQualifiedPercentStart, userSettings.TFCommonProjectRandomQualifiedPercentEnd + 1),
+                    GetRandomFailNumberIcon(userSettings.FailNumberIcon), userSettings.NoPassMultiple, userSettings.JianCheckRecordAllCapacityFormat));
+                _commandSender.Send(new UpdatePZHGLCommand(cell, userSettings.PassRateDecimalDigits));
+                cell.CalculateAll();
+            }
+            if (!string.IsNullOrEmpty(userSettings.TableFont) || !string.IsNullOrEmpty(userSettings.UserFont))
+            {
+                UpdateCellFont(cell, userSettings.TableFont, userSettings.UserFont);
+            }
+            model.PrimaryFilePath = WriteAddingDataToFile(CellUtils.GetContent(cell));
+
+            // 报验单、原始记录：回调返回 null 表示不建
+            var byCell = byCellFunc?.Invoke();
+            if (byCell != null)
+            {
+                _commandSender.Send(new FillSerialNumberCommand { Cell = byCell, SerialNumber = serialNumber });
+                _commandSender.Send(new FillPartNameCommand { Cell = byCell, PartName = part });
+                model.ByFilePath = WriteAddingDataToFile(CellUtils.GetContent(byCell));
+            }
+            var ysCell = ysCellFunc?.Invoke();
+            if (ysCell != null)
+            {
+                _commandSender.Send(new FillPartNameCommand { Cell = ysCell, PartName = part });
+                model.YsFilePath = WriteAddingDataToFile(CellUtils.GetContent(ysCell));
+            }
+            return model;
+        }
+
+        private string WriteAddingDataToFile(byte[] data)
+        {
+            var filePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GarroRa", "adding", Interlocked.Increment(ref addingFileId) + ".data");
+            IOUtils.CreateDirectoryForFileIfNot(filePath);
+            System.IO.File.WriteAllBytes(filePath, data);
+            return filePath;
+        }
+
         private FolderModel AddFolder(long mbNodeId, bool officialMb, string title)
         {
             int sortNo;
@@ -212,7 +275,7 @@ namespace GarroRa.Forms
             return folder;
         }
 
-        private InfoPackageModel AddPackage(long tablePackageId, string name, List<long> infoIds)
+        private InfoPackageModel AddPackage(long tablePackageId, string name, List<long> infoIds = null)
         {
             var packages = _infoPackages.XFindAll(m => m.TablePackageId == tablePackageId);
             // Max throws on an empty sequence, so at least one package for this table package must
@@ -293,7 +356,7 @@ namespace GarroRa.Forms
             }
         }
 
-        private void ShowAddTable(XFunc<byte[]> getCellDataFunc, bool fillAllProjectInfo, long? folderId, InfoModel info = null)
+        private void ShowAddTable(XFunc<byte[]> getCellDataFunc = null, bool fillAllProjectInfo = false, long? folderId = null, InfoModel info = null)
         {
             if (_currentMbNode2 == null)
             {
@@ -374,7 +437,7 @@ namespace GarroRa.Forms
             {
                 mbCellData = getCellDataFunc();
 
-                randomFillingRangeType = RandomFillingRangeType.OnlyMb;
+                randomFillingRangeType = RandomFillingRangeType.HasValueCells;
             }
             else
             {
@@ -383,7 +446,7 @@ namespace GarroRa.Forms
                     MbNodeId = _currentMbNode2.Id,
                     OfficialMb = _currentMbNode2.OfficialMb
                 }, m => m.ReturnCellData);
-                randomFillingRangeType = RandomFillingRangeType.MbWithResource;
+                randomFillingRangeType = RandomFillingRangeType.All;
             }
 
             var addingModel = new AddingModel("Table2")

@@ -9,35 +9,22 @@ using AxCELL50LibU;
 using GarroRa.Commands.Apis.BaoYanDanMbs;
 using GarroRa.Commands.UnitProjects;
 using GarroRa.Commands.Apis.Common;
+using GarroRa.Commands.Apis.TablePackages;
+using GarroRa.Commands.TablePackage;
+using GarroRa.Forms.Common.Package;
 using GarroRa.Commands.AppDatas;
 using GarroRa.Commands.AppSettings;
-using GarroRa.Commands.Common;
-using GarroRa.Commands.Files;
-using GarroRa.Commands.Infos;
-using GarroRa.Commands.Keeps;
-using GarroRa.Commands.Logs;
 using GarroRa.Commands.Mains;
 using GarroRa.Commands.Mbs;
 using GarroRa.Commands.SystemTables;
-using GarroRa.Commands.Users;
-using GarroRa.Contracts.Configs;
-using GarroRa.Contracts.Nodes;
-using GarroRa.Contracts.Packages;
-using GarroRa.Contracts.TablePackages;
-using GarroRa.Controls;
-using GarroRa.Events.Logs;
 using GarroRa.Events.Mains;
 using GarroRa.Events.Mbs;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Packages;
 using GarroRa.Events.UnitProjects;
 using GarroRa.Forms.Common;
-using GarroRa.Forms.Infos;
-using GarroRa.Forms.Logs;
 using GarroRa.Models;
 using GarroRa.Utils;
-using GarroRa.Utils.Extensions;
-using GarroRa.Utils.Objects;
 
 using NY.Cell;
 using NY.Cell.Models;
@@ -46,28 +33,19 @@ using NY.Common.Bus;
 using NY.Common.Delegates;
 using NY.Common.Exceptions;
 using NY.Common.Extensions;
-using NY.Common.FileSafe.Commands;
 using NY.Common.Logging;
-using NY.Common.QrCode.Commands;
 using NY.Common.Utils;
 using NY.Common.WinForm;
 using NY.Common.WinForm.Forms;
-using NY.Common.WinForm.DataTrasfers;
 
 using BraroRia.BaoYan;
+using BraroRia.Formulas;
 using BraroRia.Commands.Common;
-using BraroRia.Events.MbFiles;
 using BraroRia.Links;
 using BraroRia.Utils;
 
 using NYAppCommon.Commands.CenterForms;
-using NYAppCommon.Commands.Controls;
-using NYAppCommon.Models;
 
-using NYKeep.Commands.Cells;
-using NYKeep.Commands.Savers;
-using NYKeep.Contracts.Entities;
-using NYKeep.Utils;
 
 namespace GarroRa.Forms
 {
@@ -93,8 +71,8 @@ namespace GarroRa.Forms
         ICommandHandler<ImportWbsCommand>,
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
-        ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.ShowProjectSettingFormCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<GetPrintNodesCommand>,
         ICommandHandler<GetImportNodesCommand>,
@@ -177,7 +155,28 @@ namespace GarroRa.Forms
             // The null-conditional makes a null list skip this check, which lets later uses of
             // packageItems fail instead. Only a non-null empty list raises the BizException.
             if (packageItems?.Count == 0) throw new BizException("当前工序下无任何关联表格, 无法新建");
-            Info[] packageCheckedItemFinishedTables = null;
+            List<InfoPackageModel.ItemModel> packageCheckedItemFinishedTables = null;
+
+            // 选择要复制到的工程部位（须在界面线程上显示对话框）。取消返回 null，空白部位名去掉
+            List<string> ReloadPartDataFunc()
+            {
+                using (var dialog = new PartBuilderDialog4Package(PartBuilderDialog4Package.PackageHandleMode.Copy, _currentTablePackage, packageItems, package, originalPartName))
+                {
+                    dialog.StartPosition = FormStartPosition.CenterParent;
+                    dialog.Text = "复制工序表格";
+                    if (dialog.ShowDialog(this) != DialogResult.OK)
+                    {
+                        return null;
+                    }
+                    packageCheckedItemFinishedTables = dialog.ReturnResult.PackageCheckedItemFinishedTables;
+                    // These flags are read below when the extra sheets are copied.
+                    isCopyBy = dialog.ReturnResult.IsCopyBy;
+                    isCopyYs = dialog.ReturnResult.IsCopyYs;
+                    isRefresh = true;
+                    isCopyResourceTable = false;
+                    return dialog.ReturnResult.Parts.XFindAll(m => !string.IsNullOrEmpty(m));
+                }
+            }
 
             //选择工程部位
             var parts = this.Invoke(ReloadPartDataFunc);
@@ -201,50 +200,198 @@ namespace GarroRa.Forms
             ProgressTaskForm.Start("正在初始化复制工序表格数据...", false, (progressReport, checkCancel, form) =>
             {
                 progressReport.Invoke(-1, "");
-                //作为Dictionary的Key, 并且这个不为null, 所以如果作为key的对象, 不存在GetHashCode, 那么只能用对象的引用地址作为Hash Code
-                //记录表格已经复制次数, 
-                int outCount = 0;
-                // The UniteMbNodeModel instances act as keys, so entries match by the model's own
-                // equality. With no override that means by reference. This holds because existsIem
-                // is always taken from the same packageItems list.
-                var havaCopyCount = new Dictionary<UniteMbNodeModel, int>();
-                // Counts how many times each package table may still be copied. The first time a
-                // table appears, its allowance comes from NodeUtils.Node2Count(info2.Name) minus
-                // one, so a name giving 3 allows 2 more copies. The entry is flagged invalid once
-                // the allowance reaches zero or below.
-                foreach (var (_, info2) in package.Items)
+                // One cell is shared by every load; each getCellFunc call overwrites it, and a null
+                // return means that sheet is not copied.
+                var cell = CellUtils.GetCell();
+                XFunc<AxCell, InfoModel, InfoCellFileType> getCellFunc = (copyInfo, infoCellFileType) =>
                 {
-                    // FirstOrDefault returns null when no package item has a matching TableId, and
-                    // a null key makes ContainsKey throw. Every item in package.Items must
-                    // therefore match one of packageItems.
-                    var existsIem = packageItems.FirstOrDefault(m => m.Id == info2.TableId);
-                    // A repeated table decrements the shared outCount rather than the stored
-                    // dictionary value. The countdown is therefore only correct while repeats of
-                    // one table follow each other directly in package.Items.
-                    if (havaCopyCount.ContainsKey(existsIem))
+                    byte[] fileData = null;
+                    switch (infoCellFileType)
                     {
-                        existsIem.InvalidBecauseNoCopyCount = --outCount <= 0;
+                        case InfoCellFileType.BaoYan:
+                            if (isCopyBy && copyInfo.BaoYanCellFileId.HasValue)
+                            {
+                                fileData = GetFileData(copyInfo.Id, InfoCellFileType.BaoYan, copyInfo.BaoYanCellFileId.Value);
+                            }
+                            break;
+                        case InfoCellFileType.YuanShi:
+                            if (isCopyYs && copyInfo.YuanShiCellFileId.HasValue)
+                            {
+                                fileData = GetFileData(copyInfo.Id, InfoCellFileType.YuanShi, copyInfo.YuanShiCellFileId.Value);
+                            }
+                            break;
+                        default:
+                            fileData = GetFileData(copyInfo.Id, InfoCellFileType.Table, copyInfo.TableCellFileId);
+                            break;
+                    }
+                    if (fileData == null)
+                    {
+                        return null;
+                    }
+                    CellUtils.SetContent(cell, fileData);
+                    if (_gongLuEnabled)
+                    {
+                        GongLuUtils.FillJianYanPiFuFuJian(_commandSender, cell, addingModel.InfoPackage?.Items?.Mapping(m => m.InfoId));
+                    }
+                    return cell;
+                };
+                foreach (var nodeItem in addingModel.InfoPackage.Items)
+                {
+                    var copyInfo = _infos.XFind(m => m.Id == nodeItem.InfoId);
+                    if (copyInfo == null)
+                    {
+                        continue;
+                    }
+                    var mb = _commandSender.SendAndGetResult<UniteMbNodeModel, GetMbNodeInfoCommand>(new GetMbNodeInfoCommand
+                    {
+                        MbNodeId = copyInfo.MbNodeId,
+                        OfficialMb = copyInfo.OfficialMb
+                    }, m => m.ReturnInfo);
+                    if (mb == null)
+                    {
+                        continue;
+                    }
+                    // Numbering continues after the tables of the same template in the same folder.
+                    int sortNo, serialNumber;
+                    var sameInfos = _infos.XFindAll(m => m.MbNodeId == mb.Id && m.OfficialMb == mb.OfficialMb && m.FolderId == copyInfo.FolderId);
+                    if (sameInfos?.Count > 0)
+                    {
+                        sortNo = CollectionUtils.Max(sameInfos, m => m.SortNo) + 1;
+                        serialNumber = CollectionUtils.Max(sameInfos, m => m.SerialNumber) + 1;
                     }
                     else
                     {
-                        outCount = NodeUtils.Node2Count(info2.Name) - 1;
-                        existsIem.InvalidBecauseNoCopyCount = outCount <= 0;
-                        havaCopyCount.Add(existsIem, outCount);
+                        sortNo = 1;
+                        serialNumber = 1;
+                    }
+                    foreach (var part in parts)
+                    {
+                        if (checkCancel.Invoke())
+                        {
+                            break;
+                        }
+                        var template = AddTableForFill2(mb, copyInfo.FolderId, part, sortNo, serialNumber,
+                            () => getCellFunc(copyInfo, InfoCellFileType.Table),
+                            () => getCellFunc(copyInfo, InfoCellFileType.BaoYan),
+                            () => getCellFunc(copyInfo, InfoCellFileType.YuanShi),
+                            false, RandomFillingRangeType.All);
+                        // StartAdding below finds each prepared table by the same key.
+                        addingModel.Packages.Add($"{nodeItem.MbNodeId}-{part}", template);
+                        sortNo++;
+                        serialNumber++;
                     }
                 }
-
-                foreach (var part in parts)
+                CellUtils.Release(cell);
+                progressReport.Invoke(100, "");
+            }, form =>
+            {
+                _commandSender.Send(new StartAddingPackageCommand { Enabled = false });
+                _addingTasks.Add(addingModel.InfoPackage.TablePackageId, addingModel);
+                // Each part becomes a new package folder; the tables are uploaded on a worker
+                // thread and every tree change goes through Invoke.
+                addingModel.Task = new Thread(() =>
                 {
-                    //如果中断了
-                    if (checkCancel.Invoke())
-                    { break; }
-                }
-                ProgressTaskForm.Close();
-            }, complete: () =>
-              {
-
-              }, errorCaller: null, cancelCaller: null
-              , _log, 500);
+                    try
+                    {
+                        foreach (var part in parts)
+                        {
+                            var showProgress = !_isMbViewMode && _currentTablePackage != null && addingModel.InfoPackage.TablePackageId == _currentTablePackage.Id;
+                            if (showProgress)
+                            {
+                                this.Invoke(() =>
+                                {
+                                    if (!PackageTreeView.Nodes.Contains(addingModel.TreeNode))
+                                    {
+                                        PackageTreeView.Nodes.Add(addingModel.TreeNode);
+                                    }
+                                    AddingProgressBar.Value = NumberUtils.GetPercentage(addingModel.Current, addingModel.Total);
+                                    AddingProgressBar.Visible = true;
+                                });
+                            }
+                            var newPackage = AddPackage(addingModel.InfoPackage.TablePackageId, part, null);
+                            var packageFolderNode = MappingPackageNode(newPackage);
+                            foreach (var m in addingModel.InfoPackage.Items.OrderBy(m => m.SortNo, true))
+                            {
+                                if (!addingModel.Packages.TryGetValue($"{m.MbNodeId}-{part}", out var template))
+                                {
+                                    continue;
+                                }
+                                var info = AddTableForUpload2(template);
+                                AddPackageItem(newPackage.Id, info.Id, info.MbNodeId);
+                                var infoNode = MappingPackageViewModeInfoNode(info);
+                                this.Invoke(() =>
+                                {
+                                    packageFolderNode.Nodes.Add(infoNode);
+                                });
+                            }
+                            if (_currentTablePackage != null && _currentTablePackage.DBTablePackageId.HasValue)
+                            {
+                                var mbNodeIds = new List<long>();
+                                foreach (var item in _currentTablePackage.Items)
+                                {
+                                    mbNodeIds.Add(item.MbNodeId);
+                                }
+                                _commandSender.Send(new CompareTablePackageCommand()
+                                {
+                                    TBTablePackageId = _currentTablePackage.DBTablePackageId.Value,
+                                    InfoPackageId = newPackage.Id,
+                                    MbNodeIds = mbNodeIds
+                                });
+                            }
+                            if (showProgress)
+                            {
+                                this.Invoke(() =>
+                                {
+                                    if (PackageTreeView.Nodes.Contains(addingModel.TreeNode))
+                                    {
+                                        PackageTreeView.Nodes.Remove(addingModel.TreeNode);
+                                    }
+                                    PackageTreeView.Nodes.Add(packageFolderNode);
+                                    if (addingModel.Current >= addingModel.Total - 1)
+                                    {
+                                        AddingProgressBar.Visible = false;
+                                    }
+                                    if (!_isShowCurrent && packageFolderNode.Nodes.Count > 0)
+                                    {
+                                        packageFolderNode.Expand();
+                                        PackageTreeView.SetCurrentNode(packageFolderNode.Nodes[0], true);
+                                        _isShowCurrent = true;
+                                    }
+                                });
+                            }
+                            addingModel.Current++;
+                        }
+                        _eventPublisher.Publish(new ChangeTablePackageUsedCountEvent { Id = addingModel.InfoPackage.TablePackageId });
+                    }
+                    catch (Exception ex)
+                    {
+                        _log.Error(ex);
+                        this.Invoke(() =>
+                        {
+                            if (PackageTreeView.Nodes.Contains(addingModel.TreeNode))
+                            {
+                                PackageTreeView.Nodes.Remove(addingModel.TreeNode);
+                            }
+                            AddingProgressBar.Visible = false;
+                            MessageBox.Show("应用程序异常：" + ex.Message, "异常提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        });
+                    }
+                    finally
+                    {
+                        _commandSender.Send(new StartAddingPackageCommand { Enabled = true });
+                        if (_addingTasks.ContainsKey(addingModel.InfoPackage.TablePackageId))
+                        {
+                            _addingTasks.Remove(addingModel.InfoPackage.TablePackageId);
+                        }
+                        if (_addingTasks.Count <= 0)
+                        {
+                            _isShowCurrent = false;
+                        }
+                    }
+                });
+                addingModel.Task.IsBackground = true;
+                addingModel.Task.Start();
+            }, null, null, _log, 500);
         }
         #endregion
 

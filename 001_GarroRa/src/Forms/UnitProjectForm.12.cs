@@ -1,16 +1,22 @@
 using AxCELL50LibU;
 using NY.Cell;
 using NY.Common.Bus;
+using NY.Common.Delegates;
 using NY.Common.Exceptions;
 using NY.Common.Extensions;
 using NY.Common.Utils;
 using NY.Common.WinForm.Forms;
 using BraroRia.Commands.Common;
+using BraroRia.Commands.Yuans;
+using BraroRia.Jians.JianTF;
 using BraroRia.Links;
 using NYAppCommon.Commands.CenterForms;
+using GarroRa.Commands.Apis.Axis;
 using GarroRa.Commands.AppSettings;
 using GarroRa.Commands.Mbs;
+using GarroRa.Commands.SystemTables;
 using GarroRa.Commands.UnitProjects;
+using GarroRa.Forms.Common;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Mains;
 using GarroRa.Events.Mbs;
@@ -44,7 +50,7 @@ namespace GarroRa.Forms {
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
         ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<ExportSummaryCommand>,
         ICommandHandler<GetPrintNodesCommand>,
@@ -164,6 +170,325 @@ namespace GarroRa.Forms {
                     BuildYuanShiCells(nodes, eachNodeBuildedCallback, progressReport, checkCancel, form);
                 },
                 (form)=> { }, null, null, _log, 500);
+        }
+
+        // Builds original-record tables for a batch of inspection-lot nodes. The first node stands
+        // in for the whole batch: its capacity types and its inspection date seed the dialog, so
+        // nodes must be non-empty and its first entry must carry an InfoModel tag. Runs off the UI
+        // thread; every dialog and tree access goes through Invoke.
+        private void BuildYuanShiCells(List<TreeNode> nodes, Action<TreeNode> eachNodeBuildedCallback, ProgressTaskForm.ProgressReport progressReport, XFunc<bool> checkCancel, Form f)
+        {
+            // -1 puts the progress display into an indeterminate state while the dialog data is
+            // being read.
+            progressReport(-1, null);
+            // 得到“补充填报信息”对话框必须的原始记录表列表
+            var capacityTypes = new List<string>();
+            {
+                // Only the first node's table is read here, so the capacity/part list offered in
+                // the dialog comes from that one lot form even when the batch mixes different
+                // lots.
+                var model = (InfoModel)nodes[0].Tag;
+                var cellContent = this.GetFileData(model.Id, InfoCellFileType.Table, model.TableCellFileId);
+                if (cellContent == null)
+                {
+                    throw new BizException("表格内容找不到");
+                }
+                var cell = CellUtils.GetCell(cellContent);
+                var unityJian = BraroRia.Jians.JianUnity.JianUtils.GetJian(cell);
+                var tfJian = JianTFUtils.GetJian(cell);
+                // A table with neither kind of inspection-lot setting can't supply capacity types,
+                // so the whole batch is stopped before any dialog is shown.
+                if (unityJian == null && tfJian == null)
+                {
+                    throw new BizException("表格的检验批设置为空");
+                }
+                // The unity setting wins when both are present; the TF setting is only read when
+                // the unity one is absent.
+                if (unityJian != null)
+                {
+                    // Keys that are null or empty are dropped. If PartAndUnits is null,
+                    // capacityTypes becomes null and the dialog receives null instead of an empty
+                    // array.
+                    capacityTypes = unityJian.PartAndUnits?.FindAll(m => !string.IsNullOrEmpty(m.Key)).Mapping(m => m.Key);
+                } else
+                {
+                    capacityTypes = tfJian.PartAndUnits?.FindAll(m => !string.IsNullOrEmpty(m.Key)).Mapping(m => m.Key);
+                }
+                // The probe cell is released before the dialog opens; a second cell is created
+                // later for the build loop.
+                CellUtils.Release(cell);
+            }
+            // 读取报验日期
+            var bgRq = this.GetBaoYanDate((InfoModel)nodes[0].Tag);
+            // 读取原始记录表
+            var yuanTables = this._commandSender.SendAndGetResult<List<SystemTableModel>, GetYuanShiTablesCommand>(new GetYuanShiTablesCommand(), m => m.ReturnTables);
+            // 读取设置数据
+            var appSetting = this._commandSender.SendAndGetResult<GetSettingsCommand.Setting, GetSettingsCommand>(new GetSettingsCommand(), m => m.ReturnSetting);
+
+            // 弹出对话框
+            var result = this.Invoke(() =>
+            {
+                // Each selectable record table uses its Title as Id and is flat with no folders,
+                // so duplicate titles would give duplicate ids. Cell content is fetched lazily
+                // only when the dialog asks for it.
+                using (var form = new SelectOriginalRecordInfoForm(this._logFactory, yuanTables.Mapping(m => new SelectTableModel()
+                {
+                    Id = m.Title,
+                    IsFolder = false,
+                    ParentId = null,
+                    Title = m.Title,
+                    GetCellFunc = () =>
+                    {
+                        var command = new GetMbCellDataCommand()
+                        {
+                            CellInfoId = m.CellInfoId
+                        };
+                        return this._commandSender.SendAndGetResult<byte[], GetMbCellDataCommand>(command, m2 => m2.ReturnCellData);
+                    }
+                }), capacityTypes?.ToArray(), appSetting.AutoFillRandom, appSetting.OriginalRecordNumberCellSplited,
+                    appSetting.OriginalRecordSameProjectOutputMode, bgRq, appSetting.OriginalRecordTable, () =>
+                    {
+                        // Factory for the axes manager opened from inside the dialog. Every
+                        // callback reads or writes axes of the current unit project straight away,
+                        // so those edits persist even if the selection dialog is later cancelled.
+                        var form2 = new NYAppCommon.Forms.Common.AxisesManageForm(
+                            () =>
+                            {
+                                var getCommand = new GetAxesCommand()
+                                {
+                                    UnitProjectId = this._unitProject.Id
+                                };
+                                var axes = _commandSender.SendAndGetResult<List<AxisModel>, GetAxesCommand>(getCommand, m => m.ReturnAxisModelList);
+                                // 轴线的各项在管理窗口中一行一项
+                                return axes?.Mapping(m => new NYAppCommon.Forms.Common.AxisesManageForm.AxisesModel()
+                                {
+                                    Id = m.Id.ToString(),
+                                    Name = m.Name,
+                                    Content = string.Join(Environment.NewLine, m.AxisItems ?? new List<string>())
+                                }) ?? new List<NYAppCommon.Forms.Common.AxisesManageForm.AxisesModel>();
+                            },
+                            axisId =>
+                            {
+                                var command = new DeleteAxisCommand()
+                                {
+                                    AxisId = long.Parse(axisId)
+                                };
+                                _commandSender.Send(command);
+                            },
+                            arg =>
+                            {
+                                var command = new AddAxisCommand()
+                                {
+                                    UnitProjectId = this._unitProject.Id,
+                                    AxisName = arg.Name
+                                };
+                                // The new axis id is passed back through the argument so the form
+                                // can refer to the axis it just created.
+                                arg.ReturnId = _commandSender.SendAndGetResult<long, AddAxisCommand>(command, m => m.ReturnId).ToString();
+                            },
+                            arg =>
+                            {
+                                var command = new UpdateAxisItemsCommand()
+                                {
+                                    AxisId = long.Parse(arg.Id),
+                                    AxisItemNames = (arg.Content ?? string.Empty).Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Mapping(m => m)
+                                };
+                                _commandSender.Send(command);
+                            }
+                            );
+                        return form2;
+                    }))
+                {
+                    form.StartPosition = FormStartPosition.CenterParent;
+                    // A null result means the user cancelled; anything but OK is treated as
+                    // cancel.
+                    return form.ShowDialog(this) == DialogResult.OK ? form.ReturnResult : null;
+                }
+            });
+
+            if (result == null)
+            {
+                // Cancelling leaves every node untouched and skips eachNodeBuildedCallback.
+                return;
+            }
+            // The chosen table and layout options are stored as the next defaults before building
+            // starts, so they are kept even if the build is later cancelled or fails.
+            this._commandSender.Send(new SaveSettingsCommand()
+            {
+                OriginalRecordTable = result.TableName,
+                OriginalRecordNumberCellSplited = result.NumberCellSplited,
+                OriginalRecordSameProjectOutputMode = result.SameProjectOutputMode
+            });
+
+
+            // 初始化 cell
+            var cell2 = CellUtils.GetCell(result.CellContent);
+            // Defaults and the dialog's fill date are applied once to the template. Its content is
+            // captured afterwards in cellContent3 and reused for every node.
+            this.CellFillDefaultInfo(cell2, true);
+            if (result.FillDateTime != null)
+            {
+                this._commandSender.Send(new FillBaoYanDateTimeCommand()
+                {
+                    Cell = cell2,
+                    DateTime = result.FillDateTime.Value
+                });
+            }
+
+            // Snapshot of the prepared template. cell2 is overwritten per node below, so the
+            // template has to be taken out before the loop.
+            var cellContent3 = cell2.GetContent();
+            var total = nodes.Count;
+            var currIndex = 0;
+            foreach (var node in nodes)
+            {
+                // Cancelling between nodes keeps the tables already saved and still runs the final
+                // callback.
+                if (checkCancel())
+                {
+                    break;
+                }
+                var info = (InfoModel)node.Tag;
+                var mb = this._commandSender.SendAndGetResult<UniteMbNodeModel, GetMbNodeInfoCommand>(new GetMbNodeInfoCommand()
+                {
+                    MbNodeId = info.MbNodeId,
+                    OfficialMb = info.OfficialMb
+                }, m => m.ReturnInfo);
+                // Only nodes whose template node is an inspection lot are built. Skipped nodes
+                // don't advance currIndex, so progress may never reach 100%.
+                if (mb?.NodeType != MbNodeType.Jian)
+                {
+                    continue;
+                }
+                var cellContent = this.GetFileData(info.Id, InfoCellFileType.Table, info.TableCellFileId);
+
+                // Empty capacity means the lot cell has no readable capacity; FillCapacity is then
+                // skipped and the generated value is kept.
+                string capatity = string.Empty;
+                // cell2 is reused as a scratch cell: it first holds the lot form so capacity can
+                // be read from it, then the built record.
+                cell2.SetContent(cellContent);
+                if (BraroRia.Jians.JianUnity.JianUtils.IsJian(cell2) ||JianTFUtils.IsJian(cell2))
+                {
+                    // 读取检验批容量内容
+                    var jian = BraroRia.Jians.JianUnity.JianUtils.GetJian(cell2);
+                    if (jian != null)
+                    {
+                        capatity = cell2.GetCellString(jian.CapacityPosition);
+                    } else
+                    {
+                        var tfJian = JianTFUtils.GetJian(cell2);
+                        if(tfJian != null)
+                        {
+                            capatity = cell2.GetCellString(tfJian.CapacityPosition);
+                        }
+                    }
+                }
+
+                var r = this._commandSender.SendAndGetResult<byte[], BuildYuanCommand>(new BuildYuanCommand()
+                {
+                    Cell = cell2,
+                    ProjectInfoName = info.Title,
+                    ProjectInfoSerialNumber =  info.SerialNumber,
+                    ProjectInfoCellContent = cellContent,
+                    AutoFillRandom = result.Random,
+                    Less2RandomDecimalDigits = appSetting.RandomLess2DecimalDigits,
+                    RandomDecimalDigits = appSetting.RandomDecimalDigits,
+                    JianCheckRecordFormatContent = appSetting.JianCheckRecordFormat,
+                    JianTFCheckRecordFormatContent = appSetting.JianTFCheckRecordFormat,
+                    GetProjectInfoFbfxBuZiName = () =>
+                    {
+                        return mb != null ? this._commandSender.SendAndGetResult<string, GetFbfxNameCommand>(new GetFbfxNameCommand()
+                        {
+                            MbNodeId = mb.Id,
+                            OfficialMb = mb.OfficialMb
+                        }, m => m.ReturnName) : null;
+                    },
+                    GetProjectInfoFbfxName = () => mb?.TableName,
+                    GetProjectInfoFbfxNumber = () => mb?.TableNumber,
+                    GetProjectInfoFbfxPath = () =>
+                    {
+                        return mb != null ? this._commandSender.SendAndGetResult<string[], GetFbfxPathCommand>(new GetFbfxPathCommand()
+                        {
+                            MbNodeId = mb.Id,
+                            OfficialMb = mb.OfficialMb
+                        }, m => m.ReturnName) : null;
+                    },
+                    CapacityAndPartes = result.CapacityAndPartNames,
+                    YuanName = result.TableName,
+                    YuanCellContent = cellContent3,
+                    YuanCheckSituationFormatContent = appSetting.YuanCheckSituationFormat,
+                    SameProjectOutputMode = result.SameProjectOutputMode,
+                    SplitCell = result.NumberCellSplited,
+                    AutoFillTableNumber = appSetting.AutoFillTableNumber,
+                }, m => m.ReturnCellContent);
+                // From here on cell2 holds the generated record table, and the part name, capacity
+                // and fonts are stamped onto it.
+                cell2.SetContent(r);
+
+                this._commandSender.Send(new FillPartNameCommand()
+                {
+                    Cell = cell2,
+                    PartName = info.Title
+                });
+
+                if (!string.IsNullOrEmpty(capatity))
+                {
+                    this._commandSender.Send(new FillCapacityCommand()
+                    {
+                        Cell = cell2,
+                        Capacity = capatity
+                    });
+                }
+
+                if (!string.IsNullOrEmpty(appSetting.TableFont) || !string.IsNullOrEmpty(appSetting.UserFont))
+                {
+                    this.UpdateCellFont(cell2, appSetting.TableFont, appSetting.UserFont);
+                }
+
+                // Save before the date pass. The date pass works from the stored file, reloaded
+                // via YuanShiCellFileId, rather than from cell2.
+                this.SaveYuanShiCell(info, cell2.GetContent());
+
+                var primaryDate = this.GetPrimaryDate(info);
+                // The reload needs the file id that the save just produced. If it is still null,
+                // the date pass is skipped.
+                if (info.YuanShiCellFileId != null)
+                {
+                    var yuanShiGzFileContent = this.GetFileData(info.Id, InfoCellFileType.YuanShi, info.YuanShiCellFileId.Value);
+                    cell2.SetContent(yuanShiGzFileContent);
+                    var fc = this._commandSender.SendAndGetResult<int, FillBaoYanDateTimeCommand>(new FillBaoYanDateTimeCommand()
+                    {
+                        Cell = cell2,
+                        DateTime = primaryDate
+                    }, m => m.ReturnFillAmount);
+                    // The record is written back only when at least one date cell was filled,
+                    // which avoids a needless save.
+                    if (fc > 0)
+                    {
+                        this.SaveYuanShiCell(info, cell2.GetContent());
+                    }
+                    if (checkCancel())
+                    {
+                        // Unlike the break above, cancelling here returns without releasing cell2
+                        // and without calling the final callback.
+                        return;
+                    }
+                }
+                // TreeNode is a UI object, so scrolling to it has to happen on the UI thread.
+                this.Invoke(() =>
+                {
+                    node.EnsureVisible();
+                });
+
+                currIndex += 1;
+                // Example: total 8, third node done: currIndex 3 gives the text "3/8".
+                progressReport(NumberUtils.GetPercentage(currIndex, total), $"{currIndex}/{total}");
+            }
+            CellUtils.Release(cell2);
+            // The callback always gets the last node of the batch, whether or not it was built or
+            // the loop ended early.
+            eachNodeBuildedCallback?.Invoke(nodes[nodes.Count - 1]);
         }
 
         private void SetDate(

@@ -42,7 +42,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
         ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<GetPrintNodesCommand>,
         ICommandHandler<GetImportNodesCommand>,
@@ -495,6 +495,110 @@ namespace GarroRa.Forms
             // The command is sent only after every delegate is set. The collect handler decides
             // when, and how often, each delegate runs.
             _commandSender.Send(command);
+        }
+
+        #endregion
+
+        #region 汇总项
+
+        /// <summary>
+        /// 汇总中的一个检验批：表格的部位、编号、检验批容量和合格率
+        /// </summary>
+        private class JianItemModel : XiangCollectCommand.JianItemModel
+        {
+            public JianItemModel(InfoModel info, Func<byte[]> getCellData, Func<string> getFbfxName, Func<string> getFbfxNumber)
+            {
+                SerialNumber = info.SerialNumber;
+                GetFbfxNameFunc = () => getFbfxName();
+                GetFbfxNumberFunc = () => getFbfxNumber();
+                GetPartNameFunc = () => info.Title;
+                string capacity = null;
+                double? passRate = null;
+                var cellData = getCellData();
+                if (cellData != null)
+                {
+                    var cell = NY.Cell.CellUtils.GetCell(cellData);
+                    var capacityPosition = BraroRia.Jians.JianUnity.JianUtils.GetJian(cell)?.CapacityPosition ?? BraroRia.Jians.JianTF.JianTFUtils.GetJian(cell)?.CapacityPosition;
+                    if (capacityPosition != null)
+                    {
+                        capacity = NY.Cell.CellUtils.GetCellString(cell, capacityPosition);
+                    }
+                    passRate = GetAveragePassRate(cell);
+                    NY.Cell.CellUtils.Release(cell);
+                }
+                GetCapacityFunc = () => capacity;
+                GetPassRateFunc = () => passRate;
+            }
+
+            /// <summary>
+            /// 表格的平均合格率（百分数），没有时为 null
+            /// </summary>
+            private static double? GetAveragePassRate(AxCell cell)
+            {
+                var position = NY.Cell.CellUtils.GetCellPositionByCellVar(cell, "平均合格率位置[0]") ?? NY.Cell.CellUtils.GetCellPositionByCellVar(cell, "平均合格率[]");
+                var text = position == null ? null : NY.Cell.CellUtils.GetCellString(cell, position)?.Trim().TrimEnd('%').Trim();
+                return double.TryParse(text, out var value) ? value : (double?)null;
+            }
+        }
+
+        /// <summary>
+        /// 汇总中的一个分项：其下有表格的检验批
+        /// </summary>
+        private class XiangItemModel : BuZiCollectCommand.XiangItemModel
+        {
+            public XiangItemModel(ICommandSender commandSender, UniteMbNodeModel xiang, List<InfoModel> infos, Func<UniteMbNodeModel, List<JianItemModel>> getJians)
+            {
+                var jians = new Lazy<List<JianItemModel>>(() => getJians(xiang) ?? new List<JianItemModel>());
+                GetFbfxNameFunc = () => xiang.TableName;
+                GetZiFbfxNameFunc = () =>
+                {
+                    if (xiang.ParentNodeId == null)
+                    {
+                        return null;
+                    }
+                    var parent = commandSender.SendAndGetResult(new GetMbNodeInfoCommand { MbNodeId = xiang.ParentNodeId.Value, OfficialMb = xiang.OfficialMb }, m => m.ReturnInfo);
+                    return parent?.NodeType == MbNodeType.Zhi ? parent.TableName : null;
+                };
+                GetJianAmountFunc = () => jians.Value.Count;
+                GetPassRateFunc = () => AveragePassRate(jians.Value);
+            }
+        }
+
+        /// <summary>
+        /// 汇总中的一个子分部：其下有表格的分项和检验批
+        /// </summary>
+        private class ZiItemModel : BuZiCollectCommand.ZiItemModel
+        {
+            public ZiItemModel(ICommandSender commandSender, UniteMbNodeModel zi, List<InfoModel> infos, Func<UniteMbNodeModel, List<JianItemModel>> getJians)
+            {
+                var jians = new Lazy<List<JianItemModel>>(() => getJians(zi) ?? new List<JianItemModel>());
+                GetFbfxNameFunc = () => zi.TableName;
+                GetJianAmountFunc = () => jians.Value.Count;
+                GetXiangAmountFunc = () =>
+                {
+                    var xiangs = commandSender.SendAndGetResult(new GetChildMbsCommand { MbNodeId = zi.Id, OfficialMb = zi.OfficialMb }, m => m.ReturnChildNodes)
+                        ?.XFindAll(m => m.NodeType == MbNodeType.Xiang) ?? new List<UniteMbNodeModel>();
+                    // 只数其下有表格的分项
+                    return xiangs.XFindAll(xiang => (commandSender.SendAndGetResult(new GetChildMbsCommand { MbNodeId = xiang.Id, OfficialMb = xiang.OfficialMb }, m => m.ReturnChildNodes)
+                        ?? new List<UniteMbNodeModel>()).XAny(jian => infos?.XAny(info => info.MbNodeId == jian.Id) == true)).Count;
+                };
+                GetPassRateFunc = () => AveragePassRate(jians.Value);
+            }
+        }
+
+        private static double? AveragePassRate(List<JianItemModel> jians)
+        {
+            var passRates = jians.Mapping(m => m.GetPassRateFunc()).XFindAll(m => m.HasValue);
+            if (passRates.Count <= 0)
+            {
+                return null;
+            }
+            var sum = 0.0;
+            foreach (var passRate in passRates)
+            {
+                sum += passRate.Value;
+            }
+            return sum / passRates.Count;
         }
 
         #endregion

@@ -7,13 +7,11 @@ using AxCELL50LibU;
 using Newtonsoft.Json;
 using NY.Common;
 using NY.Common.Logging;
-using NY.Common.Ini;
 using NY.Common.Extensions;
 using NY.Cell;
 using System;
 using NY.Common.WinForm.UserControls;
 using NY.Common.WinForm.Forms;
-using NY.Common.WinForm.SubForms;
 using NY.Common.Utils;
 using System.Linq;
 using GarroRa.Events;
@@ -22,34 +20,16 @@ using GarroRa.Events.Packages;
 using GarroRa.Events.UnitProjects;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Mains;
-using NY.Common.Bus.Extensions;
 using GarroRa.Commands;
 using GarroRa.Commands.Mbs;
 using NY.Common.Bus;
 using GarroRa.Models;
 using GarroRa.Models.UnitProjects;
-using GarroRa.Models.VMs;
-using GarroRa.Forms.TOrgans;
-using GarroRa.Forms.CellForms;
-using GarroRa.Forms.CenterForms;
-using GarroRa.Forms.SubForms;
-using GarroRa.Forms.MbForms;
-using SeltaVex;
-using GarroRa.Forms.TaskForms;
-using GarroRa.Forms.TOrganForms;
-using GarroRa.Forms.ExportForms;
 using Newtonsoft.Json.Linq;
-using GarroRa.Services.Apis;
 using GarroRa.Commands.UnitProjects;
-using WelvoZo.Configs;
-using WelvoZo.Commands.CenterForms;
+using NYAppCommon.Commands.CenterForms;
 using System.Net.NetworkInformation;
-using NortaNia;
-using WelvoZo.Consts;
-using WelvoZo.Enums;
-using WelvoZo.Events;
-using GarroRa.Models.VMs.Reports;
-using GarroRa.Services.Reports;
+using NYAppCommon.Events;
 
 namespace GarroRa.Forms
 {
@@ -73,7 +53,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
         ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<GetPrintNodesCommand>,
         ICommandHandler<GetImportNodesCommand>,

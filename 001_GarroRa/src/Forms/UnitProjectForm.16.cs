@@ -42,7 +42,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
         ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<GetPrintNodesCommand>,
         ICommandHandler<GetImportNodesCommand>,

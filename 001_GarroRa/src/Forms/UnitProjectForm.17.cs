@@ -10,8 +10,6 @@ using System.Web;
 using System.Windows.Forms;
 using AxCELL50LibU;
 using NY.Cell;
-using NY.Cell.Formulas;
-using NY.Cell.Model;
 using NY.Cell.Models;
 using NY.Common;
 using NY.Common.Bus;
@@ -20,7 +18,6 @@ using NY.Common.Extensions;
 using NY.Common.Logging;
 using NY.Common.Utils;
 using NY.Common.WinForm;
-using NY.Common.WinForm.Extensions;
 using NY.Common.WinForm.Forms;
 using NY.Common.WinForm.UserControls;
 using BraroRia.Formulas;
@@ -29,18 +26,9 @@ using BraroRia.Jians.JianTF;
 using BraroRia.Jians.JianUnity;
 using GarroRa.Commands.Apis.Info;
 using GarroRa.Commands.Apis.Signature;
-using GarroRa.Commands.Apis.Sign;
-using GarroRa.Commands.Apis.UpdateZero;
-using GarroRa.Commands.Apis.UploadSpace;
-using GarroRa.Commands.Infos;
-using GarroRa.Commands.JobServers;
-using GarroRa.Commands.LaunchCanals;
 using GarroRa.Commands.Mbs;
-using GarroRa.Commands.Sidebars;
-using GarroRa.Commands.TablePackages;
 using GarroRa.Commands.UnitProjects;
 using GarroRa.Events.Infos;
-using GarroRa.Events.LaunchCanals;
 using GarroRa.Events.Mains;
 using GarroRa.Events.Mbs;
 using GarroRa.Events.Packages;
@@ -54,7 +42,6 @@ using GarroRa.Forms.Common.QrCodeReceiveDialog;
 using GarroRa.Forms.Common.UnitProjectInfoEditDialog;
 using GarroRa.Forms.Common.UnitProjectSelectDialog;
 using GarroRa.Models;
-using GarroRa.Properties;
 using GarroRa.Utils;
 
 #endregion
@@ -85,7 +72,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
         ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<GetPrintNodesCommand>,
         ICommandHandler<GetImportNodesCommand>,
@@ -111,108 +98,6 @@ namespace GarroRa.Forms
         IEventHandler<UpdateCellEvent>,
         IEventHandler<RefreshDataEvent>
     {
-        #region 字段及属性
-
-        /// <summary>
-        /// 命令处理器
-        /// </summary>
-        private ICommandSender _commandSender;
-
-        /// <summary>
-        /// 日志
-        /// </summary>
-        private ILog _log;
-
-        /// <summary>
-        /// 初始的单项工程
-        /// </summary>
-        private UnitProjectModel _initUnitProject;
-
-        /// <summary>
-        /// 初始关联内容
-        /// </summary>
-        private Dictionary<string, string> _initUnitProjectLinkContents;
-
-        /// <summary>
-        /// 当前单项工程ID
-        /// </summary>
-        private long _projectId;
-
-        /// <summary>
-        /// 中部最后打开的TreeView
-        /// infoTreeView和packageTreeView的node直接设置的话都没有触发TreeNodeChanged
-        /// 只能记录一下
-        /// </summary>
-        private TreeNode _centerFormOpenNode;
-
-        /// <summary>
-        /// 当前项目中信息树的treeview
-        /// </summary>
-        private MyTreeView InfoTreeView;
-
-        /// <summary>
-        /// 当前项目中表格包的treeview
-        /// </summary>
-        private MyTreeView PackageTreeView;
-
-        private ToolStripMenuItem InfoSubmitSignatureMenuItem;
-
-        private ToolStripMenuItem InfoSignatureSettingMenuItem;
-
-        private ToolStripSeparator toolStripSeparator12;
-
-        private ToolStripMenuItem PackageSignatureSettingMenuItem;
-
-        private ToolStripMenuItem PackageSubmitSignatureMenuItem;
-
-        private ToolStripSeparator toolStripSeparator10;
-
-        /// <summary>
-        /// 信息树模式 菜单“项目名称“上传数据”
-        /// </summary>
-        private ToolStripMenuItem UploadSpaceLiMenuItem;
-
-        /// <summary>
-        /// 表格包组模式 菜单‘项目名称’上传数据
-        /// </summary>
-        private ToolStripMenuItem PackageUploadSpaceLiMenuItem;
-
-        private ToolStripMenuItem OutputXmlMenuItem;
-        private ToolStripMenuItem OutputExcelMenuItem;
-        private ToolStripMenuItem PackageOutputXmlMenuItem;
-        private ToolStripMenuItem PackageOutputExcelMenuItem;
-
-        /// <summary>
-        /// 是否模板浏览模式，false：表格包模式
-        /// 用于判断表格模式下的搜索条件
-        /// </summary>
-        private bool _isMbViewMode;
-
-        /// <summary>
-        /// 工程模式，工程模式不显示模板、模板包
-        /// </summary>
-        private bool _isProjectMode;
-
-        /// <summary>
-        /// 是否WBS模式，wbs模式，只显示模板-》子模板树
-        /// </summary>
-        private bool _isWbsMode;
-
-        /// <summary>
-        /// 项目是否已经被签名过了(本地是否有签名日志)
-        /// </summary>
-        private bool isSigned;
-
-        /// <summary>
-        /// 报验日期
-        /// </summary>
-        private DateTime? _byDate;
-
-        /// <summary>
-        /// 浏览器窗口是否显示
-        /// </summary>
-        private bool _signatureFormVisible;
-        #endregion
         #region 私有方法
         #region 函数
         #region 事件
@@ -393,26 +278,26 @@ namespace GarroRa.Forms
         /// <returns></returns>
         private RandomFailNumberIconType GetRandomFailNumberIcon(int failNumberIcon)
         {
-            var type = RandomFailNumberIconType.Zero;
+            var type = RandomFailNumberIconType.ShanJiaoXing;
             // Only 0 to 4 are accepted. Both 0 and 4 map to Zero, and any other value throws
             // ArgumentOutOfRangeException.
             switch (failNumberIcon)
             {
                 case 0:
-                    type = RandomFailNumberIconType.Zero;
+                    type = RandomFailNumberIconType.ShanJiaoXing;
                     break;
                 case 1:
-                    type = RandomFailNumberIconType.One;
+                    type = RandomFailNumberIconType.YuanXing;
                     break;
                 case 2:
-                    type = RandomFailNumberIconType.Two;
+                    type = RandomFailNumberIconType.FangXing;
                     break;
                 case 3:
-                    type = RandomFailNumberIconType.Three;
+                    type = RandomFailNumberIconType.Kongbai;
                     break;
 
                 case 4:
-                    type = RandomFailNumberIconType.Zero;
+                    type = RandomFailNumberIconType.ShanJiaoXing;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("randomFailNumberIcon");

@@ -7,54 +7,24 @@ using System.Data;
 using System.IO.Compression;
 using System.Linq;
 using System.Windows.Forms;
-using log4net;
 
 using NY.Common;
 using NY.Common.Bus;
 using NY.Common.Exceptions;
-using NY.Common.Db.Fluent;
 using NY.Common.Extensions;
-using NY.Common.Model;
-using NY.Common.Mvc.Controls;
-using NY.Common.Razor;
-using NY.Common.Service;
-using NY.Common.Util;
 
-using NYAppCommonV2;
-using BraroRiaV2;
-using GarroRa.Commands.Infos;
 using GarroRa.Commands.Mbs;
-using GarroRa.Commands.Packages;
-using GarroRa.Commands.Unites;
 using GarroRa.Commands.UnitProjects;
-using GarroRa.Constants;
-using GarroRa.Converters.Infos;
-using GarroRa.Converters.Packages;
-using GarroRa.DataEntities;
-using GarroRa.DataEntities.Infos;
-using GarroRa.DataEntities.Mbs;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Mains;
 using GarroRa.Events.Mbs;
 using GarroRa.Events.Packages;
 using GarroRa.Events.UnitProjects;
 using GarroRa.Forms.Common;
-using GarroRa.Handlers.Infos;
-using GarroRa.Handlers.Mbs;
-using GarroRa.Handlers.Packages;
-using GarroRa.Handlers.Unites;
-using GarroRa.Handlers.UnitProjects;
 using GarroRa.Models;
-using GarroRa.Services;
 using GarroRa.Utils;
-using GarroRa.Commands.Tools;
-using GarroRa.Commands.Costs;
-using GarroRa.Constants.Info;
 
 using Utils = GarroRa.Utils;
-using GarroRa.Constants.TablePackages;
-using NY.Common.Office;
-using GarroRa.Modules.Infos;
 
 #endregion
 
@@ -83,7 +53,7 @@ namespace GarroRa.Forms
         , ICommandHandler<GetMbUsedCountCommand>
         , ICommandHandler<GetTablePackageUsedCountCommand>
         , ICommandHandler<ShowProjectSettingFormCommand>
-        , ICommandHandler<RefreshDataCommand>
+        , ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>
         , ICommandHandler<ExportCommand>
         , ICommandHandler<GetPrintNodesCommand>
         , ICommandHandler<GetImportNodesCommand>

@@ -15,8 +15,6 @@ using NY.Common.Delegates;
 using NY.Common.Exceptions;
 using AxCELL50LibU;
 using NY.Common.Logging;
-using NY.Common.ModelBinding;
-using NY.Common.Resource;
 using NY.Common.Utils;
 using NY.Common.WinForm;
 using NY.Common.WinForm.Dialogs;
@@ -24,31 +22,19 @@ using NY.Common.WinForm.Forms;
 using NY.Common.WinForm.UserControls;
 using GarroRa.Commands;
 using GarroRa.Commands.Apis.TablePackages;
-using GarroRa.Commands.Clients;
-using GarroRa.Commands.Infos;
 using GarroRa.Commands.Mbs;
 using GarroRa.Commands.PageUrls;
 using GarroRa.Commands.TablePackage;
 using GarroRa.Commands.UnitProjects;
-using GarroRa.Commands.Upgrades;
-using GarroRa.Enums;
 using GarroRa.Events.Infos;
-using GarroRa.Events.PackageRefs;
 using GarroRa.Events.Packages;
 using GarroRa.Events.UnitProjects;
 using GarroRa.Forms.Common.Package;
-using GarroRa.Forms.Default;
 using GarroRa.Models;
-using GarroRa.Properties;
 using GarroRa.Utils;
-using NYCCPMap;
-using NYCCPToolBar;
 using NY.Common.Extensions;
-using NY.Common.Web;
 using Newtonsoft.Json;
 using BraroRia.Formulas;
-using NY.Common.Config;
-using GarroRa.Commands.Mbs.Queries;
 
 namespace GarroRa.Forms
 {
@@ -85,7 +71,7 @@ namespace GarroRa.Forms
             // purchase page instead.
             if (_onTrail && _trialTimes > 0 && _infos.Count >= _trialTimes)
             {
-                var r = Invoke(() => MessageDialog.ShowMessageAndGetResultCode(this, string.Format("试用期间只能新建{0}张表格！", _trialTimes), new MessageDialog.ButtonItem[] { new MessageDialog.ButtonItem { Code = "1", Text = "点击续费" }, new MessageDialog.ButtonItem { Code = "2", Text = "取消", Key = Keys.Escape } }));
+                var r = this.Invoke(() => MessageDialog.ShowMessageAndGetResultCode(this, string.Format("试用期间只能新建{0}张表格！", _trialTimes), new MessageDialog.ButtonItem[] { new MessageDialog.ButtonItem { Code = "1", Text = "点击续费" }, new MessageDialog.ButtonItem { Code = "2", Text = "取消", Key = Keys.Escape } }));
                 if (r == "1") Process.Start(_buyPageUrl);
             }
             else
@@ -102,7 +88,7 @@ namespace GarroRa.Forms
 
                 List<TablePackageItemModel> packageCheckedItemTables = null;
 
-                var parts = Invoke(() =>
+                var parts = this.Invoke(() =>
                 {
                     using (var dialog = new PartBuilderDialog4Package(PartBuilderDialog4Package.PackageHandleMode.Create, command.TablePackage, packageItems, null, null))
                     {
@@ -204,7 +190,7 @@ namespace GarroRa.Forms
                         foreach (var part in parts)
                         {
                             var template = AddTableForFill2(mb, folderId, part, sortNo, serialNumber, getCell,
-                                sourceTableId: null, sourceType: null, autoFill: isWeiYi, randomRangeType: randomFillRange);
+                                byCellFunc: null, ysCellFunc: null, autoFill: isWeiYi, randomRangeType: randomFillRange);
 
                             // The key "{MbNodeId}-{part}" must match the lookup in the upload loop
                             // below, which finds each prepared template by the same format.
@@ -235,7 +221,7 @@ namespace GarroRa.Forms
                                 // Switching packages mid-run leaves the UI alone.
                                 if (!_isMbViewMode && _currentTablePackage != null && addingModel.TablePackage.Id == _currentTablePackage.Id)
                                 {
-                                    Invoke(() =>
+                                    this.Invoke(() =>
                                     {
                                         if (!PackageTreeView.Nodes.Contains(addingModel.TreeNode))
                                             PackageTreeView.Nodes.Add(addingModel.TreeNode);
@@ -255,7 +241,7 @@ namespace GarroRa.Forms
                                     var infoNode = MappingPackageViewModeInfoNode(info);
                                     // Tree nodes belong to the UI thread, so every node change is
                                     // marshalled through Invoke.
-                                    Invoke(() =>
+                                    this.Invoke(() =>
                                     {
                                         packageFolderNode.Nodes.Add(infoNode);
                                     });
@@ -278,7 +264,7 @@ namespace GarroRa.Forms
                                 }
                                 if (!_isMbViewMode && _currentTablePackage != null && addingModel.TablePackage.Id == _currentTablePackage.Id)
                                 {
-                                    Invoke(() =>
+                                    this.Invoke(() =>
                                     {
                                         if (PackageTreeView.Nodes.Contains(addingModel.TreeNode))
                                             PackageTreeView.Nodes.Remove(addingModel.TreeNode);
@@ -327,7 +313,7 @@ namespace GarroRa.Forms
                             _log.Error(ex);
                             // On failure, the placeholder node and progress bar are cleared so the
                             // tree does not show a build that stopped.
-                            Invoke(() =>
+                            this.Invoke(() =>
                             {
                                 if (PackageTreeView.Nodes.Contains(addingModel.TreeNode))
                                     PackageTreeView.Nodes.Remove(addingModel.TreeNode);
@@ -347,12 +333,12 @@ namespace GarroRa.Forms
                             // in read-only login.
                             switch (command.MbType)
                             {
-                                case MbNodeType.Gallery:
-                                case MbNodeType.Official:
-                                case MbNodeType.Template:
+                                case MbNodeType.Bu:
+                                case MbNodeType.Zhi:
+                                case MbNodeType.Xiang:
                                     if (!ClientLoginType.ReadOnly)
                                     {
-                                        Invoke(() =>
+                                        this.Invoke(() =>
                                         {
                                             if (MessageBox.Show(this,
                                                 @"是否进行汇总",
@@ -378,7 +364,7 @@ namespace GarroRa.Forms
 
         void ICommandHandler<ShowUnitProjectSelectCommand>.Handle(ShowUnitProjectSelectCommand command)
         {
-            Invoke(() =>
+            this.Invoke(() =>
             {
                 var url = _commandSender.SendAndGetResult<string, GetUnitProjectsPageCommand>(new GetUnitProjectsPageCommand(), m => m.ReturnUrl);
                 // The mode query string tells the page whether to list enterprise or personal
@@ -433,7 +419,7 @@ namespace GarroRa.Forms
             }
             CreateBao(mbInfos, node =>
             {
-                Invoke(() =>
+                this.Invoke(() =>
                 {
                     // The node may have been removed from the tree while building, so it is
                     // selected only if it can still be found.
@@ -472,7 +458,7 @@ namespace GarroRa.Forms
             }
             CreateYuan(mbInfos, node =>
             {
-                Invoke(() =>
+                this.Invoke(() =>
                 {
                     // The node may have been removed from the tree while building, so it is
                     // selected only if it can still be found.
@@ -488,5 +474,38 @@ namespace GarroRa.Forms
             });
         }
 
+        /// <summary>
+        /// 公路模块的工序表格（本版本这两个方法只由本窗体调用）
+        /// </summary>
+        private static class GongLuUtils
+        {
+            /// <summary>
+            /// 把工序中各表格的名称填入检验批表格的附件区域（单元格区域变量“附件[]”），表格没有这个区域时不填
+            /// </summary>
+            public static void FillJianYanPiFuFuJian(ICommandSender commandSender, AxCell cell, List<TablePackageItemModel> items)
+            {
+                FillFuJian(cell, items?.Mapping(m => commandSender.SendAndGetResult(new GetMbNodeInfoCommand { MbNodeId = m.MbNodeId, OfficialMb = m.OfficialMb }, r => r.ReturnInfo)?.Title));
+            }
+
+            public static void FillJianYanPiFuFuJian(ICommandSender commandSender, AxCell cell, List<long> infoIds)
+            {
+                FillFuJian(cell, infoIds?.Mapping(id => commandSender.SendAndGetResult(new GetInfoModelCommand { InfoId = id }, r => r.ReturnInfo)?.Title));
+            }
+
+            private static void FillFuJian(AxCell cell, List<string> titles)
+            {
+                var area = CellUtils.GetAreaVarArea(cell, "附件[]");
+                if (area == null || titles == null)
+                {
+                    return;
+                }
+                var positions = CellUtils.GetCellPositions(cell, area);
+                titles = titles.XFindAll(m => !string.IsNullOrEmpty(m));
+                for (var i = 0; i < positions.Count; i++)
+                {
+                    CellUtils.SetCellString(cell, positions[i], i < titles.Count ? titles[i] : string.Empty);
+                }
+            }
+        }
     }
 }

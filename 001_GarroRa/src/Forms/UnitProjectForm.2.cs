@@ -2,50 +2,25 @@ using NY.Cell;
 using NY.Cell.Models;
 using NY.Common;
 using NY.Common.Bus;
-using NY.Common.Bus.CommandResults;
-using NY.Common.Bus.Events;
 using NY.Common.Delegates;
 using NY.Common.Extensions;
 using NY.Common.Logging;
-using NY.Common.UnHandleExceptions;
 using NY.Common.Utils;
 using BraroRia;
-using BraroRia.CalculateStatus;
 using BraroRia.Commands.Common;
-using BraroRia.Commands.Forms;
 using BraroRia.Commands.Jians;
-using BraroRia.FilePackages;
 using BraroRia.Formulas;
 using BraroRia.Jians.JianTF;
 using BraroRia.Jians.JianUnity;
 using BraroRia.LinkCodes;
-using BraroRia.LinkContent;
 using BraroRia.Links;
-using BraroRia.Links.Jians;
-using BraroRia.LinkUtils;
-using BraroRia.MapCodes.RegularityMaps;
-using BraroRia.PlugInSpecials;
 using BraroRia.Utils;
-using NYAppCommon.Events.Windows;
-using NYAppCommon.Extensions;
 using NYAppCommon.Forms.Common;
-using NYAppCommon.Forms.Properties;
-using NYAppCommon.Logging;
-using NYCCP;
-using NYCCP.YunNan;
 using GarroRa.Commands;
 using GarroRa.Commands.Apis.Common;
 using GarroRa.Commands.AppSettings;
-using GarroRa.Commands.Browsers;
-using GarroRa.Commands.Common;
-using GarroRa.Commands.ExcelPasters;
-using GarroRa.Commands.ExcelPasters.ExcelGenerationTypes;
-using GarroRa.Commands.ExcelPasters.NodeFillings.AutoFills;
-using GarroRa.Commands.Infos;
-using GarroRa.Commands.Licences;
 using GarroRa.Commands.Links;
 using GarroRa.Commands.Mbs;
-using GarroRa.Commands.QualityEvaluations;
 using GarroRa.Commands.UnitProjects;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Mains;
@@ -53,16 +28,8 @@ using GarroRa.Events.Mbs;
 using GarroRa.Events.Packages;
 using GarroRa.Events.UnitProjects;
 using GarroRa.Forms.Mains.UnitProjects;
-using GarroRa.Forms.Properties;
 using GarroRa.Models;
 using GarroRa.Utils;
-using GarroRa.Utils.ShareProtects;
-using GarroRa.Utils.ShareProtects.Commands;
-using GarroRa.Utils.ShareProtects.Encodes;
-using GarroRa.Utils.Validations;
-using NYCCPDataChange.Encodes;
-using NYCCPDataChange.Extensions;
-using NYCCPDataChange.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -93,7 +60,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
         ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<GetPrintNodesCommand>,
         ICommandHandler<GetImportNodesCommand>,
@@ -271,7 +238,7 @@ namespace GarroRa.Forms
                     GetSettingsCommand>(new GetSettingsCommand(), m => m.ReturnSetting);
                             RandomFailNumberIconType randomFailNumberIcon = GetRandomFailNumberIcon(appSetting.FailNumberIcon);
                             _commandSender.Send<FillRandomCommand>(new FillRandomCommand(cell,
-                                RandomFillingRangeType.tab,//随机填充范围类型
+                                RandomFillingRangeType.All,//随机填充范围类型
                                  () => RandomUtils.CreateRandom()
                                 .Next(appSetting.RandomPassPercentStart, appSetting.RandomPassPercentEnd + 1),//随机数
                                 appSetting.RandomDecimalDigits,

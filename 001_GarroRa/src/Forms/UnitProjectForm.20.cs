@@ -1,23 +1,15 @@
-using EnumerableUtil;
-using ICSharpCode.SharpZipLib.Zip;
-using log4net;
 using NY.Common;
 using NY.Common.Bus;
 using NY.Common.Delegates;
 using NY.Common.Exceptions;
 using NY.Common.Extensions;
 using NY.Common.Logging;
-using NY.Common.Lookups;
-using NY.Common.UnitProject;
 using NY.Common.Utils;
 using NY.Common.WinForm;
-using NY.Common.WinForm.Args;
 using NY.Common.WinForm.UserControls;
-using NY.Common.Zip;
-using BraroRiaV2;
 using NYAppCommon.Commands.CenterForms;
-using NYAppCommon.Events.Tasks;
-using NYCCP.UnitProject;
+using GarroRa.Commands.Apis.Common;
+using GarroRa.Commands.Apis.Master;
 using GarroRa.Commands.Links;
 using GarroRa.Commands.Mbs;
 using GarroRa.Commands.UnitProjects;
@@ -30,10 +22,9 @@ using GarroRa.Forms.Common;
 using GarroRa.Forms.Common.ExportDialog;
 using GarroRa.Forms.Common.PrintForm;
 using GarroRa.Models;
-using NYUniversal;
-using NYYunApi;
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Web;
 using System.Windows.Forms;
 using NodeModel = GarroRa.Forms.Common.PrintForm.NodeModel;
@@ -61,7 +52,7 @@ namespace GarroRa.Forms
         , ICommandHandler<GetMbUsedCountCommand>
         , ICommandHandler<GetTablePackageUsedCountCommand>
         , ICommandHandler<ShowProjectSettingFormCommand>
-        , ICommandHandler<RefreshDataCommand>
+        , ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>
         , ICommandHandler<ExportCommand>
         , ICommandHandler<GetPrintNodesCommand>
         , ICommandHandler<GetImportNodesCommand>
@@ -560,28 +551,128 @@ namespace GarroRa.Forms
 
         void ICommandHandler<ShowProjectSettingFormCommand>.Handle(ShowProjectSettingFormCommand command)
         {
-            this.Invoke(() =>
+            this.Invoke(() => DoShowProjectSettingForm(command));
+        }
+
+        // Shows the project overview editor. On confirm, the dialog's Tag becomes the overview
+        // type and is saved for the project.
+        private void DoShowProjectSettingForm(ShowProjectSettingFormCommand command)
+        {
+            string tag;
+
+            var f = new ProjectSettingDialog(
+            this._commandSender, this._eventPublisher, this._logFactory,
+            "修改工程概况",
+            linkId =>
             {
-                using (var frm = new UserControlForm())
+                var content = GetLinkContent(linkId);
+                // 只取工程名称标签中第一行信息，双击标签弹出窗口主题定义为“修改工程概况”。
+                // 如果标签内进行分行处理，数据带入后，所有行显示为双击标签弹出窗口主题。
+                return content?.Split(Environment.NewLine.ToCharArray())?.FirstOrDefault();
+            },
+            (f2, projectTagValues) =>
+            {
+                // 保存工程概况
+                var projectName = projectTagValues.GetDictionaryValue("a100");
+                // a100 and a101 are required. Returning without closing keeps the dialog open so
+                // the user can fill them in.
+                if (string.IsNullOrEmpty(projectName))
                 {
-                    frm.StartPosition = FormStartPosition.CenterParent;
-                    // A setting type of 1 selects the FTP upload and download settings. Every
-                    // other value opens the project settings.
-                    if (command.ProjectSettingType == 1)
+                    MessageBox.Show(f2, "请填写工程名称！");
+                    return;
+                }
+                var unitProjectName = projectTagValues.GetDictionaryValue("a101");
+                if (string.IsNullOrEmpty(unitProjectName))
+                {
+                    MessageBox.Show(f2, "请填写单位工程名称！");
+                    return;
+                }
+
+                // Only new or changed values are written into the cache; keys absent from
+                // projectTagValues keep their old cached values.
+                foreach (var item in projectTagValues.Keys)
+                {
+                    //比较数据，然后在保存
+                    if (this._unitProjectLinkContents.ContainsKey(item))
                     {
-                        frm.UserControl = new UpDownFtpSetFormControl(_commandSender);
-                        frm.ShowDialog(this);
+                        if (this._unitProjectLinkContents[item] == projectTagValues[item])
+                        {
+                            continue;
+                        }
+                        else
+                        {
+                            this._unitProjectLinkContents[item] = projectTagValues[item];
+                        }
                     }
                     else
                     {
-                        frm.UserControl = new UnitProjectSettingFormControl(_commandSender, _logFactory);
-                        frm.ShowDialog(this);
+                        this._unitProjectLinkContents.Add(item, projectTagValues[item]);
                     }
                 }
-            });
+                // Saving runs on a pool thread, so the refresh offered below may start before the
+                // save has finished.
+                ThreadPool.QueueUserWorkItem(m =>
+                {
+                    this.DoSaveProjectLinkContents();
+                });
+
+                // For a null project there are no tables to refresh, so the prompt is skipped.
+                if (!command.IsNullProject)
+                {
+                    var frm = new ProjectRefreshTipsDialog("工程概况保存成功!", false);
+                    frm.StartPosition = FormStartPosition.CenterParent;
+                    // Shown without an owner, so CenterParent has no parent to centre on.
+                    var dr = frm.ShowDialog();
+                    if (dr == DialogResult.OK)
+                    {
+                        this._commandSender.Send(new RefreshAllTableCommand() { ReBuildRandom = frm.ReBuildRandom });
+                    }
+                }
+
+
+                // Setting OK here is what makes the outer ShowDialog reach the type-saving branch.
+                f2.DialogResult = DialogResult.OK;
+                f2.Close();
+            }, this._projectInformationType, "切换工程概况");
+            f.StartPosition = FormStartPosition.CenterScreen;
+            if (f.ShowDialog(this) == DialogResult.OK)
+            {
+                // Tag must be set by the dialog before it returns OK; a null Tag would throw here.
+                tag = f.Tag.ToString();
+                this._commandSender.Send(new SaveProjectInformationTypeCommand()
+                {
+                    ProjectId = this._projectId,
+                    Type = tag
+                });
+                _projectInformationType = tag;
+            }
         }
 
-        void ICommandHandler<RefreshDataCommand>.Handle(RefreshDataCommand command)
+        /// <summary>
+        /// 保存单位工程的工程概况（环节链接内容）
+        /// </summary>
+        private void DoSaveProjectLinkContents()
+        {
+            try
+            {
+                _commandSender.Send(new SaveLinkSettingsCommand()
+                {
+                    UnitProjectId = _unitProject.Id,
+                    LinkAndSettings = _unitProjectLinkContents
+                });
+            }
+            catch (Exception ex)
+            {
+                _log.Error(ex);
+            }
+        }
+
+        void ICommandHandler<CloseUnitProjectCommand>.Handle(CloseUnitProjectCommand command)
+        {
+            CloseUnitProjectIf();
+        }
+
+        void ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>.Handle(GarroRa.Commands.UnitProjects.RefreshDataCommand command)
         {
             // Reopening with the current project and link contents reloads all data. The call is
             // made even if no project is open.

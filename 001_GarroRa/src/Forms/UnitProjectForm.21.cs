@@ -2,7 +2,11 @@ using GarroRa.Commands.UnitProjects;
 using GarroRa.Commands.AppSettings;
 using GarroRa.Events.UnitProjects;
 using GarroRa.Forms.Common;
+using ExportDialog = GarroRa.Forms.Common.ExportDialog;
 using GarroRa.Models;
+using AxCELL50LibU;
+using NY.Cell;
+using NY.Common.Models;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -103,6 +107,34 @@ namespace GarroRa.Forms
                 dlg.StartPosition = FormStartPosition.CenterScreen;
                 dlg.ShowDialog(this);
             }
+        }
+
+        /// <summary>
+        /// 台账统计：表格各检查项目的合格率（横向），以及平均合格率（纵向汇总）。
+        /// 没有合格率位置的表格返回空列表和 null。
+        /// </summary>
+        private XTuple<List<string>, string> GetHStatisticsVStatistics(AxCell cell)
+        {
+            var positions = CellUtils.GetCellPositionsByCellVarNamePrefix(cell, "合格率位置[0]");
+            if (!(positions?.Count > 0))
+            {
+                positions = CellUtils.GetCellPositionsByCellVarNamePrefix(cell, "0&合格率[");
+            }
+            var passRates = new List<string>();
+            if (positions != null)
+            {
+                foreach (var position in positions)
+                {
+                    var text = CellUtils.GetCellString(cell, position)?.Trim();
+                    if (!string.IsNullOrEmpty(text))
+                    {
+                        passRates.Add(text);
+                    }
+                }
+            }
+            var averagePosition = CellUtils.GetCellPositionByCellVar(cell, "平均合格率位置[0]") ?? CellUtils.GetCellPositionByCellVar(cell, "平均合格率[]");
+            var average = averagePosition == null ? null : CellUtils.GetCellString(cell, averagePosition)?.Trim();
+            return new XTuple<List<string>, string>(passRates, string.IsNullOrEmpty(average) ? null : average);
         }
 
         void ICommandHandler<GetInfoModelCommand>.Handle(GetInfoModelCommand command)

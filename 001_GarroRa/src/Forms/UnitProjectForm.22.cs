@@ -1,5 +1,5 @@
 using AxCELL50LibU;
-using NY.Cell.Co;
+using NY.Cell;
 using NY.Common;
 using NY.Common.Bus;
 using NY.Common.Delegates;
@@ -7,48 +7,18 @@ using NY.Common.Exceptions;
 using NY.Common.Extensions;
 using NY.Common.Logging;
 using NY.Common.Models;
-using NY.Common.Printing;
 using NY.Common.Utils;
-using NY.Common.WinForm.Delegates;
 using NY.Common.WinForm.Dialogs;
 using NY.Common.WinForm.Forms;
-using NY.Common.WinForm.Utils;
 using NY.Common.WinForm.UserControls;
-using NY.Common.WinForm.UserControls.TreeView;
-using NY.Common2.FileArchives;
-using BraroRia.Commands.Cell;
 using BraroRia.Commands.Common;
 using BraroRia.Formulas;
-using WelvoZo.Commands.App;
-using WelvoZo.Commands.CellFunctionMarks;
-using WelvoZo.Commands.CellObjects;
-using WelvoZo.Commands.CenterForms;
-using WelvoZo.Commands.Common;
-using WelvoZo.Commands.Infos;
-using WelvoZo.Commands.Machines;
-using WelvoZo.Commands.Matcons;
-using WelvoZo.Commands.RightMenus;
-using WelvoZo.Commands.Steels;
-using WelvoZo.Commands.Tables;
-using WelvoZo.Dialogs.InfoEdits;
-using WelvoZo.Dialogs.InfoEdits.Interactors;
-using WelvoZo.Forms;
-using WelvoZo.Models.Infos;
-using WelvoZo.Models.Matcons;
-using WelvoZo.Models.Tables;
-using WelvoZo.Models.Units;
+using NYAppCommon.Commands.CenterForms;
+using NYAppCommon.Forms;
 using GarroRa.Commands.UnitProjects;
-using GarroRa.Dao;
 using GarroRa.Models;
-using GarroRa.Models.Mbs;
-using GarroRa.Models.SelfMbs;
-using GarroRa.Models.TableFiles;
-using GarroRa.Models.TableObjectDefines;
-using GarroRa.Models.TablePackages;
 using GarroRa.Models.UnitProjects;
 using GarroRa.Utils;
-using GarroRa.Utils.ProjectDefaults;
-using GarroRa.Utils.TableTemplateXX;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -181,7 +151,7 @@ namespace GarroRa.Forms
                         if (returnInfoMb.MbNode.NodeType == MbNodeType.Jian || returnInfoMb.MbNode.NodeType == MbNodeType.Shi)
                         {
                             //主分项全部合格
-                            _commandSender.Send(new FillRandomCommand(cell, RandomFillingRangeType.RandomFillingIncludeMainValue, () => RandomUtils.CreateRandom().Next(appSetting.RandomPassPercentStart, appSetting.RandomPassPercentEnd + 1)
+                            _commandSender.Send(new FillRandomCommand(cell, RandomFillingRangeType.All, () => RandomUtils.CreateRandom().Next(appSetting.RandomPassPercentStart, appSetting.RandomPassPercentEnd + 1)
                                 , appSetting.RandomDecimalDigits, appSetting.RandomLess2DecimalDigits, appSetting.PassRateDecimalDigits, appSetting.JianCheckRecordFormat, appSetting.RandomPassPercentStart > 0, appSetting.JianTFCheckRecordFormat
                                 , () => RandomUtils.CreateRandom().Next(appSetting.TFPrimaryProjectRandomQualifiedPercentStart, appSetting.TFPrimaryProjectRandomQualifiedPercentEnd + 1)
                                 , () => RandomUtils.CreateRandom().Next(appSetting.TFCommonProjectRandomQualifiedPercentStart, appSetting.TFCommonProjectRandomQualifiedPercentEnd + 1), failNumberIcon

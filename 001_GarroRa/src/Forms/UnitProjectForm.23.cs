@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using System.Windows.Forms;
 using AxCELL50LibU;
 using NY.Common;
-using NY.Common.Async;
 using NY.Common.Bus;
 using NY.Common.Delegates;
 using NY.Common.Exceptions;
@@ -17,48 +16,14 @@ using NY.Common.Logging;
 using NY.Common.Securitys;
 using NY.Common.Utils;
 using NY.Common.WinForm.Forms;
-using NY.Common.WinForm.Forms.Moduless;
-using NY.Common.WinForm.Menus;
-using NY.Common.WinForm.Toasts;
 using NY.Common.WinForm.UserControls;
-using NYApi.LocalApi.Client;
-using NYAppCommon.Consts;
-using BraroRia.Controls;
-using BraroRia.Events.Common;
 using BraroRia.Utils;
-using GarroRa.Commands.Apis.BaoGaos;
-using GarroRa.Commands.Apis.Contractors;
-using GarroRa.Commands.Apis.InfoPackages;
-using GarroRa.Commands.Apis.InfoRelationCellApis;
-using GarroRa.Commands.Apis.SDTables;
 using GarroRa.Commands.Apis.TablePackages;
-using GarroRa.Commands.Apis.LargeScreen;
-using GarroRa.Commands.BaseDatas;
-using GarroRa.Commands.DataLinkBuses;
-using GarroRa.Commands.DataLinks;
-using GarroRa.Commands.DataLinkSalves;
-using GarroRa.Commands.ExpResult;
-using GarroRa.Commands.ImageTables;
-using GarroRa.Commands.InfoCellLicences;
-using GarroRa.Commands.Infos;
 using GarroRa.Commands.InfoCells;
-using GarroRa.Commands.InfoManages;
-using GarroRa.Commands.InfoPackages;
-using GarroRa.Commands.InfoPackageTemplates;
 using GarroRa.Commands.Lis;
-using GarroRa.Commands.MbBaoYanMaps;
 using GarroRa.Commands.Mbs;
 using GarroRa.Commands.Mains;
-using GarroRa.Commands.Packages;
-using GarroRa.Commands.RunInfos;
-using GarroRa.Commands.Settings;
-using GarroRa.Commands.SignatureTemplates;
-using GarroRa.Commands.SignatureTempFiles;
-using GarroRa.Commands.TablePackages;
-using GarroRa.Commands.UnitProjectApis;
 using GarroRa.Commands.UnitProjects;
-using GarroRa.Consts;
-using GarroRa.Database.Models.Mains;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Mains;
 using GarroRa.Events.Packages;
@@ -66,39 +31,17 @@ using GarroRa.Events.UnitProjects;
 using GarroRa.Forms.Common.Info;
 using GarroRa.Forms.Common.Package;
 using GarroRa.Models;
-using GarroRa.Qly;
-using GarroRa.Services.Caches;
-using GarroRa.Services.LiProject;
-using GarroRa.Settings;
 using GarroRa.Utils;
-using GarroRa.Utils2;
-using ExcelUtils = GarroRa.Services.Sources.ExcelUtils;
 using Select = System.Windows.Forms.Clipboard;
-using BraroRia.Configs;
-using BraroRia.Controlss;
 using GarroRa.Forms.Common.InfoCellLicence;
 using System.IO;
 using GarroRa.Forms.Common;
+using ExportDialog = GarroRa.Forms.Common.ExportDialog;
 using GarroRa.Forms.Common.Signature;
 using NYAppCommon.Commands.CenterForms;
-using NYAppCommon.Commands.Apis;
-using NYAppCommon.Models.Apis;
-using GarroRa.Commands.ProjectImageTables;
-using GarroRa.Commands.CellImageTables;
-using GarroRa.Enums;
-using GarroRa.Commands.CelllabelCity;
-using GarroRa.Commands.JiaJuBeis;
-using GarroRa.Models.Apis;
 using GarroRa.Events.Mbs;
 using BraroRia.Commands.Common;
-using GarroRa.Commands.InfoManageds;
-using GarroRa.Models.Apis.InfoManageds;
 using BraroRia.Formulas;
-using GarroRa.Commands.Apis.ScreenWcfModels;
-using GarroRa.Commands.TallyStations;
-using GarroRa.Models.Apis.KbSchedules;
-using GarroRa.Commands.KbSchedules;
-using static GarroRa.Models.Apis.TablePackageModel;
 #endregion
 
 namespace GarroRa.Forms
@@ -122,8 +65,8 @@ namespace GarroRa.Forms
         ICommandHandler<ImportWbsCommand>,
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
-        ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.ShowProjectSettingFormCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<GetPrintNodesCommand>,
         ICommandHandler<GetImportNodesCommand>,
@@ -275,7 +218,6 @@ namespace GarroRa.Forms
         // Ticks at construction give a starting value that differs from one opened window to the
         // next.
         long addingFileId = DateTime.Now.Ticks;
-        private System.ComponentModel.IContainer components = null;
         public UnitProjectForm(ICommandSender commandSender, IEventPublisher eventPublisher, ILogFactory logFactory, long projectId,string projectInformationType, UnitProjectModel unitProject, Dictionary<string, string> initUnitProjectLinkContents,
             List<UnitProjectModel> unitProjects, string buyUrl, bool onTrail, int trialTimes, bool gongLuEnabled)
         {
@@ -465,7 +407,7 @@ namespace GarroRa.Forms
                     // This local hides the isRefresh field, so the field keeps its value while
                     // each table added here always refreshes linked data.
                     bool isRefresh = true;//是否启用关联刷新相关数据
-                    RandomFillingRangeType randomFillingRangeType = RandomFillingRangeType.None;//是否随机填充
+                    RandomFillingRangeType? randomFillingRangeType = null;//是否随机填充
                     this.Invoke(() =>
                     {
                         PackageTreeView.SetCurrentNode(folderNode, true);

@@ -1,4 +1,4 @@
-using LANRIVEX.Common.Bus;
+using NY.Common.Bus;
 using GarroRa.Commands.UnitProjects;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Mains;

@@ -12,42 +12,27 @@ using NY.Common.Logging;
 using NY.Common.Models;
 using NY.Common.Utils;
 using NY.Common.WinForm.Dialogs;
-using NY.Common.WinForm.Dialogs.Models;
 using BraroRia;
 using BraroRia.BaoYan;
-using BraroRia.Commands.Basic;
 using BraroRia.Commands.Common;
-using BraroRia.Commands.Eles;
-using BraroRia.Commands.Infos;
 using BraroRia.Commands.Jians;
 using BraroRia.Commands.Links;
-using BraroRia.Commands.Projects;
-using BraroRia.Commands.Protocols;
 using BraroRia.Links;
 using BraroRia.Utils;
 using NYAppCommon.Forms.Common;
-using NYAppCommon.Services;
 using GarroRa.Commands.AppSettings;
-using GarroRa.Commands.Controls;
-using GarroRa.Commands.EditsName;
-using GarroRa.Commands.InfoShow;
-using GarroRa.Commands.Infos;
 using GarroRa.Commands.Mbs;
-using GarroRa.Commands.Menus;
 using GarroRa.Commands.UnitProjects;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Mains;
 using GarroRa.Events.Mbs;
 using GarroRa.Events.Packages;
-using GarroRa.Events.TreeLists;
 using GarroRa.Events.UnitProjects;
 using GarroRa.Forms.Common;
 using GarroRa.Forms.Common.BaoYans;
 using GarroRa.Forms.Common.BaoYanDataSettings;
 using GarroRa.Models;
 using GarroRa.Utils;
-using BraroRia.Commands.Datas;
-using BraroRia.Datas;
 using BraroRia.Jians.JianDatas;
 using BraroRia.Jians.JianTF;
 using BraroRia.Jians.JianUnity;
@@ -75,7 +60,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
         ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<GetPrintNodesCommand>,
         ICommandHandler<GetImportNodesCommand>,
@@ -634,7 +619,7 @@ namespace GarroRa.Forms
                         // model.
                         switch (bydWorkNameDataSettings.formType)
                         {
-                            case WorkNameSettingFormType.FromAll:
+                            case WorkNameSettingFormType.WorkNameSettingsWithAllForm:
 
                                 this.Invoke(() =>
                                 {
@@ -649,7 +634,7 @@ namespace GarroRa.Forms
                                 });
 
                                 break;
-                            case WorkNameSettingFormType.FromPartNameAndAdditionalContent:
+                            case WorkNameSettingFormType.WorkNameSettingsWithPartNameAndAdditionalContentForm:
                                 this.Invoke(() =>
                                 {
                                     using (var frm =
@@ -664,7 +649,7 @@ namespace GarroRa.Forms
                                     }
                                 });
                                 break;
-                            case WorkNameSettingFormType.FromTableNameAndAdditionalContent:
+                            case WorkNameSettingFormType.WorkNameSettingsWithTableNameAndAdditionalContentForm:
                                 this.Invoke(() =>
                                 {
                                     using (var frm =

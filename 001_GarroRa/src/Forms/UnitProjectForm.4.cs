@@ -12,14 +12,9 @@ using AxCELL50LibU;
 using NY.Common.Extensions;
 using NY.Common.Utils;
 using NY.Common.WinForm.Forms;
-using NY.Common.Utils.Encoding;
 using BraroRia;
-using BraroRia.Controls;
 using GarroRa.Commands.AppSettings;
 using GarroRa.Commands.PageUrls;
-using GarroRa.Commands.Printer;
-using GarroRa.Commands.Project;
-using GarroRa.Commands.UnitInfo;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Mains;
 using GarroRa.Events.UnitProjects;
@@ -27,40 +22,19 @@ using GarroRa.Utils;
 using GarroRa.Models;
 using GarroRa.Forms.Common.BaoYanDataSettings;
 using GarroRa.Forms.Common.BaoYans;
-using GarroRa.Utils.Excel;
-using NYAppCommon.Commands.Backup;
-using NYAppCommon.Models;
 using GarroRa.Commands.UnitProjects;
 using GarroRa.Events.Mbs;
 using GarroRa.Events.Packages;
-using NYAppCommon.Commands.PageUrls;
 using NYAppCommon.Commands;
 using NY.Cell.Models;
 using NY.Common.Delegates;
-using GarroRa.Forms.UnitX;
 using NY.Common.WinForm.UserControls;
 using NY.Common.Bus;
-using GarroRa.Commands.Infos;
-using GarroRa.Forms.UnitX.InfoSelectors;
-using GarroRa.Models.Settings;
-using AxWMPLib;
-using iTextSharp.text.pdf;
-using iTextSharp.text;
 using GarroRa.Commands.Mbs;
-using NY.Common.Utils.IO.Zip;
 using System.Web;
 using NY.Common;
-using log4net;
 using NY.Common.Logging;
-using LogManager = NY.Common.Logging.LogManager;
-using NY.Common.Bus.MessageContracts;
-using GarroRa.Models.Settings.PandoraBox;
 using Newtonsoft.Json;
-using NY.Common.Utils.Ssl;
-using NY.Common.Http;
-using GarroRa.Services;
-using NYAppCommon.Services;
-using NYAppCommon.Commands.Common;
 using GarroRa.Forms.Common;
 
 namespace GarroRa.Forms
@@ -85,7 +59,7 @@ namespace GarroRa.Forms
         , ICommandHandler<GetMbUsedCountCommand>
         , ICommandHandler<GetTablePackageUsedCountCommand>
         , ICommandHandler<ShowProjectSettingFormCommand>
-        , ICommandHandler<RefreshDataCommand>
+        , ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>
         , ICommandHandler<ExportCommand>
 
         , ICommandHandler<GetPrintNodesCommand>
@@ -236,7 +210,7 @@ namespace GarroRa.Forms
                 {
                     // Only the TableNameAndAdditionalContent form type opens a dialog; other types
                     // leave the cell as restored.
-                    if (bydTableNameDataSettings.FormType is TableNameSettingFormType.TableNameAndAdditionalContent)
+                    if (bydTableNameDataSettings.FormType is TableNameSettingFormType.TableNameSettingsWithTableNameAndAdditionalContentForm)
                     {
                         // Invoke blocks until the dialog closes, so afterFormSettings is set
                         // before the lines after it run.

@@ -1,58 +1,29 @@
 using AxCELL50LibU;
-using LANRIVEX.Cell.Models;
-using LANRIVEX.Common;
-using LANRIVEX.Common.Bus;
-using LANRIVEX.Common.Delegates;
-using LANRIVEX.Common.Extensions;
-using LANRIVEX.Common.WinForm.UserControls;
+using NY.Cell.Models;
+using NY.Common;
+using NY.Common.Bus;
+using NY.Common.Delegates;
+using NY.Common.Extensions;
+using NY.Common.Utils;
+using NY.Common.WinForm.UserControls;
 using NYAppCommon.Commands.CenterForms;
-using NYAppCommon.Commands.MainMessages;
-using NYAppCommon.Commands.UserCenter;
-using NYAppCommon.Needs;
-using NYAppCommon.WinForms;
-using GarroRa.Apis;
-using GarroRa.Apis.Models;
+using NYAppCommon.Commands.CenterForms.Cells;
+using NYAppCommon.Commands.CenterForms.CellSettings;
+using NYAppCommon.Events.MainMessages;
 using GarroRa.Commands.Apis.Info;
-using GarroRa.Commands.CommonMbs;
-using GarroRa.Commands.DataConfigs;
 using GarroRa.Commands.GuiFans;
-using GarroRa.Commands.GuiFans.Upload;
 using GarroRa.Commands.InfoCells;
 using GarroRa.Commands.InfoChangedCells;
-using GarroRa.Commands.Infos;
-using GarroRa.Commands.Jobs;
-using GarroRa.Commands.MapGuis;
 using GarroRa.Commands.Mbs;
-using GarroRa.Commands.MbTables;
 using GarroRa.Commands.PageUrls;
-using GarroRa.Commands.Packages;
 using GarroRa.Commands.Remark;
-using GarroRa.Commands.SpeechMapInfos;
-using GarroRa.Commands.TextTemplates;
 using GarroRa.Commands.UnitProjects;
-using GarroRa.Commands.WorkConfigs;
-using GarroRa.Common;
-using GarroRa.Datas.Balancing;
-using GarroRa.Datas.DataConfigs;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Packages;
 using GarroRa.Events.UnitProjects;
 using GarroRa.Forms.Common;
-using GarroRa.Forms.CompareConfigForm;
-using GarroRa.Forms.DataConfigForm;
-using GarroRa.Forms.DataConfigForm.Nodes;
-using GarroRa.Forms.InfoSelectorForm.Info;
-using GarroRa.Forms.MaterialForm;
-using GarroRa.Forms.Messages;
-using GarroRa.Forms.TextTemplateForm;
-using GarroRa.Forms.TextTemplateForm.Nodes;
-using GarroRa.Jobs.InfoSelector;
-using GarroRa.Jobs.Mbs;
-using GarroRa.Jobs.UnitProjects;
 using GarroRa.Models;
-using GarroRa.Targets.Balance;
 using GarroRa.Utils;
-using GarroRa.Utils.SendCloud;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -60,7 +31,6 @@ using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Linq;
 using System.Windows.Forms;
-using AxWMPLib;
 
 namespace GarroRa.Forms
 {
@@ -99,35 +69,34 @@ namespace GarroRa.Forms
                     }, m => m.ReturnInfo);
                     Action<AxCell> baoYanSaveAction = (AxCell cell) =>
                     {
-                        _commandSender.Send(new UpdateBaoYanCellFileCommand()
+                        _commandSender.Send(new GarroRa.Commands.InfoChangedCells.SaveFileDataCommand()
                         {
-                            MbNode = mbNode,
-                            OfficialMb = info.OfficialMb,
+                            UnitProjectId = _unitProject.Id,
                             InfoId = info.Id,
-                            CellContent = cell.GetCellFileData()
+                            CellFileType = InfoCellFileType.BaoYan,
+                            FileData = cell.GetCellFileData()
                         });
                     };
-                    // _currentTablePackage is read when the save runs, not when the info was
-                    // opened. If it is null at that moment, this throws.
+                    // A saved sheet is queued as a changed cell file; the queue uploads it and then
+                    // reports the new file id through UpdateCellEvent.
                     Action<AxCell> tableSaveAction = (AxCell cell) =>
                     {
-                        _commandSender.Send(new UpdateInfoCellFileCommand()
+                        _commandSender.Send(new GarroRa.Commands.InfoChangedCells.SaveFileDataCommand()
                         {
-                            MbNode = mbNode,
-                            OfficialMb = info.OfficialMb,
+                            UnitProjectId = _unitProject.Id,
                             InfoId = info.Id,
-                            CellContent = cell.GetCellFileData(),
-                            TablePackageId = _currentTablePackage.Id
+                            CellFileType = InfoCellFileType.Table,
+                            FileData = cell.GetCellFileData()
                         });
                     };
                     Action<AxCell> yuanShiSaveAction = (AxCell cell) =>
                     {
-                        _commandSender.Send(new UpdateYuanShiCellFileCommand()
+                        _commandSender.Send(new GarroRa.Commands.InfoChangedCells.SaveFileDataCommand()
                         {
-                            MbNode = mbNode,
-                            OfficialMb = info.OfficialMb,
+                            UnitProjectId = _unitProject.Id,
                             InfoId = info.Id,
-                            CellContent = cell.GetCellFileData()
+                            CellFileType = InfoCellFileType.YuanShi,
+                            FileData = cell.GetCellFileData()
                         });
                     };
                     // The question form opens only when the cell reports its page as idle content.
@@ -161,55 +130,17 @@ namespace GarroRa.Forms
                     }
                     else
                     {
-                        // This flag is never set to true in this method, so the else branch always
-                        // runs.
-                        var showGongLuForm = false;
+                        // The side panels of the highway module follow the opened table.
                         openInfoCommand.AfterOpenAction = () =>
                         {
-                            if(showGongLuForm)
-                            {
-                                ShowCellGongLuForm();
-                                _commandSender.Send(new TurnLeftAndRightCommand()
-                                {
-                                    WhichView = WhichViewType.CenterForm
-                                });
-                            }
-                            else
-                            {
-                                // If no info selector panel is already open, the split view turns
-                                // to the left view. Otherwise it stays on the center form. The
-                                // side form is shown in both cases.
-                                var openedForm  = _commandSender.SendAndGetResult(new GetOpenedJobCommand()
-                                {
-                                    JobType = typeof(InfoSelectContainerJob),
-                                    TargetType = typeof(WorkInfoSelectPanelTarget),
-                                    ViewModelType = typeof(InfoSelectListDataModel),
-                                    ScenarioType = typeof(WorkInfoSelectForWotingFormScenario)
-                                }, m => m.ReturnInfo);
-                                if(openedForm.OpendInfo == null)
-                                {
-                                    ShowCellGongLuForm();
-                                    _commandSender.Send(new TurnLeftAndRightCommand()
-                                    {
-                                        WhichView = WhichViewType.LeftView
-                                    });
-                                }
-                                else
-                                {
-                                    ShowCellGongLuForm();
-                                    _commandSender.Send(new TurnLeftAndRightCommand()
-                                    {
-                                        WhichView = WhichViewType.CenterForm
-                                    });
-                                }
-                            }
+                            ShowCellGongLuForm();
                             Text = $"[编辑中]{_unitProject.PureName}";
                         };
                         openInfoCommand.BeforeCloseAction = () =>
                         {
                             // Closing the form also unchecks the info selector button, so that
                             // panel does not stay linked to an info that is no longer open.
-                            WorkCenterFormButtonClickHandler(null, new NYAppCommon.Events.MainMessages.WorkCenterFormButtonClickEvent()
+                            WorkCenterFormButtonClickHandler(null, new WorkCenterFormButtonClickEvent()
                             {
                                 ButtonName = "btnInfoSelector",
                                 IsChecked = false
@@ -298,6 +229,15 @@ namespace GarroRa.Forms
                     // A new context menu is built each time an info is opened. In read-only mode
                     // no items are added, so the menu stays empty.
                     ContextMenuStrip contextMenu = new ContextMenuStrip();
+                    // After a build the node is selected again, which reopens it with the new sheets.
+                    Action<TreeNode> reselectNode = n => this.Invoke(() =>
+                    {
+                        if (n.TreeView is MyTreeView tree)
+                        {
+                            tree.SetCurrentNode(null);
+                            tree.SetCurrentNode(n);
+                        }
+                    });
                     ToolStripMenuItem baoyan = new ToolStripMenuItem()
                     {
                         Text = "生成报验单"
@@ -307,10 +247,7 @@ namespace GarroRa.Forms
                         // Operate strings differ per command: "gencreate" here, "generate" for raw
                         // records, and "create" for summaries. Each one must match what its own
                         // handler expects.
-                        _commandSender.Send(new GenerateOrClearBaoYanCommand()
-                        {
-                            Operate = "gencreate"
-                        });
+                        CreateBao(new List<TreeNode> { node }, reselectNode);
                     };
                     if (!ClientLoginType.ReadOnly)
                         contextMenu.Items.Add(baoyan);
@@ -320,10 +257,7 @@ namespace GarroRa.Forms
                     };
                     clearBaoyan.Click += (o, e) =>
                     {
-                        _commandSender.Send(new GenerateOrClearBaoYanCommand()
-                        {
-                            Operate = "clear"
-                        });
+                        ClearBao(new List<TreeNode> { node }, reselectNode);
                     };
                     if (!ClientLoginType.ReadOnly)
                         contextMenu.Items.Add(clearBaoyan);
@@ -336,10 +270,7 @@ namespace GarroRa.Forms
                         };
                         yuanshi.Click += (o, e) =>
                         {
-                            _commandSender.Send(new GenerateOrClearYuanShiCommand()
-                            {
-                                Operate = "generate"
-                            });
+                            CreateYuan(new List<TreeNode> { node }, reselectNode);
                         };
                         if (!ClientLoginType.ReadOnly)
                             contextMenu.Items.Add(yuanshi);
@@ -349,10 +280,7 @@ namespace GarroRa.Forms
                         };
                         clearYushi.Click += (o, e) =>
                         {
-                            _commandSender.Send(new GenerateOrClearYuanShiCommand()
-                            {
-                                Operate = "clear"
-                            });
+                            ClearYuan(new List<TreeNode> { node }, reselectNode);
                         };
                         if (!ClientLoginType.ReadOnly)
                             contextMenu.Items.Add(clearYushi);
@@ -367,10 +295,7 @@ namespace GarroRa.Forms
                         };
                         hz.Click += (o, e) =>
                         {
-                            _commandSender.Send(new CreateOrClearHzCommand()
-                            {
-                                Operate = "create"
-                            });
+                            Collection(node, mbNode, reselectNode);
                         };
                         if (!ClientLoginType.ReadOnly)
                             contextMenu.Items.Add(hz);
@@ -398,9 +323,13 @@ namespace GarroRa.Forms
                         MbNode = mbNode,
                         ReceiveLiCellAction = (data) =>
                         {
-                            _commandSender.Send(new TransferLiDataCommand()
+                            // 示例表格的内容导入到当前打开的表格
+                            var filePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GarroRa", "li.data");
+                            IOUtils.CreateDirectoryForFileIfNot(filePath);
+                            System.IO.File.WriteAllBytes(filePath, data);
+                            _commandSender.Send(new ImportCellByteCommand()
                             {
-                                Data = data
+                                FilePath = filePath
                             });
                         }
                     });
@@ -702,6 +631,48 @@ namespace GarroRa.Forms
                 packageNode.Remove();
             });
             _infoPackages.Remove(package);
+        }
+
+        /// <summary>
+        /// 公路模块：打开的表格是公路报告单或评定表时，显示它的设置窗体
+        /// </summary>
+        private void ShowCellGongLuForm()
+        {
+            if (!_gongLuEnabled)
+            {
+                return;
+            }
+            var cell = _commandSender.SendAndGetResult(new GetCurrentCellCommand(), m => m.ReturnCell);
+            if (cell == null)
+            {
+                return;
+            }
+            if (BraroRia.GongLus.GongLuUtils.GetBaoGaoDang(cell, false) != null)
+            {
+                _commandSender.Send(new ShowBaoGaoDangSettingCommand());
+            }
+            else if (BraroRia.GongLus.GongLuUtils.GetPingDingBiao(cell, false) != null)
+            {
+                _commandSender.Send(new ShowPingDingBiaoSettingCommand());
+            }
+        }
+
+        /// <summary>
+        /// 中央区域按钮的点击：“选择表格”按钮取消选中时，关闭打开着的选择表格窗口
+        /// </summary>
+        private void WorkCenterFormButtonClickHandler(object sender, WorkCenterFormButtonClickEvent e)
+        {
+            if (e.ButtonName != "btnInfoSelector" || e.IsChecked)
+            {
+                return;
+            }
+            this.Invoke(() =>
+            {
+                foreach (var form in Application.OpenForms.OfType<Common.UnitProjects.InfoSelectorForm>().ToList())
+                {
+                    form.Close();
+                }
+            });
         }
     }
 }

@@ -3,55 +3,25 @@ using Newtonsoft.Json;
 using NY.Cell;
 using NY.Common;
 using NY.Common.Bus;
-using NY.Common.Dal;
 using NY.Common.Delegates;
 using NY.Common.Extensions;
-using NY.Common.IO;
 using NY.Common.Logging;
 using NY.Common.Utils;
-using NY.Common.WinForm.Extensions;
 using NY.Common.WinForm.Forms;
 using NY.Common.WinForm.UserControls;
-using NY.Common.WinForm.Winport;
-using NY.Common.Xmls;
 using BraroRia.Commands.Common;
-using BraroRia.Commands.Models;
-using BraroRia.Models.Infos;
 using NYAppCommon;
 using NYAppCommon.Commands.CenterForms;
-using NYAppCommon.Commands.ControlForms;
-using NYAppCommon.Commands.Jsons;
-using NYAppCommon.Commands.Mains;
-using NYAppCommon.Contexts;
-using NYAppCommon.Extensions;
-using NYAppCommon.Models.GuidViews;
 using NYAppCommon.Utils;
-using GarroRa.Adapters;
-using GarroRa.Commands.Apis.Calculators;
-using GarroRa.Commands.Apis.Captions;
 using GarroRa.Commands.Apis.Info;
 using GarroRa.Commands.Apis.TablePackages;
-using GarroRa.Commands.Apis.UnitProjects;
-using GarroRa.Commands.BaoYans;
-using GarroRa.Commands.Collections;
-using GarroRa.Commands.InfoItems;
-using GarroRa.Commands.Infos;
 using GarroRa.Commands.Mbs;
-using GarroRa.Commands.Media;
-using GarroRa.Commands.Mobiles;
-using GarroRa.Commands.Packages;
-using GarroRa.Commands.QrCodes;
-using GarroRa.Commands.Tables;
-using GarroRa.Commands.UnitInfos;
 using GarroRa.Commands.UnitProjects;
-using GarroRa.Commands.Users;
-using GarroRa.Enums;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Mains;
 using GarroRa.Events.Mbs;
 using GarroRa.Events.Packages;
 using GarroRa.Events.UnitProjects;
-using GarroRa.Messages.UnitProjects;
 using GarroRa.Models;
 using GarroRa.Utils;
 using System;
@@ -61,9 +31,6 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using System.Windows.Forms;
-using TreeListView;
-using TreeListView.Designer;
-using TreeListView.Translations;
 using Path = System.IO.Path;
 
 namespace GarroRa.Forms
@@ -92,7 +59,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
         ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<GetPrintNodesCommand>,
         ICommandHandler<GetImportNodesCommand>,

@@ -1,5 +1,4 @@
 using AxCELL50LibU;
-using log4net;
 using NY.Cell;
 using NY.Common;
 using NY.Common.Bus;
@@ -12,37 +11,18 @@ using NY.Common.WinForm.UserControls;
 using BraroRia.BaoYan;
 using BraroRia.Commands.Common;
 using NYAppCommon.Commands.CenterForms;
-using GarroRa.Commands.Specials;
 using GarroRa.Models;
-using GarroRa.Services;
 using GarroRa.Commands.UnitProjects;
-using GarroRa.Token;
 using GarroRa.Utils;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using BraroRia.Commands.Bus;
 using GarroRa.Commands.Apis.Info;
-using GarroRa.Commands.Apis.InfoSummary;
-using GarroRa.Commands.Authority;
-using GarroRa.Commands.Common;
-using GarroRa.Commands.Featuers;
-using GarroRa.Commands.Flags;
-using GarroRa.Commands.Infos;
 using GarroRa.Commands.Mbs;
-using GarroRa.Commands.PrintAndExport;
 using GarroRa.Events.Infos;
 using GarroRa.Events.Mains;
 using GarroRa.Events.Mbs;
-using GarroRa.Forms.Demands;
 using GarroRa.Events.Packages;
-using GarroRa.Events.Tables;
 using GarroRa.Events.UnitProjects;
-using GarroRa.Forms.Infos;
-using GarroRa.Forms.Infos.Shows;
-using GarroRa.Forms.PrintAndExport;
-using GarroRa.Forms.Sols;
-using GarroRa.Windows;
-using File = NY.Common.Files.File;
 
 namespace GarroRa.Forms
 {
@@ -71,7 +51,7 @@ namespace GarroRa.Forms
         ICommandHandler<GetMbUsedCountCommand>,
         ICommandHandler<GetTablePackageUsedCountCommand>,
         ICommandHandler<ShowProjectSettingFormCommand>,
-        ICommandHandler<RefreshDataCommand>,
+        ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>,
         ICommandHandler<ExportCommand>,
         ICommandHandler<GetPrintNodesCommand>,
         ICommandHandler<GetImportNodesCommand>,

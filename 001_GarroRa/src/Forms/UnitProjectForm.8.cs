@@ -391,7 +391,7 @@ namespace GarroRa.Forms
 
                 // 保存文件数据表
                 _commandSender.Send(
-                    new SaveFileDataCommand()
+                    new GarroRa.Commands.InfoCells.SaveFileDataCommand()
                     {
                         FileId = baoYanCellFileId,
                         FileData = SecurityHelper.EncryptCell(cellData, SecurityHelper.EncryptCellVersion.V1),
@@ -431,7 +431,7 @@ namespace GarroRa.Forms
                 info.YuanShiCellFileId = cellFileId;
 
                 _commandSender.Send(
-                new SaveFileDataCommand()
+                new GarroRa.Commands.InfoCells.SaveFileDataCommand()
                 {
                     FileId = cellFileId,
                     FileData = SecurityHelper.EncryptCell(cellData, SecurityHelper.EncryptCellVersion.V1),
@@ -470,7 +470,7 @@ namespace GarroRa.Forms
 
                 // 保存文件数据表
                 _commandSender.Send(
-                    new SaveFileDataCommand()
+                    new GarroRa.Commands.InfoCells.SaveFileDataCommand()
                     {
                         FileId = cellFileId,
                         FileData = SecurityHelper.EncryptCell(cellData, SecurityHelper.EncryptCellVersion.V1),

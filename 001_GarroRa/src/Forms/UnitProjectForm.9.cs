@@ -34,7 +34,7 @@ namespace GarroRa.Forms
         , ICommandHandler<ShowUnitProjectInfoEditCommand>, ICommandHandler<TurnViewModeCommand>
         , ICommandHandler<GetInfoMbNodeIdsCommand>, ICommandHandler<GetInfoTablePackageIdsCommand>, ICommandHandler<OpenUnitProjectCommand>
         , ICommandHandler<PrintCommand>, ICommandHandler<ImportCommand>, ICommandHandler<ImportWbsCommand>
-        , ICommandHandler<GetMbUsedCountCommand>, ICommandHandler<GetTablePackageUsedCountCommand>, ICommandHandler<ShowProjectSettingFormCommand>, ICommandHandler<RefreshDataCommand>
+        , ICommandHandler<GetMbUsedCountCommand>, ICommandHandler<GetTablePackageUsedCountCommand>, ICommandHandler<ShowProjectSettingFormCommand>, ICommandHandler<GarroRa.Commands.UnitProjects.RefreshDataCommand>
         , ICommandHandler<ExportCommand>, ICommandHandler<GetPrintNodesCommand>, ICommandHandler<GetImportNodesCommand>
         , ICommandHandler<GetImportTemplateNodesCommand>, ICommandHandler<GetImportWbsMbNodesCommand>, ICommandHandler<GetImportWbsPackageNodesCommand>
         , ICommandHandler<RefreshAllTableCommand>, ICommandHandler<ShowCurrentNodePropertyEditCommand>, ICommandHandler<FastAddTableCommand>

@@ -2,33 +2,14 @@ namespace GarroRa.Forms {
     using NY.Common;
     using NY.Common.Bus;
     using NY.Common.WinForm.UserControls;
-    using NY.Common.WinForm.Views;
-    using NY.Common.Win32;
-    using NY.NYAppCommon2.Infrastructure;
-    using NY.NYAppCommon2.Service;
-    using NY.NYAppCommon2.Services;
-    using NY.NYAppCommon2.Services.Impl;
-    using NY.NYAppCommon2.ViewModelSharedCode.Helpers;
-    using NY.NYAppCommon2.Views;
     using GarroRa.Commands.Mbs;
-    using GarroRa.Commands.Packages;
     using GarroRa.Commands.UnitProjects;
-    using GarroRa.Controls;
-    using GarroRa.Events.Documents;
     using GarroRa.Events.Infos;
     using GarroRa.Events.Mains;
     using GarroRa.Events.Mbs;
     using GarroRa.Events.Packages;
-    using GarroRa.Events.RedrawLs;
     using GarroRa.Events.UnitProjects;
-    using GarroRa.Models.Documents;
-    using GarroRa.Properties;
-    using GarroRa.Services;
-    using GarroRa.Services.Impl;
-    using GarroRa.Services.Local;
-    using GarroRa.Services.Udp;
     using GarroRa.Utils;
-    using GarroRa.Views;
     
 
     partial class UnitProjectForm {
@@ -185,7 +166,7 @@ namespace GarroRa.Forms {
             ///
             /// CreateTableMenu
             ///			
-            this.CreateTableMenu.Image = ((System.Drawing.Image)(resources.GetObject("CreateTableMenu.Image")));
+            this.CreateTableMenu.Image = BlankImage();
             this.CreateTableMenu.Name = "CreateTableMenu";
             this.CreateTableMenu.Size = new System.Drawing.Size(164, 26);
             this.CreateTableMenu.Text = "新建表格";
@@ -193,7 +174,7 @@ namespace GarroRa.Forms {
             ///
             /// CopyTableMenu
             ///			
-            this.CopyTableMenu.Image = ((System.Drawing.Image)(resources.GetObject("CopyTableMenu.Image")));
+            this.CopyTableMenu.Image = BlankImage();
             this.CopyTableMenu.Name = "CopyTableMenu";
             this.CopyTableMenu.Size = new System.Drawing.Size(164, 26);
             this.CopyTableMenu.Text = "复制表格";
@@ -201,7 +182,7 @@ namespace GarroRa.Forms {
             ///
             /// CollectionMenu
             ///			
-            this.CollectionMenu.Image = ((System.Drawing.Image)(resources.GetObject("CollectionMenu.Image")));
+            this.CollectionMenu.Image = BlankImage();
             this.CollectionMenu.Name = "CollectionMenu";
             this.CollectionMenu.Size = new System.Drawing.Size(164, 26);
             this.CollectionMenu.Text = "生成汇总";
@@ -210,7 +191,7 @@ namespace GarroRa.Forms {
             /// BaoYanMenu
             ///			
             this.BaoYanMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {this.InfoMenuBaoSelectedNodes, this.InfoMenuBaoSameLevelNodes, this.toolStripSeparator7, this.InfoDeleteBaoMenuItem, this.InfoDeleteSameLevelBaoMenuItem});
-            this.BaoYanMenu.Image = ((System.Drawing.Image)(resources.GetObject("BaoYanMenu.Image")));
+            this.BaoYanMenu.Image = BlankImage();
             this.BaoYanMenu.Name = "BaoYanMenu";
             this.BaoYanMenu.Size = new System.Drawing.Size(164, 26);
             this.BaoYanMenu.Text = "报验单";
@@ -251,7 +232,7 @@ namespace GarroRa.Forms {
             /// YuanShiMenu
             ///			
             this.YuanShiMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {this.InfoMenuYuanSelectedNodes, this.InfoMenuYuanSameLevelNodes, this.toolStripSeparator8, this.InfoDeleteYuanMenuItem, this.InfoDeleteSameLevelYuanMenuItem});
-            this.YuanShiMenu.Image = ((System.Drawing.Image)(resources.GetObject("YuanShiMenu.Image")));
+            this.YuanShiMenu.Image = BlankImage();
             this.YuanShiMenu.Name = "YuanShiMenu";
             this.YuanShiMenu.Size = new System.Drawing.Size(164, 26);
             this.YuanShiMenu.Text = "原始记录";
@@ -409,7 +390,7 @@ namespace GarroRa.Forms {
             ///
             /// RenameMenu
             ///			
-            this.RenameMenu.Image = ((System.Drawing.Image)(resources.GetObject("RenameMenu.Image")));
+            this.RenameMenu.Image = BlankImage();
             this.RenameMenu.Name = "RenameMenu";
             this.RenameMenu.ShortcutKeys = System.Windows.Forms.Keys.F2;
             this.RenameMenu.Size = new System.Drawing.Size(164, 26);
@@ -418,7 +399,7 @@ namespace GarroRa.Forms {
             ///
             /// DeleteMenu
             ///			
-            this.DeleteMenu.Image = ((System.Drawing.Image)(resources.GetObject("DeleteMenu.Image")));
+            this.DeleteMenu.Image = BlankImage();
             this.DeleteMenu.Name = "DeleteMenu";
             this.DeleteMenu.ShortcutKeys = System.Windows.Forms.Keys.Delete;
             this.DeleteMenu.Size = new System.Drawing.Size(164, 26);
@@ -427,7 +408,7 @@ namespace GarroRa.Forms {
             ///
             /// InfoTreeViewImageList
             ///			
-            this.InfoTreeViewImageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("InfoTreeViewImageList.ImageStream")));
+            this.InfoTreeViewImageList.Images.AddRange(BlankImages(7));
             this.InfoTreeViewImageList.TransparentColor = System.Drawing.Color.Transparent;
             this.InfoTreeViewImageList.Images.SetKeyName(0, "Node1");
             this.InfoTreeViewImageList.Images.SetKeyName(1, "Table21");
@@ -462,7 +443,7 @@ namespace GarroRa.Forms {
             ///
             /// SwitchUnitProjectToolButton
             ///			
-            this.SwitchUnitProjectToolButton.Image = ((System.Drawing.Image)(resources.GetObject("SwitchUnitProjectToolButton.Image")));
+            this.SwitchUnitProjectToolButton.Image = BlankImage();
             this.SwitchUnitProjectToolButton.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.SwitchUnitProjectToolButton.Name = "SwitchUnitProjectToolButton";
             this.SwitchUnitProjectToolButton.Size = new System.Drawing.Size(124, 27);
@@ -476,7 +457,7 @@ namespace GarroRa.Forms {
             ///
             /// AddInfoToolButton
             ///			
-            this.AddInfoToolButton.Image = ((System.Drawing.Image)(resources.GetObject("AddInfoToolButton.Image")));
+            this.AddInfoToolButton.Image = BlankImage();
             this.AddInfoToolButton.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.AddInfoToolButton.Name = "AddInfoToolButton";
             this.AddInfoToolButton.Size = new System.Drawing.Size(80, 27);
@@ -485,7 +466,7 @@ namespace GarroRa.Forms {
             ///
             /// AddPackageToolButton
             ///			
-            this.AddPackageToolButton.Image = ((System.Drawing.Image)(resources.GetObject("AddPackageToolButton.Image")));
+            this.AddPackageToolButton.Image = BlankImage();
             this.AddPackageToolButton.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.AddPackageToolButton.Name = "AddPackageToolButton";
             this.AddPackageToolButton.Size = new System.Drawing.Size(104, 27);
@@ -495,7 +476,7 @@ namespace GarroRa.Forms {
             ///
             /// AddFolderToolButton
             ///			
-            this.AddFolderToolButton.Image = ((System.Drawing.Image)(resources.GetObject("AddFolderToolButton.Image")));
+            this.AddFolderToolButton.Image = BlankImage();
             this.AddFolderToolButton.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.AddFolderToolButton.Name = "AddFolderToolButton";
             this.AddFolderToolButton.Size = new System.Drawing.Size(80, 27);
@@ -510,7 +491,7 @@ namespace GarroRa.Forms {
             /// RefreshToolButton
             ///			
             this.RefreshToolButton.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.RefreshToolButton.Image = ((System.Drawing.Image)(resources.GetObject("RefreshToolButton.Image")));
+            this.RefreshToolButton.Image = BlankImage();
             this.RefreshToolButton.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.RefreshToolButton.Name = "RefreshToolButton";
             this.RefreshToolButton.Size = new System.Drawing.Size(24, 27);
@@ -527,7 +508,7 @@ namespace GarroRa.Forms {
             ///
             /// CheckPackageUpdateOrNotAndUpdateToolStripMenuItem
             ///			
-            this.CheckPackageUpdateOrNotAndUpdateToolStripMenuItem.Image = ((System.Drawing.Image)(resources.GetObject("CheckPackageUpdateOrNotAndUpdateToolStripMenuItem.Image")));
+            this.CheckPackageUpdateOrNotAndUpdateToolStripMenuItem.Image = BlankImage();
             this.CheckPackageUpdateOrNotAndUpdateToolStripMenuItem.Name = "CheckPackageUpdateOrNotAndUpdateToolStripMenuItem";
             this.CheckPackageUpdateOrNotAndUpdateToolStripMenuItem.Size = new System.Drawing.Size(188, 26);
             this.CheckPackageUpdateOrNotAndUpdateToolStripMenuItem.Text = "检查工序新增并更新";
@@ -580,7 +561,7 @@ namespace GarroRa.Forms {
             ///
             /// PackageCopyMenuItem
             ///			
-            this.PackageCopyMenuItem.Image = ((System.Drawing.Image)(resources.GetObject("PackageCopyMenuItem.Image")));
+            this.PackageCopyMenuItem.Image = BlankImage();
             this.PackageCopyMenuItem.Name = "PackageCopyMenuItem";
             this.PackageCopyMenuItem.Size = new System.Drawing.Size(188, 26);
             this.PackageCopyMenuItem.Text = "复制工序表格";
@@ -588,7 +569,7 @@ namespace GarroRa.Forms {
             ///
             /// PackageCollectMenuItem
             ///			
-            this.PackageCollectMenuItem.Image = ((System.Drawing.Image)(resources.GetObject("PackageCollectMenuItem.Image")));
+            this.PackageCollectMenuItem.Image = BlankImage();
             this.PackageCollectMenuItem.Name = "PackageCollectMenuItem";
             this.PackageCollectMenuItem.Size = new System.Drawing.Size(188, 26);
             this.PackageCollectMenuItem.Text = "生成汇总";
@@ -597,7 +578,7 @@ namespace GarroRa.Forms {
             /// PackageBaoMenuItem
             ///			
             this.PackageBaoMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {this.PackageBaoBuildMenuItem, this.GenerateSameLevelBydToolStripMenuItem, this.toolStripSeparator1, this.PackageDeleteBaoMenuItem});
-            this.PackageBaoMenuItem.Image = ((System.Drawing.Image)(resources.GetObject("PackageBaoMenuItem.Image")));
+            this.PackageBaoMenuItem.Image = BlankImage();
             this.PackageBaoMenuItem.Name = "PackageBaoMenuItem";
             this.PackageBaoMenuItem.Size = new System.Drawing.Size(188, 26);
             this.PackageBaoMenuItem.Text = "报验单";
@@ -631,7 +612,7 @@ namespace GarroRa.Forms {
             /// PackageYuanMenuItem
             ///			
             this.PackageYuanMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {this.PackageYuanBuildMenuItem, this.toolStripSeparator2, this.PackageDeleteYuanMenuItem});
-            this.PackageYuanMenuItem.Image = ((System.Drawing.Image)(resources.GetObject("PackageYuanMenuItem.Image")));
+            this.PackageYuanMenuItem.Image = BlankImage();
             this.PackageYuanMenuItem.Name = "PackageYuanMenuItem";
             this.PackageYuanMenuItem.Size = new System.Drawing.Size(188, 26);
             this.PackageYuanMenuItem.Text = "原始记录";
@@ -770,7 +751,7 @@ namespace GarroRa.Forms {
             ///
             /// PackageRenameMenuItem
             ///			
-            this.PackageRenameMenuItem.Image = ((System.Drawing.Image)(resources.GetObject("PackageRenameMenuItem.Image")));
+            this.PackageRenameMenuItem.Image = BlankImage();
             this.PackageRenameMenuItem.Name = "PackageRenameMenuItem";
             this.PackageRenameMenuItem.ShortcutKeys = System.Windows.Forms.Keys.F2;
             this.PackageRenameMenuItem.Size = new System.Drawing.Size(188, 26);
@@ -779,7 +760,7 @@ namespace GarroRa.Forms {
             ///
             /// PackageDeleteMenuItem
             ///			
-            this.PackageDeleteMenuItem.Image = ((System.Drawing.Image)(resources.GetObject("PackageDeleteMenuItem.Image")));
+            this.PackageDeleteMenuItem.Image = BlankImage();
             this.PackageDeleteMenuItem.Name = "PackageDeleteMenuItem";
             this.PackageDeleteMenuItem.ShortcutKeys = System.Windows.Forms.Keys.Delete;
             this.PackageDeleteMenuItem.Size = new System.Drawing.Size(188, 26);
@@ -788,7 +769,7 @@ namespace GarroRa.Forms {
             ///
             /// MBTreeViewNodeImageList
             ///			
-            this.MBTreeViewNodeImageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("MBTreeViewNodeImageList.ImageStream")));
+            this.MBTreeViewNodeImageList.Images.AddRange(BlankImages(8));
             this.MBTreeViewNodeImageList.TransparentColor = System.Drawing.Color.Transparent;
             this.MBTreeViewNodeImageList.Images.SetKeyName(0, "Bu");
             this.MBTreeViewNodeImageList.Images.SetKeyName(1, "Zhi");

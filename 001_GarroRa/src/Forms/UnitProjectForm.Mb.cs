@@ -60,7 +60,7 @@ namespace GarroRa.Forms
                 OfficialMb = this._currentMbNode2.OfficialMb
             }, m => m.ReturnCellData);
             // No random filling is applied to the new table.
-            var randomFillingRangeType = RandomFillingRangeType.None;
+            RandomFillingRangeType? randomFillingRangeType = null;
             var addingModel = new AddingModel("Table2") {
                 Mb = new UniteMbNodeModel {
                     OfficialMb = this._currentMbNode2.OfficialMb,
@@ -310,7 +310,7 @@ namespace GarroRa.Forms
             ProgressTaskForm.Start("正在初始化新建工序表格数据...", false, (progressReport, checkCancel, f) => {
                 progressReport(-1, "");
                 var folderExist = true;
-                var randomFillingRangeType = RandomFillingRangeType.None;
+                RandomFillingRangeType? randomFillingRangeType = null;
                 var cell = CellUtils.GetCell(null);
                 {
                     // If the template has no cell data, the shared cell keeps whatever it held

@@ -1,54 +1,29 @@
 using NY.Common;
 using NY.Common.Bus;
 using NY.Common.Delegates;
-using NY.Common.Lib;
 using NY.Common.WinForm.Dialogs;
 using NY.Common.WinForm.UserControls;
-using NY.Common.WinForm.Utils;
 using NY.Common.Extensions;
 using NY.Common.Utils;
-using GarroRa.Dtos.Common;
 using GarroRa.Commands;
 using GarroRa.Models;
-using GarroRa.Models.Nullables;
 using GarroRa.Utils;
-using NY.Common.Events;
-using NYAppCommon.DBUtil;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using GarroRa.Forms.UnitProjects;
 using NY.Common.Exceptions;
 using Newtonsoft.Json;
 using NY.Common.WinForm.Forms;
-using GarroRa.Properties;
-using NY.Common.Draw;
 using NY.Common.Logging;
-using GarroRa.Commands.CheckApps;
-using GarroRa.Forms.CheckApps;
-using GarroRa.Dtos;
 using GarroRa.Commands.Mbs;
 using GarroRa.Events.Mbs;
-using GarroRa.Commands.Packages;
 using GarroRa.Events.Packages;
 using GarroRa.Events.Infos;
 using GarroRa.Events.UnitProjects;
-using NYAppCommon.Dialogs;
 using GarroRa.Commands.UnitProjects;
-using IMBDComprehensiveTool.Util;
-using NYAppCommon.Enums;
-using NYAppCommon.Runtime;
 using System.Data.SqlClient;
-using NY.Common.UpgradeAssist;
-using GarroRa.Forms.UnitProjects.Notepad;
-using IMBDComprehensiveTool.UploadRelated;
-using NY.Common.WinForm.Properties;
 using NYAppCommon.Commands.CenterForms;
-using NYAppCommon.Commands.Infos;
-using NYAppCommon.Models;
-using NYAppCommon.Methods;
-using IMBDComprehensiveTool.Util.KeyEvent;
 
 namespace GarroRa.Forms
 {
@@ -202,7 +177,7 @@ namespace GarroRa.Forms
             {
                 // Data is collected again into the same node using the template model just
                 // fetched; when nothing comes back the node is left as it is.
-                Collection(infoNode, mbNodeModel, baoTaskFinishedCall: node2 =>
+                Collection(infoNode, mbNodeModel, buildedCallback: node2 =>
                 {
                     this.Invoke(() =>
                     {

@@ -1,6 +1,5 @@
 using AxCELL50LibU;
 using NY.Cell;
-using NY.Cell.Model;
 using NY.Cell.Models;
 using NY.Common.Bus;
 using NY.Common.Delegates;
@@ -301,9 +300,9 @@ namespace GarroRa.Forms
                 if (key.KeyCode != (int)Keys.Delete && key.KeyCode != (int)Keys.Back)
                 {
                     // 建875 工程量编辑
-                    if (JianUtils.IsJian(cell) || JianTFUtils.IsJian(cell))
+                    if (BraroRia.Jians.JianUnity.JianUtils.IsJian(cell) || JianTFUtils.IsJian(cell))
                     {
-                        Jian jian = JianUtils.GetJian(cell);
+                        Jian jian = BraroRia.Jians.JianUnity.JianUtils.GetJian(cell);
                         JianTF jianTF = JianTFUtils.GetJian(cell);
                         string linkId = cell.GetCellString(position);
                         if (HandlerJianProjectAmountEdit(jian, jianTF, cell, position, linkId)) return;
@@ -337,9 +336,9 @@ namespace GarroRa.Forms
                 }
 
                 // 建875 复核工作量
-                if (JianUtils.IsJian(cell) || JianTFUtils.IsJian(cell))
+                if (BraroRia.Jians.JianUnity.JianUtils.IsJian(cell) || JianTFUtils.IsJian(cell))
                 {
-                    Jian jian = JianUtils.GetJian(cell);
+                    Jian jian = BraroRia.Jians.JianUnity.JianUtils.GetJian(cell);
                     JianTF jianTF = JianTFUtils.GetJian(cell);
                     // After a successful multiple-capacity review, empty "b101" cells get the
                     // first line of that link's content.

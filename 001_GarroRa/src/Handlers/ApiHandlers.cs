@@ -1,4 +1,3 @@
-using log4net.Core;
 using NY.Common;
 using NY.Common.Bus;
 using NY.Common.Delegates;
@@ -849,7 +848,7 @@ namespace GarroRa.Handlers
             var req = CreateApiRequestWithToken();
             var apiUrl = _apiUrl + ApiPaths.TablePackages.GetAll;
             var list = req.Get<List<ApiModels.TablePackages.GetAllModel>>(apiUrl, null);
-            command.ReturnList = list.Mapping(m => new GetAllTablePackageCommand.TablePackageModel
+            command.ReturnList = list.Mapping(m => new TablePackageModel
             {
                 Id = m.Id,
                 Name = m.Name,
@@ -858,7 +857,7 @@ namespace GarroRa.Handlers
                 ParentId = m.ParentId,
                 SortNo = m.SortNo,
                 IsHidden = m.IsHidden,
-                Items = m.Items?.Mapping(m2 => new GetAllTablePackageCommand.TablePackageModel.ItemModel
+                Items = m.Items?.Mapping(m2 => new TablePackageItemModel
                 {
                     OfficialMb = m2.OfficialMb,
                     MbNodeId = m2.MbNodeId,
@@ -2214,16 +2213,6 @@ namespace GarroRa.Handlers
                     public long UnitProjectId { get; set; }
                     public long? ParentId { get; set; }
                     public List<long> Ids { get; set; }
-                }
-                public class NodeModel
-                {
-                    public long Id { get; set; }
-                    public long? ParentId { get; set; }
-                    public bool IsFolder { get; set; }
-                    public string Name { get; set; }
-                    public long? InfoId { get; set; }
-                    public int SortNo { get; set; }
-                    public Models.MbNodeType NodeType { get; set; }
                 }
             }
         }

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using LANRIVEX.Common.Bus;
+using NY.Common.Bus;
 using GarroRa.Commands.AppDatas;
 using GarroRa.Utils;
 using System;

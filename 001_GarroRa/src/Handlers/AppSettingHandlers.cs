@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
-using LANRIVEX.Common.Bus;
-using LANRIVEX.Common.Logging;
-using LANRIVEX.Common.Utils;
+using NY.Common.Bus;
+using NY.Common.Logging;
+using NY.Common.Utils;
 using BraroRia.Commands.Jians;
 using BraroRia.Models;
 using GarroRa.Commands.AppSettings;

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
-using LANRIVEX.Common.Bus;
-using LANRIVEX.Common.Utils;
+using NY.Common.Bus;
+using NY.Common.Utils;
 using GarroRa.Commands.InfoCells;
 using GarroRa.Utils;
 using System;

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using LANRIVEX.Common.Bus;
-using LANRIVEX.Common.Logging;
-using LANRIVEX.Common.Utils;
+using NY.Common.Bus;
+using NY.Common.Logging;
+using NY.Common.Utils;
 using GarroRa.Commands.Apis.Master;
 using GarroRa.Models;
 

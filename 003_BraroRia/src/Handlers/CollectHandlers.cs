@@ -9,8 +9,6 @@ using CellVars=NY.Cell.CellVars;
 using AxCELL50LibU;
 using BraroRia.Utils;
 using BraroRia.Links;
-using BraroRia.Events;
-using BraroRia.Commands.Cells;
 
 namespace BraroRia.Handlers
 {

@@ -1,26 +1,19 @@
 using System;
-using LANRIVEX.Cell;
-using LANRIVEX.Cell.Model;
-using BraroRia.Configs;
+using NY.Cell;
 using BraroRia.Links;
 using System.Collections.Generic;
-using BraroRia.Applications.Utils;
-using LANRIVEX.Common.Bus;
+using NY.Common.Bus;
 using BraroRia.Commands.Common;
 using System.Linq;
-using LANRIVEX.Common.Utils;
+using NY.Common.Utils;
 using BraroRia.Jians.JianUnity;
-using BraroRia.Jians.JianV40;
-using BraroRia.Jians.JianV41;
-using BraroRia.Jians.JianV42;
-using BraroRia.Jians.JianUnity.SheetCells;
 using BraroRia.Jians.JianTF;
 using System.Text;
 using System.Diagnostics;
 using BraroRia.Formulas;
-using LANRIVEX.Common.Delegates;
+using NY.Common.Delegates;
 using BraroRia.BaoYan;
-using LANRIVEX.Cell.Models;
+using NY.Cell.Models;
 
 namespace BraroRia.Handlers
 {
@@ -125,7 +118,7 @@ namespace BraroRia.Handlers
             , int randomLess2Precision
             , int passRateDecimalDigits
             , bool unPassRandomNumberShowTag = false
-            , RandomFailNumberIconType randomFailNumberIconType = RandomFailNumberIconType.Patchca
+            , RandomFailNumberIconType randomFailNumberIconType = RandomFailNumberIconType.MoRen
             , double noPassMultiple = 1.3
             , CellPosition multiplePingDingPosition = null)
         {

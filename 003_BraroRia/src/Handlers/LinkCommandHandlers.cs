@@ -1,9 +1,9 @@
 using AxCELL50LibU;
-using LANRIVEX.Cell;
-using LANRIVEX.Cell.Models;
-using LANRIVEX.Common.Bus;
-using LANRIVEX.Common.Delegates;
-using LANRIVEX.Common.Utils;
+using NY.Cell;
+using NY.Cell.Models;
+using NY.Common.Bus;
+using NY.Common.Delegates;
+using NY.Common.Utils;
 using BraroRia.Commands.Links;
 using BraroRia.Links;
 using BraroRia.Models;
@@ -76,7 +76,7 @@ namespace BraroRia.Handlers
             }
 
             var cell = command.Cell;
-            var poss = LANRIVEX.Cell.CellUtils.GetCellPositions(cell, command.Area);
+            var poss = NY.Cell.CellUtils.GetCellPositions(cell, command.Area);
             if (node.Type == LinkNodeType.Link)
             {
                 Color? foreColor = null, backColor = null;
@@ -133,26 +133,26 @@ namespace BraroRia.Handlers
 
                     if (backColor != null)
                     {
-                        LANRIVEX.Cell.CellUtils.SetBackgroundColor(cell, pos, backColor.Value);
+                        NY.Cell.CellUtils.SetBackgroundColor(cell, pos, backColor.Value);
                     }
 
                     if (foreColor != null)
                     {
-                        LANRIVEX.Cell.CellUtils.SetTextColor(cell, pos.Sheet, pos.Col, pos.Row, foreColor.Value);
+                        NY.Cell.CellUtils.SetTextColor(cell, pos.Sheet, pos.Col, pos.Row, foreColor.Value);
                     }
                     if (sign != null)
                     {
-                        LANRIVEX.Cell.CellUtils.SetCellString(cell, pos, sign);
+                        NY.Cell.CellUtils.SetCellString(cell, pos, sign);
                     }
                     // The note is always overwritten, so relinking a cell to a non-date tag clears
                     // a date left by an earlier tag.
                     if (date != null)
                     {
-                        LANRIVEX.Cell.CellUtils.SetCellNote(cell, pos, date);
+                        NY.Cell.CellUtils.SetCellNote(cell, pos, date);
                     }
                     else
                     {
-                        LANRIVEX.Cell.CellUtils.SetCellNote(cell, pos, "");
+                        NY.Cell.CellUtils.SetCellNote(cell, pos, "");
                     }
 
                     // Only the exact ids e1 and e13 get date formatting, so "e15" or "e10" fall to
@@ -160,7 +160,7 @@ namespace BraroRia.Handlers
                     if (SpecialSNotes.E1.Equals(node.Id, StringComparison.OrdinalIgnoreCase) || SpecialSNotes.E13.Equals(node.Id, StringComparison.OrdinalIgnoreCase))
                     {
                         SetDateStyle(cell, pos);
-                        LANRIVEX.Cell.CellUtils.SetCellString(cell, pos, "  年  月  日");
+                        NY.Cell.CellUtils.SetCellString(cell, pos, "  年  月  日");
                     }
                     else
                     {
@@ -177,11 +177,11 @@ namespace BraroRia.Handlers
                 string vcString = node.Data?.TrimEnd('\n')?.TrimEnd('\r') + "[]";
                 foreach (var pos in poss)
                 {
-                    LANRIVEX.Cell.CellUtils.SetBackgroundColor(cell, pos, backColor);
+                    NY.Cell.CellUtils.SetBackgroundColor(cell, pos, backColor);
                     // The variable covers the whole command.Area, so redefining it on every
                     // position repeats the same definition; only the background colour is per
                     // cell.
-                    LANRIVEX.Cell.CellUtils.DefineAreaVar(cell, vcString, command.Area);
+                    NY.Cell.CellUtils.DefineAreaVar(cell, vcString, command.Area);
                 }
             }
             else if (node.Type == LinkNodeType.Formula)
@@ -208,7 +208,7 @@ namespace BraroRia.Handlers
                             {
                                 linkM.Formula.Add(formula);
                             }
-                            LANRIVEX.Cell.CellUtils.SetBackgroundColor(cell, pos, backColor);
+                            NY.Cell.CellUtils.SetBackgroundColor(cell, pos, backColor);
                             LinkUtils.SetLinkModel(cell, pos, linkM);
                         }
                     }
@@ -229,7 +229,7 @@ namespace BraroRia.Handlers
             {
                 Cell = command.Cell,
                 LinkNodeCode = command.LinkNodeCode,
-                Area = new LANRIVEX.Cell.Models.CellArea
+                Area = new NY.Cell.Models.CellArea
                 {
                     Sheet = command.Position.Sheet,
                     StartCol = command.Position.Col,
@@ -255,8 +255,8 @@ namespace BraroRia.Handlers
             var endCol = command.Area.EndCol;
 
             //包含清理区域的变化区域
-            var varAreaStrs = (cell.GetVarInfos()?.FindAll(m => m.Type == VarType.AreaVar)).Mapping(m => new KeyValuePair<string, LANRIVEX.Cell.Models.CellArea>(m.Name, cell.GetAreaVarArea(m.Name)));
-            var varAreaLists = new List<KeyValuePair<string, LANRIVEX.Cell.Models.CellArea>>();
+            var varAreaStrs = (cell.GetVarInfos()?.FindAll(m => m.Type == VarType.AreaVar)).Mapping(m => new KeyValuePair<string, NY.Cell.Models.CellArea>(m.Name, cell.GetAreaVarArea(m.Name)));
+            var varAreaLists = new List<KeyValuePair<string, NY.Cell.Models.CellArea>>();
 
             for (var row = startRow; row <= endRow; row++)
             {
@@ -275,7 +275,7 @@ namespace BraroRia.Handlers
                     //去除备注
                     cell.SetCellNote(col, row, sheet, "");
                     //初始化填充色
-                    LANRIVEX.Cell.CellUtils.SetEmptyBackgroundColor(cell, new CellPosition { Col = col, Row = row, Sheet = sheet });
+                    NY.Cell.CellUtils.SetEmptyBackgroundColor(cell, new CellPosition { Col = col, Row = row, Sheet = sheet });
                     //判定包含了变化区域
                     foreach (var item in varAreaStrs)
                     {
@@ -283,7 +283,7 @@ namespace BraroRia.Handlers
                         // inside it.
                         if (!varAreaLists.Contains(item))
                         {
-                            if (LANRIVEX.Cell.CellUtils.CheckAreaIncludePostion(item.Value, new CellPosition { Sheet = sheet, Col = col, Row = row }))
+                            if (NY.Cell.CellUtils.CheckAreaIncludePostion(item.Value, new CellPosition { Sheet = sheet, Col = col, Row = row }))
                             {
                                 varAreaLists.Add(item);
                             }
@@ -298,7 +298,7 @@ namespace BraroRia.Handlers
                 string varName = item.Key;
                 var varArea = item.Value;
                 cell.DeleteVar(cell.GetIndex(varName));
-                LANRIVEX.Cell.CellUtils.SetEmptyBackgroundColor(cell, varArea);
+                NY.Cell.CellUtils.SetEmptyBackgroundColor(cell, varArea);
             }
         }
 
@@ -310,7 +310,7 @@ namespace BraroRia.Handlers
         {
             var cell = command.Cell;
             //包含清理区域的变化区域
-            var varAreaStrs = (cell.GetVarInfos()?.FindAll(m => m.Type == VarType.AreaVar)).Mapping(m => new KeyValuePair<string, LANRIVEX.Cell.Models.CellArea>(m.Name, cell.GetAreaVarArea(m.Name)));
+            var varAreaStrs = (cell.GetVarInfos()?.FindAll(m => m.Type == VarType.AreaVar)).Mapping(m => new KeyValuePair<string, NY.Cell.Models.CellArea>(m.Name, cell.GetAreaVarArea(m.Name)));
 
             var totalSheets = cell.GetTotalSheets();
 
@@ -332,7 +332,7 @@ namespace BraroRia.Handlers
                         cell.DeleteVar(cell.GetIndex(cell.FindCellVar(col, row, sheet)));
                         cell.SetCellNote(col, row, sheet, "");
                         //初始化填充色
-                        LANRIVEX.Cell.CellUtils.SetEmptyBackgroundColor(cell, new CellPosition { Col = col, Row = row, Sheet = sheet });
+                        NY.Cell.CellUtils.SetEmptyBackgroundColor(cell, new CellPosition { Col = col, Row = row, Sheet = sheet });
                     }
                 }
             }
@@ -344,7 +344,7 @@ namespace BraroRia.Handlers
             }
             // Conditional variables are removed only by the whole-workbook clear, not by the
             // ranged one.
-            var varInfos = LANRIVEX.Cell.CellUtils.GetVarInfos(cell)?.FindAll(m => m.Type == VarType.条件变量);
+            var varInfos = NY.Cell.CellUtils.GetVarInfos(cell)?.FindAll(m => m.Type == VarType.条件变量);
             if (varInfos != null)
             {
                 foreach (var varInfo in varInfos)

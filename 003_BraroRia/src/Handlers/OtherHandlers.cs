@@ -1,8 +1,8 @@
 using AxCELL50LibU;
-using LANRIVEX.Cell;
-using LANRIVEX.Common.Bus;
-using LANRIVEX.Common.Exceptions;
-using LANRIVEX.Common.Utils;
+using NY.Cell;
+using NY.Common.Bus;
+using NY.Common.Exceptions;
+using NY.Common.Utils;
 using BraroRia.Commands.Jians;
 using BraroRia.Commands.Others;
 using BraroRia.Jians.JianUnity;

@@ -1,4 +1,4 @@
-using LANRIVEX.Cell.Models;
+using NY.Cell.Models;
 
 namespace BraroRia.Links {
     public class LinkVarInfo {

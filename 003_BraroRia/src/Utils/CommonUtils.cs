@@ -1,8 +1,8 @@
 using AxCELL50LibU;
-using LANRIVEX.Cell;
-using LANRIVEX.Cell.Models;
-using LANRIVEX.Common.Models;
-using LANRIVEX.Common.Utils;
+using NY.Cell;
+using NY.Cell.Models;
+using NY.Common.Models;
+using NY.Common.Utils;
 using BraroRia.Links;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,9 @@
-using LANRIVEX.Cell;
-using LANRIVEX.Common.Utils;
+using NY.Cell;
+using NY.Common.Utils;
 using System;
 using System.Collections.Generic;
 using AxCELL50LibU;
-using LANRIVEX.Cell.Models;
+using NY.Cell.Models;
 
 namespace BraroRia.Utils
 {

@@ -1,5 +1,5 @@
-using LANRIVEX.Common.Extensions;
-using LANRIVEX.Common.Models;
+using NY.Common.Extensions;
+using NY.Common.Models;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

@@ -1,4 +1,3 @@
-using GarroRa.Services;
 
 namespace GarroRa.Commands.AppDatas
 {

@@ -1,4 +1,3 @@
-using GarroRa.Services;
 using System.Collections.Generic;
 
 namespace GarroRa.Commands.AppDatas

@@ -1,5 +1,4 @@
 using GarroRa.Models;
-using GarroRa.Services;
 using NY.Common.Delegates;
 using System;
 

@@ -75,36 +75,11 @@ namespace BraroRia.Jians.Jian
         public Jian.AmountParameter SamplingAmountParameter { get; set; }
     }
 
-    internal class CheckTextParameter
-    {
-        public string OrdinaryText { get; set; }
-        public string RecheckText { get; set; }
-    }
-
     internal class RandomParameter
     {
         public double StartValue { get; set; }
         public double EndValue { get; set; }
         public double MinValue { get; set; }
         public double MaxValue { get; set; }
-    }
-
-    internal enum AmountParameterType
-    {
-        Full,
-        Amount,
-        Multiple
-    }
-
-    /// <summary>
-    /// Which of MinAmount, Multiple and Amount matters depends on Type; all three are nullable so
-    /// that unused ones can stay unset.
-    /// </summary>
-    internal class AmountParameter
-    {
-        public AmountParameterType Type { get; set; }
-        public double? MinAmount { get; set; }
-        public double? Multiple { get; set; }
-        public double? Amount { get; set; }
     }
 }

@@ -63,12 +63,6 @@ namespace BraroRia.Jians.JianV3
         public string Unit { get; set; }
     }
 
-    internal enum ProjectType
-    {
-        Primary,
-        GeneralItem
-    }
-
     /// <summary>
     /// SamplePosition becomes TotalPosition and SampleAmountSetting becomes the total amount
     /// settings when converted.
@@ -91,13 +85,6 @@ namespace BraroRia.Jians.JianV3
         /// the same setting under each name.
         /// </summary>
         public List<string> RelationCapacityTypeNames { get; set; }
-    }
-
-    internal enum AmountSettingType
-    {
-        Full,
-        Amount,
-        Multiple
     }
 
     internal class AmountSetting

@@ -89,13 +89,6 @@ namespace BraroRia.Jians.JianV4
         public double MaxValue { get; set; }
     }
 
-    internal enum AmountSettingType
-    {
-        Full,
-        Amount,
-        Multiple
-    }
-
     internal class AmountSetting
     {
         public AmountSettingType Type { get; set; }

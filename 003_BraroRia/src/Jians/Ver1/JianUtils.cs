@@ -3,10 +3,10 @@ using BraroRia.Formulas;
 using BraroRia.Jians.Jian;
 using BraroRia.Links;
 using BraroRia.Utils;
-using LANRIVEX.Cell;
-using LANRIVEX.Cell.Models;
-using LANRIVEX.Common;
-using LANRIVEX.Common.Utils;
+using NY.Cell;
+using NY.Cell.Models;
+using NY.Common;
+using NY.Common.Utils;
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-using LANRIVEX.Common.Bus;
+using NY.Common.Bus;
 
 namespace NYAppCommon.Commands.CenterForms
 {

@@ -1,7 +1,7 @@
 using AxCELL50LibU;
-using LANRIVEX.Cell.Models;
-using LANRIVEX.Common.Bus;
-using LANRIVEX.Common.Delegates;
+using NY.Cell.Models;
+using NY.Common.Bus;
+using NY.Common.Delegates;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

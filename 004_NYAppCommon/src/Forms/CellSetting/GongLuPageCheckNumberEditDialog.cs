@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using BraroRia.GongLus;
-using LANRIVEX.Common.WinForm.Dialogs;
+using NY.Common.WinForm.Dialogs;
 
 namespace NYAppCommon.Forms.CellSetting
 {
@@ -25,16 +25,16 @@ namespace NYAppCommon.Forms.CellSetting
             {
                 switch (amountSetting.Type)
                 {
-                    case AmountSettingType.AmountCalc:
+                    case AmountSettingType.Multiple:
                         MultipleCheckRadioButton.Checked = true;
                         MultipleTextBox.Text = amountSetting.Multiple.Value.ToString();
                         MinNumberTextBox.Text = amountSetting.MinAmount.Value.ToString();
                         break;
-                    case AmountSettingType.AmountNotCalc:
+                    case AmountSettingType.Amount:
                         NumberCheckRadioButton.Checked = true;
                         NumberTextBox.Text = amountSetting.Amount.Value.ToString();
                         break;
-                    case AmountSettingType.TallySampling:
+                    case AmountSettingType.Tally:
                         TallyRadioButton.Checked = true;
                         break;
                     case AmountSettingType.Between:
@@ -149,11 +149,11 @@ namespace NYAppCommon.Forms.CellSetting
 
             if (TallyRadioButton.Checked)
             {
-                amtSetting.Type = AmountSettingType.TallySampling;
+                amtSetting.Type = AmountSettingType.Tally;
             }
             else if (MultipleCheckRadioButton.Checked)
             {
-                amtSetting.Type = AmountSettingType.AmountCalc;
+                amtSetting.Type = AmountSettingType.Multiple;
 
                 double vlMultiple;
                 if (!double.TryParse(MultipleTextBox.Text, out vlMultiple))
@@ -175,7 +175,7 @@ namespace NYAppCommon.Forms.CellSetting
             }
             else if (NumberCheckRadioButton.Checked)
             {
-                amtSetting.Type = AmountSettingType.AmountNotCalc;
+                amtSetting.Type = AmountSettingType.Amount;
 
                 double vlData;
                 if (!double.TryParse(NumberTextBox.Text, out vlData))

@@ -51,23 +51,6 @@ namespace GarroRa.Commands.Apis.Common
         }
 
         /// <summary>
-        /// A system table entry, used for both the inspection-form list and the original-record
-        /// list.
-        /// </summary>
-        public class SystemTableModel
-        {
-            /// <summary>
-            /// 标题
-            /// </summary>
-            public string Title { get; set; }
-
-            /// <summary>
-            /// 云数据流Id
-            /// </summary>
-            public long CellInfoId { get; set; }
-        }
-
-        /// <summary>
         /// Settings returned as a whole. The lists may be null if the service sends none.
         /// </summary>
         public class GetGlobalSettingsModel
@@ -80,12 +63,12 @@ namespace GarroRa.Commands.Apis.Common
             /// <summary>
             /// 报验表列表
             /// </summary>
-            public List<SystemTableModel> BaoYanTables { get; set; }
+            public List<Models.SystemTableModel> BaoYanTables { get; set; }
 
             /// <summary>
             /// 原始记录表列表
             /// </summary>
-            public List<SystemTableModel> YuanShiTables { get; set; }
+            public List<Models.SystemTableModel> YuanShiTables { get; set; }
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using GarroRa.Models;
-using GarroRa.Services;
 using System.Collections.Generic;
 
 namespace GarroRa.Commands.Apis.Signature

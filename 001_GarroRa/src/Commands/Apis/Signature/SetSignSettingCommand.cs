@@ -1,5 +1,4 @@
 using GarroRa.Models;
-using GarroRa.Services;
 
 namespace GarroRa.Commands.Apis.Signature
 {

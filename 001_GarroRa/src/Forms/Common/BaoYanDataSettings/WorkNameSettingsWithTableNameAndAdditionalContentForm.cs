@@ -1,3 +1,4 @@
+using NY.Common.Extensions;
 using NY.Common.Utils;
 using BraroRia.BaoYan;
 using BraroRia.Models;
@@ -21,11 +22,11 @@ namespace GarroRa.Forms.Common.BaoYanDataSettings
             // line throws a NullReferenceException rather than the mismatch exception.
             var _bydWorkNameDataSettings = bydDataSettings as BydWorkNameDataSettings;
 
-            // Only the TableNameWithAdditionalContent form type is accepted; any other type throws
+            // Only the table-name-with-additional-content form type is accepted; any other type throws
             // before any control is filled.
-            if (_bydWorkNameDataSettings.formType != WorkNameSettingFormType.TableNameWithAdditionalContent)
+            if (_bydWorkNameDataSettings.formType != WorkNameSettingFormType.WorkNameSettingsWithTableNameAndAdditionalContentForm)
             {
-                throw new FormTypeMismatchException(_bydWorkNameDataSettings.formType.GetDisplay(), WorkNameSettingFormType.TableNameWithAdditionalContent.GetDisplay());
+                throw new FormTypeMismatchException(_bydWorkNameDataSettings.formType.GetDisplay(), WorkNameSettingFormType.WorkNameSettingsWithTableNameAndAdditionalContentForm.GetDisplay());
             }
 
             // Both fields point to the same object here, so LoadReturnData's writes to the working
@@ -33,25 +34,25 @@ namespace GarroRa.Forms.Common.BaoYanDataSettings
             _originalBydWorkNameDataSettings = _bydWorkNameDataSettings;
             this._bydWorkNameDataSettings = _bydWorkNameDataSettings;
 
-            // AutoFill always shows the defaults and ignores saved values; the other two modes
+            // NeverSet always shows the defaults and ignores saved values; the other two modes
             // show saved values and fall back to the default only when a value is null.
             switch (_bydWorkNameDataSettings.FillType)
             {
-                case BydDataSettingsFillModeType.AutoFill:
+                case BydDataSettingsFillModeType.NeverSet:
                     AutoFillRadioButton.Checked = true;
                     ManualInputRadioButton.Checked = false;
                     TableNameTextBox.Text = _bydWorkNameDataSettings.TableNameDefault;
                     AdditionalContentTextBox.Text = _bydWorkNameDataSettings.AdditionalContentDefault;
                     ManualInputTextBox.Text = _bydWorkNameDataSettings.ManualInputTextDefault;
                     break;
-                case BydDataSettingsFillModeType.AutoFillAndModify:
+                case BydDataSettingsFillModeType.AutoFill:
                     AutoFillRadioButton.Checked = true;
                     ManualInputRadioButton.Checked = false;
                     TableNameTextBox.Text = _bydWorkNameDataSettings.TableName ?? _bydWorkNameDataSettings.TableNameDefault;
                     AdditionalContentTextBox.Text = _bydWorkNameDataSettings.AdditionalContent ?? _bydWorkNameDataSettings.AdditionalContentDefault;
                     ManualInputTextBox.Text = _bydWorkNameDataSettings.ManualInputText ?? _bydWorkNameDataSettings.ManualInputTextDefault;
                     break;
-                case BydDataSettingsFillModeType.ManualInputAndAutoFill:
+                case BydDataSettingsFillModeType.ManualInput:
                     ManualInputRadioButton.Checked = true;
                     AutoFillRadioButton.Checked = false;
                     TableNameTextBox.Text = _bydWorkNameDataSettings.TableName ?? _bydWorkNameDataSettings.TableNameDefault;
@@ -113,13 +114,13 @@ namespace GarroRa.Forms.Common.BaoYanDataSettings
         }
 
         /// <summary>
-        /// Plain AutoFill is never written back; choosing the auto-fill button saves
-        /// AutoFillAndModify so that edited values are shown next time.
+        /// NeverSet is never written back; choosing the auto-fill button saves
+        /// AutoFill so that edited values are shown next time.
         /// </summary>
         protected override void LoadReturnData()
         {
             _bydWorkNameDataSettings.FillType = AutoFillRadioButton.Checked ?
-               BydDataSettingsFillModeType.AutoFillAndModify : BydDataSettingsFillModeType.ManualInputAndAutoFill;
+               BydDataSettingsFillModeType.AutoFill : BydDataSettingsFillModeType.ManualInput;
 
             _bydWorkNameDataSettings.TableName = TableNameTextBox.Text;
             _bydWorkNameDataSettings.AdditionalContent = AdditionalContentTextBox.Text;

@@ -1,5 +1,5 @@
 using AxCELL50LibU;
-using LANRIVEX.Common.Bus;
+using NY.Common.Bus;
 using BraroRia.Formulas;
 
 namespace NYAppCommon.Commands.CenterForms.Cells
@@ -322,7 +322,7 @@ namespace NYAppCommon.Commands.CenterForms.Cells
             //结构实验室 常_项目合格数占比
             int tfCommonProjectRandomQualifiedPercentStart,
             int tfCommonProjectRandomQualifiedPercentEnd,
-            RandomFailNumberIconType randomFailNumberIconType = RandomFailNumberIconType.None, //生成不强度后☆☆标记
+            RandomFailNumberIconType randomFailNumberIconType = RandomFailNumberIconType.MoRen, //生成不强度后☆☆标记
             double noPassMultiple = 1.5,
             string jianCheckRecordAllCapacityFormat = null,
             string jianCheckResultFormat = null)

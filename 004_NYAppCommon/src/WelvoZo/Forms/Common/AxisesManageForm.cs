@@ -1,6 +1,5 @@
 using NY.Common.Delegates;
 using NY.Common.Utils;
-using NY.Common.WinForm;
 using NY.Common.WinForm.UserControls;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace WelvoZo.Forms.Common
+namespace NYAppCommon.Forms.Common
 {
     public class AxisesManageForm : Form
     {
@@ -242,7 +241,7 @@ namespace WelvoZo.Forms.Common
                 {
                     CreateAxisesModel c = new CreateAxisesModel()
                     {
-                        Name = dialog.Name,
+                        Name = dialog.Content,
                         Content = string.Empty
                     };
                     // The new entry's Id is read from ReturnId after this call, so the create

@@ -1,0 +1,219 @@
+using GarroRa.Commands.Apis.Common;
+using GarroRa.Commands.InfoChangedCells;
+using GarroRa.Commands.Mains;
+using GarroRa.Events.Mains;
+using NY.Common.Bus;
+using NY.Common.Exceptions;
+using NY.Common.Extensions;
+using NY.Common.Logging;
+using NYAppCommon.Forms.CellSetting;
+using NYAppCommon.Forms.Centers;
+using System;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace GarroRa.Forms
+{
+    /// <summary>
+    /// 主窗体：左侧为模板、表格包和资料，中间为工作表。<br />
+    /// </summary>
+    internal class MainForm : Form,
+        ICommandHandler<ShowHasTableCommand>,
+        ICommandHandler<ShowNotifyCommand>,
+        ICommandHandler<ShowPopUpWindowsCommand>,
+        ICommandHandler<TipsExceptionCommand>,
+        ICommandHandler<Commands.Mains.ShowProjectSettingFormCommand>,
+        ICommandHandler<ShowGongLuBaoGaoDangParameterDesignFormCommand>,
+        ICommandHandler<ShowGongLuPingDingBiaoParameterDesignFormCommand>,
+        ICommandHandler<CloseParameterDesignFormCommand>
+    {
+        private readonly ICommandSender _commandSender;
+        private readonly IEventPublisher _eventPublisher;
+        private readonly ILogFactory _logFactory;
+        private readonly ILog _log;
+        private readonly SplitContainer _mainSplit = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 560 };
+        private readonly SplitContainer _leftSplit = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 260 };
+        private readonly TabControl _leftTabs = new TabControl { Dock = DockStyle.Fill };
+        private readonly ToolStripStatusLabel _notifyLabel = new ToolStripStatusLabel();
+        private readonly System.Windows.Forms.Timer _notifyTimer = new System.Windows.Forms.Timer();
+        private readonly System.Threading.Timer _reportTimer;
+        private long _clientRequestIndex;
+        private Form _parameterDesignForm;
+
+        public MainForm(ICommandSender commandSender, IEventPublisher eventPublisher, ILogFactory logFactory, string projectName,
+            Form mbForm, Form tablePackageForm, Form unitProjectForm, Form centerForm)
+        {
+            _commandSender = commandSender;
+            _eventPublisher = eventPublisher;
+            _logFactory = logFactory;
+            _log = logFactory.Create<MainForm>();
+
+            Text = "云上资料编制软件 - " + projectName;
+            Size = new Size(1280, 800);
+            StartPosition = FormStartPosition.CenterScreen;
+
+            var tool = new ToolStrip();
+            tool.Items.Add("刷新", null, (s, e) => _eventPublisher.Publish(new RefreshDataEvent { DateTime = DateTime.Now, Mode = IsMbMode ? RefreshDataEvent.ViewMode.Mb : RefreshDataEvent.ViewMode.Package }));
+            tool.Items.Add("搜索", null, (s, e) => _eventPublisher.Publish(new OpenSearchFormEvent { DateTime = DateTime.Now, Mode = IsMbMode ? OpenSearchFormEvent.ViewMode.Mb : OpenSearchFormEvent.ViewMode.Package }));
+            var status = new StatusStrip();
+            status.Items.Add(_notifyLabel);
+            _notifyTimer.Tick += (s, e) => { _notifyTimer.Stop(); _notifyLabel.Text = ""; };
+
+            AddTab("模板", mbForm);
+            AddTab("表格包", tablePackageForm);
+            _leftSplit.Panel1.Controls.Add(_leftTabs);
+            Host(_leftSplit.Panel2, unitProjectForm);
+            _mainSplit.Panel1.Controls.Add(_leftSplit);
+            Host(_mainSplit.Panel2, centerForm);
+            Controls.Add(_mainSplit);
+            Controls.Add(tool);
+            Controls.Add(status);
+
+            // 定时向服务端报到，取回给客户端的指令
+            _reportTimer = new System.Threading.Timer(_ => Report(), null, 1000, 60000);
+        }
+
+        private bool IsMbMode => _leftTabs.SelectedIndex <= 0;
+
+        private void AddTab(string title, Form form)
+        {
+            if (form == null) return;
+            var page = new TabPage(title);
+            Host(page, form);
+            _leftTabs.TabPages.Add(page);
+        }
+
+        private static void Host(Control parent, Form form)
+        {
+            if (form == null) return;
+            form.TopLevel = false;
+            form.FormBorderStyle = FormBorderStyle.None;
+            form.Dock = DockStyle.Fill;
+            parent.Controls.Add(form);
+            form.Show();
+        }
+
+        private void Report()
+        {
+            try
+            {
+                var command = new ReportCommand { ClientRequestIndex = _clientRequestIndex };
+                _commandSender.Send(command);
+                if (command.ReturnCommandInfos == null) return;
+                foreach (var info in command.ReturnCommandInfos)
+                {
+                    _clientRequestIndex++;
+                    this.Invoke(() => _commandSender.Send(new ShowNotifyCommand(info.CommandParameter ?? info.CommandCode)));
+                }
+            }
+            catch (Exception e)
+            {
+                _log.Error("report", e);
+            }
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            var unSyncFiles = _commandSender.SendAndGetResult<System.Collections.Generic.List<string>, GetUnSyncFilesCommand>(new GetUnSyncFilesCommand(), m => m.ReturnUnSyncFiles);
+            if (unSyncFiles?.Count > 0 && MessageBox.Show(this, $"还有{unSyncFiles.Count}个表格未同步到服务器，确定要退出吗？", "退出",
+                MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
+            {
+                e.Cancel = true;
+                return;
+            }
+            _reportTimer.Dispose();
+            try
+            {
+                _commandSender.Send(new LogoutCommand());
+            }
+            catch (Exception ex)
+            {
+                _log.Error("logout", ex);
+            }
+            base.OnFormClosing(e);
+        }
+
+        public void Handle(ShowHasTableCommand command)
+        {
+            _leftTabs.SelectedIndex = command.IsMbMode || _leftTabs.TabCount < 2 ? 0 : 1;
+            _leftSplit.Panel2Collapsed = false;
+        }
+
+        public void Handle(ShowNotifyCommand command)
+        {
+            _notifyLabel.Text = command.Content;
+            _notifyTimer.Stop();
+            _notifyTimer.Interval = Math.Max(1, command.DurationSecond ?? 5) * 1000;
+            _notifyTimer.Start();
+        }
+
+        public void Handle(ShowPopUpWindowsCommand command)
+        {
+            var form = new PageForm
+            {
+                Text = command.Title,
+                TopMost = command.TopMost,
+                FormBorderStyle = command.Resizeable ? FormBorderStyle.Sizable : FormBorderStyle.FixedDialog,
+                StartPosition = command.Position.HasValue ? FormStartPosition.Manual : FormStartPosition.CenterParent
+            };
+            if (command.Width > 0 && command.Height > 0) form.Size = new Size(command.Width, command.Height);
+            if (command.Position.HasValue)
+            {
+                var area = Screen.FromControl(this).WorkingArea;
+                switch (command.Position.Value)
+                {
+                    case ShowPopUpWindowsCommand.PositionType.TopLeft: form.Location = area.Location; break;
+                    case ShowPopUpWindowsCommand.PositionType.TopRight: form.Location = new Point(area.Right - form.Width, area.Top); break;
+                    case ShowPopUpWindowsCommand.PositionType.BottomLeft: form.Location = new Point(area.Left, area.Bottom - form.Height); break;
+                    case ShowPopUpWindowsCommand.PositionType.BottomRight: form.Location = new Point(area.Right - form.Width, area.Bottom - form.Height); break;
+                    default: form.Location = new Point(area.Left + (area.Width - form.Width) / 2, area.Top + (area.Height - form.Height) / 2); break;
+                }
+            }
+            form.OpenUrl(command.Url, null);
+            if (command.IsDialog) form.ShowDialog(this);
+            else form.Show(this);
+        }
+
+        public void Handle(TipsExceptionCommand command)
+        {
+            if (!(command.Exception is BizException)) _log.Error(command.Exception);
+            MessageBox.Show(this, command.Exception.Message, "提示", MessageBoxButtons.OK,
+                command.Exception is BizException ? MessageBoxIcon.Information : MessageBoxIcon.Error);
+        }
+
+        public void Handle(Commands.Mains.ShowProjectSettingFormCommand command)
+        {
+            _commandSender.Send(new Commands.UnitProjects.ShowProjectSettingFormCommand());
+        }
+
+        public void Handle(ShowGongLuBaoGaoDangParameterDesignFormCommand command)
+        {
+            var form = new GongLuBaoGaoDangSettingForm(_commandSender, _logFactory);
+            form.SetCell(command.Cell);
+            form.FormClosed += (s, e) => command.FillInfoAction?.Invoke(command.Cell);
+            ShowParameterDesignForm(form);
+        }
+
+        public void Handle(ShowGongLuPingDingBiaoParameterDesignFormCommand command)
+        {
+            var form = new GongLuPingDingBiaoSettingForm(_commandSender, _logFactory);
+            form.SetCell(command.Cell);
+            ShowParameterDesignForm(form);
+        }
+
+        public void Handle(CloseParameterDesignFormCommand command)
+        {
+            _parameterDesignForm?.Close();
+        }
+
+        private void ShowParameterDesignForm(Form form)
+        {
+            _parameterDesignForm?.Close();
+            _parameterDesignForm = form;
+            form.FormClosed += (s, e) => { if (_parameterDesignForm == form) _parameterDesignForm = null; };
+            form.Owner = this;
+            form.Show();
+        }
+    }
+}

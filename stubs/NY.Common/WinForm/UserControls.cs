@@ -1,0 +1,122 @@
+// Stand-in for the maker's NY.Common framework (NY.Common.WinForm.UserControls): a TreeView with a "current" node,
+// Ctrl+click multi-selection and change / double-click events that hand over the node.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace NY.Common.WinForm.UserControls
+{
+    public class MyTreeView : TreeView
+    {
+        public delegate void TreeNodeChangedHandle(TreeNode node, EventArgs args);
+        public delegate void TreeNodeDoubleClickHandle(TreeNode node, EventArgs args);
+
+        /// <summary>Raised when the current node changes (by the user, or by SetCurrentNode with raiseEvent).</summary>
+        public event TreeNodeChangedHandle TreeNodeChanged;
+        public event TreeNodeDoubleClickHandle TreeNodeDoubleClick;
+
+        private readonly List<TreeNode> _selectedNodes = new List<TreeNode>();
+        private bool _settingNode;
+
+        public TreeNode CurrentNode { get; private set; }
+
+        /// <summary>The selected nodes: the current node, plus those added with Ctrl+click.</summary>
+        public List<TreeNode> SelectedNodes => new List<TreeNode>(_selectedNodes);
+
+        public Color CurrentNodeBackColor { get; set; } = SystemColors.Highlight;
+
+        public FontStyle CurrentNodeFontStyle { get; set; } = FontStyle.Regular;
+
+        public void SetCurrentNode(TreeNode node, bool raiseEvent = true)
+        {
+            _settingNode = true;
+            try
+            {
+                CurrentNode = node;
+                _selectedNodes.Clear();
+                if (node != null) _selectedNodes.Add(node);
+                SelectedNode = node;
+                node?.EnsureVisible();
+            }
+            finally
+            {
+                _settingNode = false;
+            }
+            Invalidate();
+            if (raiseEvent) TreeNodeChanged?.Invoke(node, EventArgs.Empty);
+        }
+
+        protected override void OnAfterSelect(TreeViewEventArgs e)
+        {
+            base.OnAfterSelect(e);
+            if (_settingNode || e.Node == null) return;
+            if ((ModifierKeys & Keys.Control) == Keys.Control && e.Action == TreeViewAction.ByMouse)
+            {
+                if (_selectedNodes.Contains(e.Node))
+                {
+                    if (_selectedNodes.Count > 1) _selectedNodes.Remove(e.Node);
+                }
+                else _selectedNodes.Add(e.Node);
+            }
+            else
+            {
+                _selectedNodes.Clear();
+                _selectedNodes.Add(e.Node);
+            }
+            CurrentNode = e.Node;
+            Invalidate();
+            TreeNodeChanged?.Invoke(e.Node, EventArgs.Empty);
+        }
+
+        protected override void OnNodeMouseClick(TreeNodeMouseClickEventArgs e)
+        {
+            base.OnNodeMouseClick(e);
+            // Ctrl+click on the node that is already selected raises no AfterSelect: toggle it here.
+            if (e.Button == MouseButtons.Left && e.Node == SelectedNode && (ModifierKeys & Keys.Control) == Keys.Control
+                && _selectedNodes.Count > 1 && _selectedNodes.Contains(e.Node))
+            {
+                _selectedNodes.Remove(e.Node);
+                Invalidate();
+            }
+        }
+
+        protected override void OnNodeMouseDoubleClick(TreeNodeMouseClickEventArgs e)
+        {
+            base.OnNodeMouseDoubleClick(e);
+            TreeNodeDoubleClick?.Invoke(e.Node, e);
+        }
+
+        protected override void OnAfterCollapse(TreeViewEventArgs e)
+        {
+            base.OnAfterCollapse(e);
+            Invalidate();
+        }
+
+        protected override void OnDrawNode(DrawTreeNodeEventArgs e)
+        {
+            if (DrawMode == TreeViewDrawMode.Normal || e.Node == null || e.Bounds.IsEmpty)
+            {
+                e.DrawDefault = true;
+                base.OnDrawNode(e);
+                return;
+            }
+            bool selected = _selectedNodes.Contains(e.Node);
+            var font = e.Node.NodeFont ?? Font;
+            Color back = e.Node.BackColor.IsEmpty ? BackColor : e.Node.BackColor;
+            Color fore = e.Node.ForeColor.IsEmpty ? ForeColor : e.Node.ForeColor;
+            if (selected)
+            {
+                back = CurrentNodeBackColor;
+                fore = SystemColors.HighlightText;
+                if (e.Node == CurrentNode && CurrentNodeFontStyle != font.Style) font = new Font(font, CurrentNodeFontStyle);
+            }
+            var size = TextRenderer.MeasureText(e.Graphics, e.Node.Text, font);
+            var bounds = new Rectangle(e.Bounds.X, e.Bounds.Y, Math.Max(e.Bounds.Width, size.Width), e.Bounds.Height);
+            using (var brush = new SolidBrush(back)) e.Graphics.FillRectangle(brush, bounds);
+            TextRenderer.DrawText(e.Graphics, e.Node.Text, font, bounds, fore, TextFormatFlags.VerticalCenter | TextFormatFlags.Left | TextFormatFlags.NoPrefix);
+            if (!ReferenceEquals(font, e.Node.NodeFont ?? Font)) font.Dispose();
+            base.OnDrawNode(e);
+        }
+    }
+}
