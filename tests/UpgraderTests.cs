@@ -52,20 +52,13 @@ namespace Tests
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LanviTec.exe"), Path.Combine(installDir, "LanviTec.exe"));
             File.WriteAllText(Path.Combine(installDir, "LanviTec.exe.config"),
                 $"<?xml version=\"1.0\"?><configuration><appSettings><add key=\"updateUrl\" value=\"http://127.0.0.1:{_port}/software/zly/upgrader/2.0.2.1/\"/></appSettings></configuration>");
-            var info = new ProcessStartInfo("mono", "LanviTec.exe")
-            { WorkingDirectory = installDir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true };
+            // the output goes to a file: the program it starts inherits the handle and may outlive it
+            var info = new ProcessStartInfo("sh", "-c \"mono LanviTec.exe > upgrader.log 2>&1 < /dev/null\"")
+            { WorkingDirectory = installDir, UseShellExecute = false };
             info.EnvironmentVariables["TEMP"] = _root;
-            var output = new System.Text.StringBuilder();
             using (var p = Process.Start(info))
-            {
-                // the program it starts inherits the output pipe, so read lines as they come instead of to the end
-                p.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-                p.BeginOutputReadLine();
-                p.StandardInput.Close();
                 Assert.True(p.WaitForExit(60000));
-            }
-            Thread.Sleep(200);
-            lock (output) return output.ToString();
+            return File.ReadAllText(Path.Combine(installDir, "upgrader.log"));
         }
 
         [Fact]

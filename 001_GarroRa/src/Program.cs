@@ -140,7 +140,12 @@ namespace GarroRa
                 code => bus.SendAndGetResult<string, GetLinkPathStringCommand>(new GetLinkPathStringCommand { LinkId = code, SplitChar = "/" }, m => m.ReturnPathString));
             bus.Register(centerForm);
 
-            mainForm = new MainForm(bus, bus, logFactory, session.ProjectName, null, null, null, centerForm);
+            var mbForm = new MbForm(bus, bus, logFactory);
+            bus.Register(mbForm);
+            var tablePackageForm = new TablePackageForm(bus, bus, logFactory);
+            bus.Register(tablePackageForm);
+
+            mainForm = new MainForm(bus, bus, logFactory, session.ProjectName, mbForm, tablePackageForm, null, centerForm);
             bus.Register(mainForm);
             return bus;
         }

@@ -16,8 +16,7 @@
 //   PUT {PutUrl} with header Authorization stores the bytes; a *FilePath sent to info/add and the others becomes a
 //   record of Files, whose id is returned. common/getFileUrl(2) and mb/getCellFileUrl answer {base}/files/{id}, which
 //   serves the bytes. mb/getProjectMbs and mb/getMbInfo give MbDataUrl={base}/mbdata/{mbId}: the template package
-//   {"Nodes":[MbNodes of that MbId]} as text encoded by the framework stand-in's SecurityHelper.Encrypt, as the
-//   client decrypts it (MbForm.4).
+//   {"Nodes":[MbNodes of that MbId]} as plain JSON text (MbForm keeps its local copy encrypted).
 //
 // Data file: one JSON object, read at start and written back after every change (pass a copy of demo-data.json).
 //   Session {BuyPageUrl, TrialTimes, GongLuEnabled, LoginType {ReadOnly, IsEnterpriseMode, IsManager, AllowStructed,
@@ -187,7 +186,7 @@ namespace ApiServer
                     {
                         var mbId = long.Parse(segs[1]);
                         var json = new JObject { ["Nodes"] = new JArray(All("MbNodes").Where(n => (long)n["MbId"] == mbId)) }.ToString(Formatting.None);
-                        output = Encoding.UTF8.GetBytes(EncodeMbData(json));
+                        output = Encoding.UTF8.GetBytes(json);
                         type = "text/plain; charset=utf-8";
                     }
                     else if (req.HttpMethod == "PUT" && segs.Length == 2 && segs[0] == "upload")
@@ -238,14 +237,6 @@ namespace ApiServer
                 hc.Response.Close();
             }
             catch { }
-        }
-
-        // The template package is read by MbForm through NY.Common.Securitys.SecurityHelper.Decrypt: encode it with the
-        // framework stand-in's Encrypt (found at run time, so this project does not depend on the stand-in's progress).
-        private static string EncodeMbData(string json)
-        {
-            var encrypt = Type.GetType("NY.Common.Securitys.SecurityHelper, NY.Common")?.GetMethod("Encrypt", new[] { typeof(string) });
-            return encrypt == null ? json : (string)encrypt.Invoke(null, new object[] { json });
         }
 
         // ---------------------------------------------------------------- store

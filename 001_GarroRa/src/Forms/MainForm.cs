@@ -32,8 +32,8 @@ namespace GarroRa.Forms
         private readonly IEventPublisher _eventPublisher;
         private readonly ILogFactory _logFactory;
         private readonly ILog _log;
-        private readonly SplitContainer _mainSplit = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 560 };
-        private readonly SplitContainer _leftSplit = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 260 };
+        private readonly SplitContainer _mainSplit = new SplitContainer { Dock = DockStyle.Fill };
+        private readonly SplitContainer _leftSplit = new SplitContainer { Dock = DockStyle.Fill };
         private readonly TabControl _leftTabs = new TabControl { Dock = DockStyle.Fill };
         private readonly ToolStripStatusLabel _notifyLabel = new ToolStripStatusLabel();
         private readonly System.Windows.Forms.Timer _notifyTimer = new System.Windows.Forms.Timer();
@@ -60,18 +60,30 @@ namespace GarroRa.Forms
             status.Items.Add(_notifyLabel);
             _notifyTimer.Tick += (s, e) => { _notifyTimer.Stop(); _notifyLabel.Text = ""; };
 
-            AddTab("模板", mbForm);
-            AddTab("表格包", tablePackageForm);
             _leftSplit.Panel1.Controls.Add(_leftTabs);
-            Host(_leftSplit.Panel2, unitProjectForm);
             _mainSplit.Panel1.Controls.Add(_leftSplit);
-            Host(_mainSplit.Panel2, centerForm);
             Controls.Add(_mainSplit);
             Controls.Add(tool);
             Controls.Add(status);
 
+            // 各窗体在主窗体载入时才嵌入，它们的 Load、Shown 在主窗体句柄建好之后发生
+            Load += (s, e) =>
+            {
+                AddTab("模板", mbForm);
+                AddTab("表格包", tablePackageForm);
+                Host(_leftSplit.Panel2, unitProjectForm);
+                Host(_mainSplit.Panel2, centerForm);
+            };
+
             // 定时向服务端报到，取回给客户端的指令
             _reportTimer = new System.Threading.Timer(_ => Report(), null, 1000, 60000);
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            _mainSplit.SplitterDistance = ClientSize.Width / 2;
+            _leftSplit.SplitterDistance = _mainSplit.SplitterDistance / 2;
         }
 
         private bool IsMbMode => _leftTabs.SelectedIndex <= 0;

@@ -165,6 +165,7 @@ namespace GarroRa.Forms
             // MbTreeView
             //
             this.MbTreeView.ContextMenuStrip = this.MbMenu;
+            this.MbTreeView.Dock = DockStyle.Fill;
             this.MbTreeView.HideSelection = false;
             this.MbTreeView.ImageList = this.MBTreeViewNodeImageList;
             this.MbTreeView.Name = "MbTreeView";

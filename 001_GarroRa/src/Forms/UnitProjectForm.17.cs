@@ -33,14 +33,7 @@ using GarroRa.Events.Mains;
 using GarroRa.Events.Mbs;
 using GarroRa.Events.Packages;
 using GarroRa.Events.UnitProjects;
-using GarroRa.Forms.Common.AddPackageDialog;
-using GarroRa.Forms.Common.BaoYanEditDialog;
 using GarroRa.Forms.Common.ExportDialog;
-using GarroRa.Forms.Common.LaunchCanalServerSelectDialog;
-using GarroRa.Forms.Common.PropertyEditDialog;
-using GarroRa.Forms.Common.QrCodeReceiveDialog;
-using GarroRa.Forms.Common.UnitProjectInfoEditDialog;
-using GarroRa.Forms.Common.UnitProjectSelectDialog;
 using GarroRa.Models;
 using GarroRa.Utils;
 

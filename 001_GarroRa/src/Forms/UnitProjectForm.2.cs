@@ -12,7 +12,6 @@ using BraroRia.Commands.Jians;
 using BraroRia.Formulas;
 using BraroRia.Jians.JianTF;
 using BraroRia.Jians.JianUnity;
-using BraroRia.LinkCodes;
 using BraroRia.Links;
 using BraroRia.Utils;
 using NYAppCommon.Forms.Common;

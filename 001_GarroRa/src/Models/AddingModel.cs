@@ -12,6 +12,8 @@ namespace GarroRa.Models
         public AddingModel(string type)
         {
             Type = type;
+            // 新建过程中树上显示的占位节点，类型即节点的图片键
+            TreeNode = new TreeNode("正在新建...") { ImageKey = type, SelectedImageKey = type };
         }
 
         /// <summary>

@@ -18,6 +18,10 @@ namespace GarroRa.Models
             public long InfoId { get; set; }
             public int SortNo { get; set; }
             public long MbNodeId { get; set; }
+            /// <summary>
+            /// 工序树中该表格节点显示的标题
+            /// </summary>
+            public string NodeTitle { get; set; }
         }
     }
 }

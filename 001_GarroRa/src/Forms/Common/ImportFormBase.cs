@@ -17,7 +17,7 @@ namespace GarroRa.Forms.Common
         {
             ImportId = importId;
             AddOption(new Label { Text = "勾选的目录和表格导入到当前节点下，保持原来的层级。", Width = 224, Height = 40 }, 12);
-            AddButton("取消", () => (TopLevel ? this : ParentForm ?? this).Close());
+            AddButton("取消", () => HostForm.Close());
             AddButton("导入", Import);
         }
 
@@ -36,7 +36,7 @@ namespace GarroRa.Forms.Common
             var checkedNodes = GetCheckedNodes();
             if (checkedNodes.Count == 0)
             {
-                MessageBox.Show(this, "请勾选要导入的表格", Text);
+                MessageBox.Show(HostForm, "请勾选要导入的表格", Text);
                 return;
             }
             var result = new List<WbsModel>();
@@ -54,15 +54,14 @@ namespace GarroRa.Forms.Common
                 tags.Add(treeNode.Tag);
             }
             SendImportNodes(result, tags);
-            var form = TopLevel ? this : ParentForm ?? this;
-            form.DialogResult = DialogResult.OK;
-            form.Close();
+            HostForm.DialogResult = DialogResult.OK;
+            HostForm.Close();
         }
 
         /// <summary>
         /// 两个导入窗口放在一个有两页的窗口中
         /// </summary>
-        internal static void ShowInTabs(Form host, params KeyValuePair<string, Form>[] pages)
+        internal static void ShowInTabs(Form host, params KeyValuePair<string, NodeTreeFormBase>[] pages)
         {
             host.FormBorderStyle = FormBorderStyle.FixedDialog;
             host.MaximizeBox = false;
@@ -73,12 +72,8 @@ namespace GarroRa.Forms.Common
             foreach (var page in pages)
             {
                 var tabPage = new TabPage(page.Key);
-                page.Value.TopLevel = false;
-                page.Value.FormBorderStyle = FormBorderStyle.None;
-                page.Value.Dock = DockStyle.Fill;
-                tabPage.Controls.Add(page.Value);
                 tabControl.TabPages.Add(tabPage);
-                page.Value.Show();
+                page.Value.ShowOnPage(tabPage, host);
             }
             host.ClientSize = new Size(628, 496);
         }

@@ -16,8 +16,8 @@ namespace GarroRa.Forms.Common
         {
             Text = "导入WBS";
             ImportFormBase.ShowInTabs(this,
-                new KeyValuePair<string, Form>("从模板导入", new ImportWbsMbForm(commandSender, importId)),
-                new KeyValuePair<string, Form>("从工序导入", new ImportWbsPackageForm(commandSender, importId)));
+                new KeyValuePair<string, NodeTreeFormBase>("从模板导入", new ImportWbsMbForm(commandSender, importId)),
+                new KeyValuePair<string, NodeTreeFormBase>("从工序导入", new ImportWbsPackageForm(commandSender, importId)));
         }
     }
 

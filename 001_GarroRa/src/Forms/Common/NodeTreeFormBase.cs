@@ -12,6 +12,7 @@ namespace GarroRa.Forms.Common
     public class NodeTreeFormBase : Form
     {
         private int _buttonRight = 608;
+        private Form _host;
 
         protected readonly TreeView NodeTreeView = new TreeView { Left = 12, Top = 12, Width = 360, Height = 400, CheckBoxes = true, HideSelection = false };
 
@@ -29,6 +30,21 @@ namespace GarroRa.Forms.Common
                 if (e.Action == TreeViewAction.Unknown) return;
                 SetChecked(e.Node.Nodes, e.Node.Checked);
             };
+        }
+
+        /// <summary>
+        /// 显示这些控件的窗口：自己，或放入的多页窗口
+        /// </summary>
+        protected Form HostForm => _host ?? this;
+
+        /// <summary>
+        /// 把控件放到另一个窗口的一页中显示（窗口里再套窗口，在模式对话框中会被禁用）
+        /// </summary>
+        internal void ShowOnPage(TabPage page, Form host)
+        {
+            _host = host;
+            while (Controls.Count > 0) page.Controls.Add(Controls[0]);
+            host.Disposed += (s, e) => Dispose();
         }
 
         /// <summary>
@@ -108,7 +124,7 @@ namespace GarroRa.Forms.Common
         {
             using (var dialog = new FolderBrowserDialog { Description = "请选择保存的文件夹" })
             {
-                return dialog.ShowDialog(this) == DialogResult.OK ? dialog.SelectedPath : null;
+                return dialog.ShowDialog(HostForm) == DialogResult.OK ? dialog.SelectedPath : null;
             }
         }
 

@@ -29,7 +29,7 @@ namespace GarroRa.Forms.Common
                 AddOption(new CheckBox { Text = "原始记录", AutoSize = true }, 84)
             };
             _singleColorCheckBox = AddOption(new CheckBox { Text = "单色打印", AutoSize = true }, 120);
-            AddButton("关闭", () => (TopLevel ? this : ParentForm ?? this).Close());
+            AddButton("关闭", () => HostForm.Close());
             AddButton("打印", () => Print(false));
             AddButton("打印预览", () => Print(true));
         }
@@ -49,7 +49,7 @@ namespace GarroRa.Forms.Common
             _commandSender?.Send(new SaveCellIfOpenCommand());
             var datas = new List<byte[]>();
             var printedTags = new List<object>();
-            Cursor = Cursors.WaitCursor;
+            HostForm.Cursor = Cursors.WaitCursor;
             try
             {
                 foreach (var node in GetCheckedNodes())
@@ -70,11 +70,11 @@ namespace GarroRa.Forms.Common
             }
             finally
             {
-                Cursor = Cursors.Default;
+                HostForm.Cursor = Cursors.Default;
             }
             if (datas.Count == 0)
             {
-                MessageBox.Show(this, "请勾选要打印的表格", Text);
+                MessageBox.Show(HostForm, "请勾选要打印的表格", Text);
                 return;
             }
             AxCell cell = CellUtils.GetCell(CellUtils.MergeCell(datas));

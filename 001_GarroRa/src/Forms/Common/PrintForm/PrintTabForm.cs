@@ -44,15 +44,11 @@ namespace GarroRa.Forms.Common.PrintForm
             ClientSize = new Size(628, 496);
         }
 
-        private static void AddTab(TabControl tabControl, string title, Form form)
+        private void AddTab(TabControl tabControl, string title, NodeTreeFormBase form)
         {
             var page = new TabPage(title);
-            form.TopLevel = false;
-            form.FormBorderStyle = FormBorderStyle.None;
-            form.Dock = DockStyle.Fill;
-            page.Controls.Add(form);
             tabControl.TabPages.Add(page);
-            form.Show();
+            form.ShowOnPage(page, this);
         }
 
         /// <summary>

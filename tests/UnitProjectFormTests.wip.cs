@@ -1,0 +1,550 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using AxCELL50LibU;
+using BraroRia.Handlers;
+using GarroRa.Commands.Apis.Common;
+using GarroRa.Commands.Apis.Info;
+using GarroRa.Commands.Mbs;
+using GarroRa.Commands.UnitProjects;
+using GarroRa.Events.Packages;
+using GarroRa.Forms;
+using GarroRa.Forms.Common;
+using GarroRa.Handlers;
+using GarroRa.Models;
+using GarroRa.Utils;
+using Newtonsoft.Json.Linq;
+using NY.Cell;
+using NY.Cell.Models;
+using NY.Common.Bus;
+using NY.Common.Logging;
+using NY.Common.WinForm.Dialogs;
+using NY.Common.WinForm.UserControls;
+using NYAppCommon.Forms.Centers;
+using Xunit;
+using J = BraroRia.Jians.JianUnity;
+
+namespace Tests
+{
+    /// <summary>
+    /// UnitProjectForm (a unit project's records and packages) created and registered as the start does, next to MbForm (the
+    /// template tree it takes its nodes from) and CenterForm, with the handlers of 001 and 003 on the bus against the API
+    /// replacement. Each job runs through the form's own command handlers or menu items; its dialogs are answered as a
+    /// user would.
+    /// </summary>
+    [Collection("GarroRa local data")]
+    public class UnitProjectFormTests : IDisposable
+    {
+        private const long ProjectId = 1, UnitProjectId = 11, FullUnitProjectId = 12, TablePackageId = 500;
+        private const int TrialTimes = 4;
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "UnitProjectFormTests_" + Guid.NewGuid().ToString("N"));
+        private readonly ApiServer.Server _server;
+        private readonly Bus _bus = new Bus();
+        private readonly ILogFactory _logFactory;
+        private readonly Doubles _doubles = new Doubles();
+        private readonly Thread _uiThread;
+        private readonly List<UnitProjectModel> _unitProjects = new List<UnitProjectModel>
+        {
+            new UnitProjectModel { Id = UnitProjectId, Name = "1#楼", PureName = "1#楼" },
+            new UnitProjectModel { Id = FullUnitProjectId, Name = "2#楼", PureName = "2#楼" }
+        };
+        private MbForm _mbForm;
+        private UnitProjectForm _form;
+        private long _firstInfoId;
+
+        public UnitProjectFormTests()
+        {
+            Directory.CreateDirectory(_dir);
+            PathUtils.RootPath = Path.Combine(_dir, "local");
+            _logFactory = new LogFactory(Path.Combine(_dir, "log.txt"));
+            var dataFile = Path.Combine(_dir, "data.json");
+            File.WriteAllText(dataFile, Data(), Encoding.UTF8);
+            _server = new ApiServer.Server(dataFile);
+            var siteUrl = _server.Start(0);
+            var session = _server.Session(ProjectId);
+            var token = (string)session["Token"];
+            ClientLoginType.ReadOnly = false;
+            ClientLoginType.IsManager = true;
+
+            _bus.Register(new ApiHandlers(ProjectId, _bus, _bus, _logFactory, siteUrl, token));
+            _bus.Register(new PageUrlHandlers(ProjectId, siteUrl, siteUrl));
+            _bus.Register(new AppSettingHandlers(_bus, _bus, _logFactory));
+            _bus.Register(new AppDataHandlers());
+            _bus.Register(new InfoCellHandlers());
+            _bus.Register(new InfoChangedCellHandlers(_bus, _bus, _logFactory, ProjectId));
+            _bus.Register(new MbCellHandlers());
+            _bus.Register(new SelfMbCellHandlers());
+            _bus.Register(new BaoYanDanMbCellHandlers());
+            _bus.Register(new SystemTableHandlers(
+                new List<SystemTableModel> { new SystemTableModel { Title = "国标原始记录GB50300-2013", CellInfoId = 904 } },
+                new List<SystemTableModel> { new SystemTableModel { Title = "检验批报验单", CellInfoId = 903 } }));
+            _bus.Register(new CommonHandlers());
+            _bus.Register(new CollectHandlers());
+            _bus.Register(new YuanHandlers());
+            _bus.Register(new JianV41CommandHanlders(_bus, _logFactory));
+            _bus.Register(new OtherHandlers(_bus));
+            _bus.Register(_doubles);
+
+            // The records the unit projects hold already: one inspection lot and a folder in 1#楼 (and a package
+            // holding the lot), and as many records as the trial allows in 2#楼.
+            _firstInfoId = AddInfo(UnitProjectId, "一层", 1);
+            _bus.Send(new AddFolderCommand { UnitProjectId = UnitProjectId, OfficialMb = true, MbNodeId = 103, SortNo = 1, Name = "二段" });
+            _bus.Send(new AddPackageCommand { UnitProjectId = UnitProjectId, TablePackageId = TablePackageId, Name = "基础工序", SortNo = 1, InfoIds = new List<long> { _firstInfoId } });
+            for (var i = 1; i <= TrialTimes; i++)
+            {
+                AddInfo(FullUnitProjectId, "段" + i, i);
+            }
+
+            var created = new ManualResetEvent(false);
+            _uiThread = new Thread(() =>
+            {
+                var centerForm = new CenterForm(false, _bus, _bus, _logFactory, () => new List<BraroRia.Models.LinkNodeModel>(), code => code);
+                _bus.Register(centerForm);
+                _mbForm = new MbForm(_bus, _bus, _logFactory);
+                _bus.Register(_mbForm);
+                // The records view sits in the main window beside the templates; it is not shown here.
+                var host = new Panel { Visible = false };
+                _mbForm.Controls.Add(host);
+                _form = new UnitProjectForm(_bus, _bus, _logFactory, ProjectId, "1", _unitProjects[0], LinkContents(), _unitProjects,
+                    (string)session["BuyPageUrl"], (bool)session["OnTrial"], (int)session["TrialTimes"], false)
+                { TopLevel = false };
+                host.Controls.Add(_form);
+                var handle = _form.Handle;
+                _bus.Register(_form);
+                _mbForm.HandleCreated += (s, e) => created.Set();
+                Application.Run(_mbForm);
+            });
+            _uiThread.IsBackground = true;
+            _uiThread.SetApartmentState(ApartmentState.STA);
+            _uiThread.Start();
+            Assert.True(created.WaitOne(20000), "MbForm did not open");
+            WaitIdle(() => true);
+        }
+
+        public void Dispose()
+        {
+            try { Ui(() => _mbForm.Close()); } catch { }
+            _server.Dispose();
+            try { Directory.Delete(_dir, true); } catch { }
+        }
+
+        [Fact]
+        public void OpeningAUnitProjectListsItsRecordsAndPackages()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+            Assert.Equal(new[] { "二段", "一层" }, Ui(() => Titles(InfoTree)));
+
+            Ui(() => _bus.Send(new TurnViewModeCommand { Mode = TurnViewModeCommand.ViewMode.Package }));
+            Ui(() => _bus.Publish(new ChangePackageNodeEvent { Package = TablePackage() }));
+            WaitIdle(() => Ui(() => PackageTree.Nodes.Count) > 0);
+            Assert.Equal(new[] { "基础工序", "土方开挖检验批(一层)" }, Ui(() => Titles(PackageTree)));
+        }
+
+        [Fact]
+        public void AddsATableFromATemplateNodeAFolderAndAPackage()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+
+            Run(() => _bus.Send(new ShowAddTableCommand()), Answer<PartBuilderDialog>(f => { Fill(f, "二层"); Click(f, "确定"); }));
+            WaitIdle(() => Ui(() => Titles(InfoTree)).Contains("二层"));
+            var added = Infos(UnitProjectId).Single(m => m.Title == "二层");
+            Assert.Equal(2, added.SerialNumber);
+            Assert.Equal(103, added.MbNodeId);
+            Assert.NotNull(Download(added.TableCellFileId));
+
+            Run(() => ToolButton("AddFolderToolButton").PerformClick(), Answer<EditTextDialog>(f => { Fill(f, "三段"); Click(f, "确定"); }));
+            Assert.Contains("三段", Ui(() => Titles(InfoTree)));
+            Assert.Contains("三段", _bus.SendAndGetResult(new GetFoldersCommand { UnitProjectId = UnitProjectId }, m => m.ReturnFolders).Select(m => m.Name));
+
+            Ui(() => _bus.Send(new TurnViewModeCommand { Mode = TurnViewModeCommand.ViewMode.Package }));
+            Ui(() => _bus.Publish(new ChangePackageNodeEvent { Package = TablePackage() }));
+            Run(() => _bus.Send(new ShowAddPackageCommand { TablePackage = TablePackage() }),
+                Answer<GarroRa.Forms.Common.Package.PartBuilderDialog4Package>(f => { Fill(f, "主体工序"); Click(f, "确定"); }));
+            WaitIdle(() => Ui(() => Titles(PackageTree)).Contains("主体工序"));
+            var package = _bus.SendAndGetResult(new GetInfoPackagesCommand { UnitProjectId = UnitProjectId }, m => m.ReturnList).Single(m => m.Name == "主体工序");
+            Assert.Equal(TablePackageId, package.TablePackageId);
+            Assert.Equal("主体工序", Infos(UnitProjectId).Single(m => m.Id == package.Items.Single().InfoId).Title);
+        }
+
+        [Fact]
+        public void RenamesMovesRenumbersAndDeletesRecords()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+            Select("一层");
+
+            Run(() => _bus.Send(new ShowCurrentNodePropertyEditCommand()), Answer<EditTextDialog>(f => { Fill(f, "首层"); Click(f, "确定"); }));
+            WaitIdle(() => Ui(() => Titles(InfoTree)).Contains("首层"));
+            Assert.Equal("首层", Info(_firstInfoId).Title);
+
+            Select("首层");
+            Ui(() => Menu("InfoMenu").Show(InfoTree, 0, 0));
+            Run(() => ((ToolStripMenuItem)MenuItem("MoveInfoToolMenu")).DropDownItems.Cast<ToolStripItem>().Single(m => m.Text == "二段").PerformClick());
+            WaitIdle(() => Ui(() => InfoTree.Nodes.Cast<TreeNode>().Single(m => m.Text == "二段").Nodes.Count) == 1);
+            var folderId = _bus.SendAndGetResult(new GetFoldersCommand { UnitProjectId = UnitProjectId }, m => m.ReturnFolders).Single(m => m.Name == "二段").Id;
+            Assert.Equal(folderId, Info(_firstInfoId).FolderId);
+
+            Select("首层");
+            Run(() => MenuItem("InfoNumberMenuItem").PerformClick(), Answer<EditTextDialog>(f => { Fill(f, "7"); Click(f, "确定"); }));
+            WaitIdle(() => Info(_firstInfoId).SerialNumber == 7);
+
+            Select("首层");
+            Run(() => MenuItem("DeleteMenu").PerformClick(), AnswerMessageBox());
+            WaitIdle(() => !Ui(() => Titles(InfoTree)).Contains("首层"));
+            Assert.DoesNotContain(Infos(UnitProjectId), m => m.Id == _firstInfoId);
+        }
+
+        [Fact]
+        public void BuildsTheReportSheetAndTheOriginalRecordOfARecord()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+            Select("一层");
+
+            Run(() => _bus.Send(new ShowBuildBaoYanCommand()), Answer<SelectTableForBYDDialog>(f => { Choose(f, "检验批报验单"); Click(f, "生成"); }));
+            WaitIdle(() => Info(_firstInfoId).BaoYanCellFileId != null);
+
+            Select("一层");
+            Run(() => _bus.Send(new ShowBuildYuanShiCommand()), Answer<SelectOriginalRecordInfoForm>(f => { Choose(f, "国标原始记录GB50300-2013"); Click(f, "确定"); }));
+            WaitIdle(() => Info(_firstInfoId).YuanShiCellFileId != null);
+            var yuan = CellUtils.GetCell(Download(Info(_firstInfoId).YuanShiCellFileId.Value));
+            Assert.Equal("钢筋间距", yuan.GetCellString(2, 2, 0));
+        }
+
+        [Fact]
+        public void ASubItemSummaryListsTheInspectionLotsOfTheSubItem()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(106);
+
+            Run(() => _bus.Send(new ShowBuildCollectionCommand()));
+            WaitIdle(() => Infos(UnitProjectId).Any(m => m.MbNodeId == 106));
+            var summary = Infos(UnitProjectId).Single(m => m.MbNodeId == 106);
+            Assert.Equal("钢筋安装汇总表", summary.Title);
+            var cell = CellUtils.GetCell(Download(summary.TableCellFileId));
+            Assert.Equal(new[] { "1", "土方开挖检验批", "10m", "一层" }, Enumerable.Range(1, 4).Select(c => cell.GetCellString(c, 2, 0)).ToArray());
+        }
+
+        [Fact]
+        public void ExportsASummaryOfTheCheckedRecords()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+            var path = Path.Combine(_dir, "台账.xlsx");
+
+            Run(() => _bus.Send(new ExportSummaryCommand()), Answer<ExportSummaryDialog>(f =>
+            {
+                foreach (var node in AllNodes(AllControls(f).OfType<TreeView>().Single().Nodes).Where(m => m.Text == "一层")) node.Checked = true;
+                AnswerSaveFile(path);
+                AnswerMessageBox();
+                Click(f, "导出");
+                f.Close();
+            }));
+
+            var ledger = CellUtils.GetCell();
+            CellUtils.ImportExcel(ledger, path);
+            Assert.Equal(new[] { "1", "一层" }, new[] { ledger.GetCellString(1, 2, 0), ledger.GetCellString(3, 2, 0) });
+        }
+
+        [Fact]
+        public void TheTrialRefusesANewTableOnceTheCountIsReached()
+        {
+            Open(FullUnitProjectId);
+            SelectTemplate(103);
+            string message = null;
+
+            Run(() => _bus.Send(new ShowAddTableCommand()), Answer<MessageDialog>(f =>
+            {
+                message = f.Controls.OfType<Label>().Single().Text;
+                Click(f, "取消");
+            }));
+
+            Assert.Equal($"试用期间只能新建{TrialTimes}张表格！", message);
+            Assert.False(Ui(() => Application.OpenForms.OfType<PartBuilderDialog>().Any()));
+            Assert.Equal(TrialTimes, Infos(FullUnitProjectId).Count);
+        }
+
+        #region data
+
+        /// <summary>A template with 部 > 子 > 分项 (its summary table) > 检验批 (the inspection-lot form), the system report sheet and original record.</summary>
+        private string Data()
+        {
+            var files = new JArray
+            {
+                CellFile(901, JianCell()),
+                CellFile(906, Cell(c =>
+                {
+                    CellUtils.DefineAreaVar(c, "序号[]", A(1, 2, 1, 3));
+                    CellUtils.DefineAreaVar(c, "检验批名称[]", A(2, 2, 2, 3));
+                    CellUtils.DefineAreaVar(c, "检验批容量[]", A(3, 2, 3, 3));
+                    CellUtils.DefineAreaVar(c, "部位/区段[]", A(4, 2, 4, 3));
+                })),
+                CellFile(903, Cell(c => c.SetCellString(1, 1, 0, "检验批报验单"))),
+                CellFile(904, Cell(c =>
+                {
+                    CellUtils.DefineAreaVar(c, "编号[]", A(1, 2, 1, 3));
+                    CellUtils.DefineAreaVar(c, "验收项目[]", A(2, 2, 2, 3));
+                    CellUtils.DefineAreaVar(c, "验收部位[]", A(3, 2, 3, 3));
+                    CellUtils.DefineAreaVar(c, "验收情况记录[]", A(4, 2, 4, 3));
+                }))
+            };
+            var data = JObject.Parse(@"{
+  ""NextId"": 1000,
+  ""Session"": { ""TrialTimes"": " + TrialTimes + @", ""BuyPageUrl"": ""http://127.0.0.1:1/buy"", ""LoginType"": { ""IsManager"": true, ""ProvinceFilterConfig"": -1 } },
+  ""Projects"": [ { ""Id"": 1, ""Name"": ""测试工程"", ""Section"": ""MyProjects"", ""ProjectInformationType"": ""1"" } ],
+  ""UnitProjects"": [ { ""Id"": 11, ""ProjectId"": 1, ""Name"": ""1#楼"", ""PureName"": ""1#楼"", ""SortNo"": 1 },
+                      { ""Id"": 12, ""ProjectId"": 1, ""Name"": ""2#楼"", ""PureName"": ""2#楼"", ""SortNo"": 2 } ],
+  ""Mbs"": [ { ""MbId"": 1, ""Name"": ""建筑工程验收表格"", ""Province"": 0, ""Profession"": 1, ""SortNo"": 1, ""MbVersion"": 1 } ],
+  ""MbNodes"": [
+    { ""Id"": 101, ""MbId"": 1, ""ParentNodeId"": null, ""NodeType"": 3, ""Title"": ""主体结构"", ""TableName"": ""主体结构"", ""SortNo"": 1 },
+    { ""Id"": 102, ""MbId"": 1, ""ParentNodeId"": 101, ""NodeType"": 4, ""Title"": ""混凝土结构"", ""TableName"": ""混凝土结构"", ""SortNo"": 1 },
+    { ""Id"": 106, ""MbId"": 1, ""ParentNodeId"": 102, ""NodeType"": 5, ""Title"": ""钢筋安装"", ""TableName"": ""钢筋安装"", ""TableNumber"": ""0101"", ""SortNo"": 1, ""CellInfoId"": 906 },
+    { ""Id"": 103, ""MbId"": 1, ""ParentNodeId"": 106, ""NodeType"": 2, ""Title"": ""土方开挖检验批"", ""TableName"": ""土方开挖检验批"", ""TableNumber"": ""0101"", ""SortNo"": 1, ""CellInfoId"": 901 }
+  ]
+}");
+            data["Files"] = files;
+            return data.ToString();
+        }
+
+        private static JObject CellFile(long id, byte[] data) => new JObject { ["Id"] = id, ["Name"] = id + ".cell", ["Data"] = Convert.ToBase64String(data) };
+
+        private static byte[] Cell(Action<AxCell> build)
+        {
+            var cell = CellUtils.GetCell();
+            build(cell);
+            var content = CellUtils.GetContent(cell);
+            CellUtils.Release(cell);
+            return content;
+        }
+
+        /// <summary>An inspection-lot form: capacity at (2,1), one project checked at 10% of it, at least 3.</summary>
+        private static byte[] JianCell() => Cell(cell =>
+        {
+            J.JianUtils.SaveJian(cell, new J.Jian
+            {
+                CapacityPosition = P(2, 1),
+                PartAndUnits = new Dictionary<string, string> { { "", "m" } },
+                Projects = new List<J.Project>
+                {
+                    new J.Project
+                    {
+                        Name = "钢筋间距", Number = "1", IsPrimary = false,
+                        PartTotalAmountSettings = new Dictionary<string, J.AmountSetting> { { "", new J.AmountSetting { Type = J.AmountSettingType.Amount, Amount = 100 } } },
+                        PartCheckAmountSettings = new Dictionary<string, J.AmountSetting> { { "", new J.AmountSetting { Type = J.AmountSettingType.Multiple, Multiple = 0.1, MinAmount = 3 } } },
+                        TotalPosition = P(2, 3), MinCheckAmountPosition = P(3, 3), CheckAmountPosition = P(4, 3), RecordPosition = P(5, 3), ResultPosition = P(6, 3)
+                    }
+                }
+            });
+            cell.SetCellString(2, 1, 0, "10m");
+        });
+
+        private static CellPosition P(int col, int row) => new CellPosition { Col = col, Row = row, Sheet = 0 };
+
+        private static CellArea A(int startCol, int startRow, int endCol, int endRow) =>
+            new CellArea { Sheet = 0, StartCol = startCol, StartRow = startRow, EndCol = endCol, EndRow = endRow };
+
+        private static Dictionary<string, string> LinkContents() => new Dictionary<string, string> { { "a100", "测试工程" }, { "a101", "1#楼" } };
+
+        private static TablePackageModel TablePackage() => new TablePackageModel
+        {
+            Id = TablePackageId, Name = "基础", Items = new List<TablePackageItemModel> { new TablePackageItemModel { OfficialMb = true, MbNodeId = 103 } }
+        };
+
+        private long AddInfo(long unitProjectId, string title, int sortNo)
+        {
+            var slot = _bus.SendAndGetResult(new GetTempFileUploadInfoCommand { FileName = "cell.data", FileLength = JianCell().Length }, m => m.ReturnResult);
+            QCloudUtils.Put(slot.PutUrl, slot.Authorization, JianCell());
+            return _bus.SendAndGetResult(new AddInfoCommand
+            {
+                UnitProjectId = unitProjectId, OfficialMb = true, MbId = 103, Title = title, SortNo = sortNo, SerialNumber = sortNo, TableCellFilePath = slot.FilePath
+            }, m => m.ReturnResult).Id;
+        }
+
+        private List<InfoModel> Infos(long unitProjectId) => _bus.SendAndGetResult(new GetInfosCommand { UnitProjectId = unitProjectId }, m => m.ReturnInfos);
+
+        private InfoModel Info(long id) => Infos(UnitProjectId).Single(m => m.Id == id);
+
+        private byte[] Download(long fileId)
+        {
+            using (var web = new System.Net.WebClient())
+                return web.DownloadData(_bus.SendAndGetResult(new GetFileUrlCommand { FileId = fileId }, m => m.ReturnFileUrl));
+        }
+
+        #endregion
+
+        #region helpers
+
+        private MyTreeView InfoTree => (MyTreeView)_form.Controls.Find("InfoTreeView", true).Single();
+
+        private MyTreeView PackageTree => (MyTreeView)_form.Controls.Find("PackageTreeView", true).Single();
+
+        private ToolStripItem ToolButton(string name) => ((ToolStrip)_form.Controls.Find("TopTool", true).Single()).Items[name];
+
+        private ContextMenuStrip Menu(string name) => (ContextMenuStrip)typeof(UnitProjectForm).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_form);
+
+        private ToolStripItem MenuItem(string name) => (ToolStripItem)typeof(UnitProjectForm).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_form);
+
+        private void Open(long unitProjectId)
+        {
+            var unitProject = _unitProjects.Single(m => m.Id == unitProjectId);
+            Ui(() => _bus.Send(new OpenUnitProjectCommand { UnitProject = unitProject, UnitProjectLinkContents = LinkContents() }));
+            WaitIdle(() => true);
+        }
+
+        /// <summary>Selects a template node in MbForm's tree, which tells the records view (ChangeMbNodeEvent).</summary>
+        private void SelectTemplate(long mbNodeId)
+        {
+            Ui(() => _bus.Send(new ShowMbNodeByIdCommand { NodeId = mbNodeId, IsSel = true }));
+            WaitIdle(() => true);
+        }
+
+        private void Select(string title)
+        {
+            Ui(() => InfoTree.SetCurrentNode(AllNodes(InfoTree.Nodes).Single(m => m.Text.Trim() == title), false));
+        }
+
+        private T Ui<T>(Func<T> func) => (T)_mbForm.Invoke(func);
+
+        private void Ui(Action action) => _mbForm.Invoke(action);
+
+        /// <summary>Runs the action on the UI thread as a click would, answers the dialogs it opens, and waits for it.</summary>
+        private void Run(Action action, params Task[] answers)
+        {
+            var task = Task.Run(() => Ui(action));
+            Assert.True(task.Wait(60000), "the job did not end");
+            foreach (var answer in answers)
+            {
+                Assert.True(answer.Wait(1000), "a dialog was not answered");
+            }
+            WaitIdle(() => true);
+        }
+
+        /// <summary>Answers the first dialog of type T that opens (on the UI thread).</summary>
+        private Task Answer<T>(Action<T> answer) where T : Form => Task.Run(() =>
+        {
+            var deadline = DateTime.Now.AddSeconds(60);
+            while (DateTime.Now < deadline)
+            {
+                var form = Ui(() => Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible));
+                if (form != null)
+                {
+                    _mbForm.BeginInvoke((MethodInvoker)(() => answer(form)));
+                    return;
+                }
+                Thread.Sleep(100);
+            }
+            throw new TimeoutException(typeof(T).Name + " did not open");
+        });
+
+        /// <summary>Answers the save-file dialog the job opens with the given path.</summary>
+        private Task AnswerSaveFile(string path) => Task.Run(() =>
+        {
+            var deadline = DateTime.Now.AddSeconds(60);
+            while (DateTime.Now < deadline)
+            {
+                var form = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().FullName.Contains("CommonDialog")));
+                if (form != null)
+                {
+                    _mbForm.BeginInvoke((MethodInvoker)(() =>
+                    {
+                        AllControls(form).OfType<ComboBox>().First(m => m.Text.EndsWith(Path.GetExtension(path))).Text = path;
+                        Click(form, "Save");
+                    }));
+                    return;
+                }
+                Thread.Sleep(100);
+            }
+        });
+
+        /// <summary>Clicks OK on the message box the job opens.</summary>
+        private Task AnswerMessageBox() => Task.Run(() =>
+        {
+            var deadline = DateTime.Now.AddSeconds(60);
+            while (DateTime.Now < deadline)
+            {
+                var form = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name.Contains("MessageBox")));
+                if (form != null)
+                {
+                    _mbForm.BeginInvoke((MethodInvoker)(() => AllControls(form).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick()));
+                    return;
+                }
+                Thread.Sleep(100);
+            }
+            throw new TimeoutException("the message box did not open");
+        });
+
+        private static IEnumerable<Control> AllControls(Control root)
+        {
+            foreach (Control control in root.Controls)
+            {
+                yield return control;
+                foreach (var child in AllControls(control)) yield return child;
+            }
+        }
+
+        private static void Fill(Form form, string text) => AllControls(form).OfType<TextBox>().First(m => !m.ReadOnly).Text = text;
+
+        private static void Click(Form form, string text) => AllControls(form).OfType<Button>().First(m => m.Text == text).PerformClick();
+
+        private static void Choose(Form form, string text)
+        {
+            var tree = AllControls(form).OfType<TreeView>().First();
+            tree.SelectedNode = AllNodes(tree.Nodes).First(m => m.Text == text);
+        }
+
+        private static IEnumerable<TreeNode> AllNodes(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                yield return node;
+                foreach (var child in AllNodes(node.Nodes)) yield return child;
+            }
+        }
+
+        private static List<string> Titles(TreeView tree) => AllNodes(tree.Nodes).Select(m => m.Text.Trim()).ToList();
+
+        /// <summary>Waits until the condition holds and no progress form has been open for a second.</summary>
+        private void WaitIdle(Func<bool> condition)
+        {
+            var deadline = DateTime.Now.AddSeconds(60);
+            var quiet = 0;
+            while (quiet < 8)
+            {
+                Assert.True(DateTime.Now < deadline, "the job did not finish");
+                Thread.Sleep(150);
+                var busy = Ui(() => Application.OpenForms.Cast<Form>().Any(f => f is NY.Common.WinForm.Forms.ProgressTaskForm)) || !condition();
+                quiet = busy ? 0 : quiet + 1;
+            }
+        }
+
+        /// <summary>
+        /// The parts of the main window that are not in the program yet: the table-package tree (its current package items,
+        /// its add switch) and the side panels.
+        /// </summary>
+        private class Doubles :
+            ICommandHandler<GetCurrentPackageItemsCommand>,
+            ICommandHandler<GarroRa.Commands.TablePackage.StartAddingPackageCommand>,
+            ICommandHandler<GarroRa.Commands.GuiFans.LoadDataCommand>,
+            ICommandHandler<GarroRa.Commands.Lis.LoadDataCommand>,
+            ICommandHandler<GarroRa.Commands.Remark.LoadDataCommand>
+        {
+            public void Handle(GetCurrentPackageItemsCommand command) => command.ReturnCurrentPackageItems = new List<UniteMbNodeModel>
+            {
+                new UniteMbNodeModel { Id = 103, OfficialMb = true, NodeType = MbNodeType.Jian, Title = "土方开挖检验批", TableName = "土方开挖检验批", TableNumber = "0101", ParentNodeId = 106 }
+            };
+            public void Handle(GarroRa.Commands.TablePackage.StartAddingPackageCommand command) { }
+            public void Handle(GarroRa.Commands.GuiFans.LoadDataCommand command) { }
+            public void Handle(GarroRa.Commands.Lis.LoadDataCommand command) { }
+            public void Handle(GarroRa.Commands.Remark.LoadDataCommand command) { }
+        }
+
+        #endregion
+    }
+}
