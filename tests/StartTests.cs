@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using BraroRia.Commands.Collects;
+using BraroRia.Commands.Common;
+using BraroRia.Commands.GongLus;
+using BraroRia.Commands.Jians;
+using BraroRia.Commands.Links;
+using BraroRia.Commands.Others;
+using BraroRia.Commands.Yuans;
+using GarroRa;
+using GarroRa.Commands.Apis.Master;
+using GarroRa.Commands.AppDatas;
+using GarroRa.Commands.AppSettings;
+using GarroRa.Commands.InfoChangedCells;
+using GarroRa.Commands.Links;
+using GarroRa.Commands.Mains;
+using GarroRa.Commands.PageUrls;
+using GarroRa.Commands.SystemTables;
+using GarroRa.Utils;
+using NY.Cell;
+using NY.Common.Bus;
+using NY.Common.Logging;
+using NYAppCommon.Commands.CenterForms.Cells;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The start's composition (what Program.Main runs, without showing the window) against the API stand-in.
+    /// </summary>
+    [Collection("GarroRa local data")]
+    public class StartTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "StartTests_" + Guid.NewGuid().ToString("N"));
+        readonly ApiServer.Server _server;
+        readonly string _url;
+
+        public StartTests()
+        {
+            Directory.CreateDirectory(_dir);
+            var dataFile = Path.Combine(_dir, "data.json");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "demo-data.json"), dataFile);
+            _server = new ApiServer.Server(dataFile);
+            _url = _server.Start(0);
+            PathUtils.RootPath = Path.Combine(_dir, "local");
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        // The command reached a handler: it may refuse the blank input, but the bus knows where it goes.
+        static void Reaches(Bus bus, Command command)
+        {
+            try { bus.Send(command); }
+            catch (InvalidOperationException e) when (e.Message == "No handler registered for command " + command.GetType().FullName) { throw; }
+            catch (Exception) { }
+        }
+
+        [Fact]
+        public void TheSessionIsOnTrialAndEveryHandlerClassIsRegistered()
+        {
+            var session = Program.SignIn(_url, 1);
+            Assert.True(session.OnTrial);
+            Assert.True(session.TrialTimes > 0);
+
+            var bus = Program.Compose(session, _url, _url, new LogFactory(Path.Combine(_dir, "log.txt")), out var mainForm);
+            Assert.True(ClientLoginType.IsManager);
+
+            // 001
+            Assert.Equal(3, bus.SendAndGetResult(new GetLinksCommand(), m => m.ReturnLinks).Count);
+            Assert.Single(bus.SendAndGetResult(new GetBaoYanTablesCommand(), m => m.ReturnTables));
+            Assert.DoesNotContain(bus.SendAndGetResult(new GetProjectsWithJoinedCommand(), m => m.ReturnProjects).JoinedProjects, m => m.Id == 1);
+            Assert.StartsWith(_url, bus.SendAndGetResult(new GetCenterPageCommand(), m => m.ReturnUrl));
+            Assert.NotNull(bus.SendAndGetResult(new GetSettingsCommand(), m => m.ReturnSetting));
+            bus.Send(new AppendSearchKeywordCommand { Keywords = "土方" });
+            Assert.Equal("土方", bus.SendAndGetResult(new GetSearchKeywordsCommand(), m => m.ReturnKeywordList).First());
+            Assert.Empty(bus.SendAndGetResult(new GetUnSyncFilesCommand(), m => m.ReturnUnSyncFiles));
+            Assert.Null(bus.SendAndGetResult(new GarroRa.Commands.InfoCells.GetFileDataCommand { FileId = 404 }, m => m.ReturnFileData));
+            Assert.Null(bus.SendAndGetResult(new GarroRa.Commands.MbCells.GetCellCommand { CellInfoId = 404 }, m => m.ReturnCellData));
+            Assert.Null(bus.SendAndGetResult(new GarroRa.Commands.MbCellCache.SelfMbCells.GetCellCommand { CellFileId = 404 }, m => m.ReturnCellData));
+            Assert.Null(bus.SendAndGetResult(new GarroRa.Commands.MbCellCache.BaoYanDanMbCells.GetBaoYanDanMbCellCommand { CellFileId = 404 }, m => m.ReturnCellData));
+
+            // 003, on a blank sheet
+            var cell = CellUtils.GetCell();
+            Reaches(bus, new FillSerialNumberCommand { Cell = cell });
+            Reaches(bus, new XiangCollectCommand { Cell = cell });
+            Reaches(bus, new HandleBaoGaoDangCommand { Cell = cell });
+            Reaches(bus, new JianV4CellChangeCommand { Cell = cell });
+            Reaches(bus, new JianTFCellChangeCommand { Cell = cell });
+            Reaches(bus, new ClearAllLinkToCellCommand { Cell = cell });
+            Reaches(bus, new CapationUpdateCommand { Cell = cell });
+            Reaches(bus, new ClearYuanCheckSituationCommand { Cell = cell });
+
+            // the forms
+            Assert.Null(bus.SendAndGetResult(new GetCurrentCellCommand(), m => m.ReturnCell));
+            Reaches(bus, new GarroRa.Commands.Mbs.GetMbIdsCommand());
+            Reaches(bus, new GarroRa.Commands.TablePackage.GetCurrentTablePackageCommand());
+            bus.Send(new ShowNotifyCommand("已保存"));
+            mainForm.Dispose();
+        }
+    }
+}
