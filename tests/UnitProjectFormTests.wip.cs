@@ -61,7 +61,7 @@ namespace Tests
         {
             Directory.CreateDirectory(_dir);
             PathUtils.RootPath = Path.Combine(_dir, "local");
-            _logFactory = new LogFactory(Path.Combine(_dir, "log.txt"));
+            _logFactory = new LogFactory(Path.Combine(Path.GetTempPath(), "garrora-tests.log"));
             var dataFile = Path.Combine(_dir, "data.json");
             File.WriteAllText(dataFile, Data(), Encoding.UTF8);
             _server = new ApiServer.Server(dataFile);

@@ -145,7 +145,10 @@ namespace GarroRa
             var tablePackageForm = new TablePackageForm(bus, bus, logFactory);
             bus.Register(tablePackageForm);
 
-            mainForm = new MainForm(bus, bus, logFactory, session.ProjectName, mbForm, tablePackageForm, null, centerForm);
+            var nodeInfoForm = new NodeInfoForm(bus, bus, logFactory);
+            bus.Register(nodeInfoForm);
+
+            mainForm = new MainForm(bus, bus, logFactory, session.ProjectName, mbForm, tablePackageForm, null, centerForm, nodeInfoForm);
             bus.Register(mainForm);
             return bus;
         }

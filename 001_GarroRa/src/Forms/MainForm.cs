@@ -34,6 +34,7 @@ namespace GarroRa.Forms
         private readonly ILog _log;
         private readonly SplitContainer _mainSplit = new SplitContainer { Dock = DockStyle.Fill };
         private readonly SplitContainer _leftSplit = new SplitContainer { Dock = DockStyle.Fill };
+        private readonly SplitContainer _centerSplit = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel2 };
         private readonly TabControl _leftTabs = new TabControl { Dock = DockStyle.Fill };
         private readonly ToolStripStatusLabel _notifyLabel = new ToolStripStatusLabel();
         private readonly System.Windows.Forms.Timer _notifyTimer = new System.Windows.Forms.Timer();
@@ -42,7 +43,7 @@ namespace GarroRa.Forms
         private Form _parameterDesignForm;
 
         public MainForm(ICommandSender commandSender, IEventPublisher eventPublisher, ILogFactory logFactory, string projectName,
-            Form mbForm, Form tablePackageForm, Form unitProjectForm, Form centerForm)
+            Form mbForm, Form tablePackageForm, Form unitProjectForm, Form centerForm, Form nodeInfoForm)
         {
             _commandSender = commandSender;
             _eventPublisher = eventPublisher;
@@ -62,6 +63,7 @@ namespace GarroRa.Forms
 
             _leftSplit.Panel1.Controls.Add(_leftTabs);
             _mainSplit.Panel1.Controls.Add(_leftSplit);
+            _mainSplit.Panel2.Controls.Add(_centerSplit);
             Controls.Add(_mainSplit);
             Controls.Add(tool);
             Controls.Add(status);
@@ -72,7 +74,8 @@ namespace GarroRa.Forms
                 AddTab("模板", mbForm);
                 AddTab("表格包", tablePackageForm);
                 Host(_leftSplit.Panel2, unitProjectForm);
-                Host(_mainSplit.Panel2, centerForm);
+                Host(_centerSplit.Panel1, centerForm);
+                Host(_centerSplit.Panel2, nodeInfoForm);
             };
 
             // 定时向服务端报到，取回给客户端的指令
@@ -84,6 +87,7 @@ namespace GarroRa.Forms
             base.OnShown(e);
             _mainSplit.SplitterDistance = ClientSize.Width / 2;
             _leftSplit.SplitterDistance = _mainSplit.SplitterDistance / 2;
+            _centerSplit.SplitterDistance = _centerSplit.Width - 240;
         }
 
         private bool IsMbMode => _leftTabs.SelectedIndex <= 0;
@@ -92,8 +96,8 @@ namespace GarroRa.Forms
         {
             if (form == null) return;
             var page = new TabPage(title);
-            Host(page, form);
             _leftTabs.TabPages.Add(page);
+            Host(page, form);
         }
 
         private static void Host(Control parent, Form form)
