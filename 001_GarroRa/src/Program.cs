@@ -145,10 +145,16 @@ namespace GarroRa
             var tablePackageForm = new TablePackageForm(bus, bus, logFactory);
             bus.Register(tablePackageForm);
 
+            var unitProjects = session.UnitProjects.Mapping(m => (UnitProjectModel)m);
+            var firstUnitProject = session.UnitProjects.FirstOrDefault();
+            var unitProjectForm = new UnitProjectForm(bus, bus, logFactory, projectId, session.ProjectInformationType,
+                firstUnitProject, firstUnitProject?.LinkSettings, unitProjects,
+                session.BuyPageUrl, session.OnTrial, session.TrialTimes, session.GongLuEnabled);
+            bus.Register(unitProjectForm);
             var nodeInfoForm = new NodeInfoForm(bus, bus, logFactory);
             bus.Register(nodeInfoForm);
 
-            mainForm = new MainForm(bus, bus, logFactory, session.ProjectName, mbForm, tablePackageForm, null, centerForm, nodeInfoForm);
+            mainForm = new MainForm(bus, bus, logFactory, session.ProjectName, mbForm, tablePackageForm, unitProjectForm, centerForm, nodeInfoForm);
             bus.Register(mainForm);
             return bus;
         }

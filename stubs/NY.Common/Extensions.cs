@@ -198,7 +198,7 @@ namespace NY.Common.Extensions
 
         public static TKey XMax<T, TKey>(this IEnumerable<T> list, Func<T, TKey> key) => Extreme(list, key, 1);
 
-        public static TKey Max<T, TKey>(this List<T> list, Func<T, TKey> selector) => Extreme(list, selector, 1);
+        public static TKey Max<T, TKey>(this List<T> list, Func<T, TKey> selector) => list.Count == 0 ? default(TKey) : Extreme(list, selector, 1);
 
         public static double XAverage<T>(this IEnumerable<T> list, Func<T, double> selector)
         {

@@ -29,7 +29,7 @@ namespace NY.Common.Utils
                 if (!any || comparer.Compare(value, max) > 0) max = value;
                 any = true;
             }
-            if (!any) throw new InvalidOperationException("Sequence contains no elements");
+            // an empty list gives the default value: callers add 1 to it for the first sort number
             return max;
         }
 
@@ -105,6 +105,13 @@ namespace NY.Common.Utils
             }
             return result;
         }
+    }
+
+    public static class ValidationUtils
+    {
+        public static bool IsNumber(string text) => long.TryParse(text, out _);
+
+        public static bool IsDecimal(string text) => decimal.TryParse(text, out _);
     }
 
     public static class StringUtils

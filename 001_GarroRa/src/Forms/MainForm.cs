@@ -1,6 +1,7 @@
 using GarroRa.Commands.Apis.Common;
 using GarroRa.Commands.InfoChangedCells;
 using GarroRa.Commands.Mains;
+using GarroRa.Commands.UnitProjects;
 using GarroRa.Events.Mains;
 using NY.Common.Bus;
 using NY.Common.Exceptions;
@@ -62,6 +63,11 @@ namespace GarroRa.Forms
             _notifyTimer.Tick += (s, e) => { _notifyTimer.Stop(); _notifyLabel.Text = ""; };
 
             _leftSplit.Panel1.Controls.Add(_leftTabs);
+            // 资料树随左侧所选的模板或表格包切换显示方式
+            _leftTabs.SelectedIndexChanged += (s, e) => _commandSender.Send(new TurnViewModeCommand
+            {
+                Mode = IsMbMode ? TurnViewModeCommand.ViewMode.Mb : TurnViewModeCommand.ViewMode.Package
+            });
             _mainSplit.Panel1.Controls.Add(_leftSplit);
             _mainSplit.Panel2.Controls.Add(_centerSplit);
             Controls.Add(_mainSplit);

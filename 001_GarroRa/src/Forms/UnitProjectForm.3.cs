@@ -247,61 +247,21 @@ namespace GarroRa.Forms
                     // position.Value3 carries the project name of the edited row. It is matched
                     // case-insensitively against the non-empty project names of whichever table
                     // kind is present.
-                    if (jian?.Projects?.XAny(m => !string.IsNullOrEmpty(m.ProjectNameValue) &&
-                                                 string.Equals(m.ProjectNameValue, position.Value3,
+                    if (jian?.Projects?.XAny(m => !string.IsNullOrEmpty(m.Name) &&
+                                                 string.Equals(m.Name, position.Value3,
                                                      StringComparison.OrdinalIgnoreCase)) == true ||
-                        jianTF?.Projects?.XAny(m => !string.IsNullOrEmpty(m.ProjectNameValue) &&
-                                                    string.Equals(m.ProjectNameValue, position.Value3,
+                        jianTF?.Projects?.XAny(m => !string.IsNullOrEmpty(m.Name) &&
+                                                    string.Equals(m.Name, position.Value3,
                                                         StringComparison.OrdinalIgnoreCase)) == true)
                     {
-                        // The stored check amounts for this project are read on the UI thread,
+                        // The stored part capacities of this capacity cell are read on the UI thread,
                         // before the work is handed to ThreadUtils. The comparison below then uses
                         // the state as it was at edit time.
                         var jianData = JianDataUtils.GetJianData(cell);
                         var currentPartAmounts = jianData?.CheckAmounts?.XFind(m =>
-                            string.Equals(position.Value3, m.ProjectName, StringComparison.OrdinalIgnoreCase));
+                            m.Position?.EqualPosition(capacityPosition) == true)?.PartAmount;
                         ThreadUtils.Execute(this, _log, _commandSender, () =>
                         {
-                            // This callback is supplied to the change command to assemble the full
-                            // part list. Entered parts with a non-empty amount come first.
-                            // Remembered parts the user did not re-enter are appended only when
-                            // they have an amount and are not already present.
-                            void GetPartAmountsFuncAction(Dictionary<string, string> allinputedPartDatas,
-                                Dictionary<string, CapacityAmountModel> leftPartDatas,
-                                out Dictionary<string, CapacityAmountModel> totalCapacityItems)
-                            {
-                                var inputedAndLeftParts = new Dictionary<string, CapacityAmountModel>();
-                                foreach (var pair in capacityItems)
-                                {
-                                    // ContainsKey keeps the first entry per part, so a part
-                                    // entered twice contributes only its first amount.
-                                    if (inputedParts.ContainsKey(pair.Key) &&
-                                        !string.IsNullOrEmpty(pair.Value.Amount))
-                                    {
-                                        if (!inputedAndLeftParts.ContainsKey(pair.Key))
-                                        {
-                                            inputedAndLeftParts.Add(pair.Key, pair.Value);
-                                        }
-                                    }
-                                }
-
-                                if (leftPartDatas != null)
-                                {
-                                    foreach (var pair in leftPartDatas)
-                                    {
-                                        if (!string.IsNullOrEmpty(pair.Value.Amount))
-                                        {
-                                            if (!inputedAndLeftParts.ContainsKey(pair.Key))
-                                            {
-                                                inputedAndLeftParts.Add(pair.Key, pair.Value);
-                                            }
-                                        }
-                                    }
-                                }
-
-                                totalCapacityItems = inputedAndLeftParts;
-                            }
-
                             // With no stored amounts for the project, processing always runs.
                             // Otherwise it runs only when the set of entered parts or their
                             // amounts differ from what is stored. For example, entering A=5, B=3
@@ -315,25 +275,23 @@ namespace GarroRa.Forms
                             else
                             {
                                 // The count differs, or some entered part is missing from the
-                                // stored names (case-insensitive), or its amount text differs.
-                                // Amounts compare as exact strings, so "5" and "5.0" count as a
-                                // change.
-                                if (inputedParts.Count != currentPartAmounts.Values.Count ||
-                                    !inputedParts.All(m => currentPartAmounts.Values.XAny(t =>
-                                                               string.Equals(t.PartName, m.Key,
-                                                                   StringComparison.OrdinalIgnoreCase)) &&
-                                                           string.Equals(inputedParts[m.Key], m.Value.Amount)))
+                                // stored names (case-insensitive), or its amount differs.
+                                if (inputedParts.Count != currentPartAmounts.Count ||
+                                    !inputedParts.All(m => currentPartAmounts.XAny(t =>
+                                                               string.Equals(t.Key, m.Key,
+                                                                   StringComparison.OrdinalIgnoreCase) &&
+                                                               t.Value == m.Value.Item1)))
                                 {
                                     shouldProcess = true;
                                 }
-                                else if (currentPartAmounts.Values.Any(m =>
-                                             !string.IsNullOrEmpty(m.PartName) &&
-                                             !inputedParts.ContainsKey(m.PartName)))
+                                else if (currentPartAmounts.Keys.Any(m =>
+                                             !string.IsNullOrEmpty(m) &&
+                                             !inputedParts.ContainsKey(m)))
                                 {
                                     shouldProcess = true;
                                 } //没有输入
                                 else if (inputedParts.All(
-                                             m => string.IsNullOrEmpty(m.Value.Amount)))
+                                             m => m.Value.Item1 <= 0))
                                 {
                                     if (jian != null)
                                     {
@@ -370,7 +328,6 @@ namespace GarroRa.Forms
                                         RandomPrecision = appSetting.RandomDecimalDigits,
                                         RandomLess2Precision = appSetting.RandomLess2DecimalDigits,
                                         UnPassRandomNumberShowTag = appSetting.RandomPassPercentStart > 0,
-                                        GetPartAmountsFunc = GetPartAmountsFuncAction,
                                         RandomFailNumberIcon = GetRandomFailNumberIcon(appSetting.FailNumberIcon),
                                     });
                                 }
@@ -383,7 +340,6 @@ namespace GarroRa.Forms
                                         CheckRecordFormatContent = appSetting.JianTFCheckRecordFormat,
                                         ChangePosition = position,
                                         OriginalCapacity = originalText,
-                                        GetPartAmountsFunc = GetPartAmountsFuncAction,
                                         GetPrimaryProjectQualifiedPercentFunc = () => RandomUtils.CreateRandom().Next(
                                             appSetting.TFPrimaryProjectRandomQualifiedPercentStart,
                                             appSetting.TFPrimaryProjectRandomQualifiedPercentEnd + 1),

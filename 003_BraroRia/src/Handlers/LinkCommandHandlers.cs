@@ -353,12 +353,5 @@ namespace BraroRia.Handlers
                 }
             }
         }
-
-        class SpecialSNotes
-        {
-            public const string E1 = "e1";
-            public const string E3 = "e3";
-            public const string E13 = "e13";
-        }
     }
 }

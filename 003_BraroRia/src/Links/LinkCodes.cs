@@ -21,5 +21,10 @@ namespace BraroRia
             "e50101", "e50102", "e50301", "e50302", "e50303",
             "e140202", "e140203", "e140204", "e140205", "e140206", "e140207", "e140208", "e140209", "e140210", "e140211", "e140212", "e140213"
         };
+
+        /// <summary>
+        /// 不作为联动的编码（本版本中没有）
+        /// </summary>
+        public static readonly List<string> InvalidCodes = new List<string>();
     }
 }
