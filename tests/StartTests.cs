@@ -99,6 +99,8 @@ namespace Tests
             Assert.Null(bus.SendAndGetResult(new GetCurrentCellCommand(), m => m.ReturnCell));
             Reaches(bus, new GarroRa.Commands.Mbs.GetMbIdsCommand());
             Reaches(bus, new GarroRa.Commands.TablePackage.GetCurrentTablePackageCommand());
+            Reaches(bus, new GarroRa.Commands.UnitProjects.GetCurrentViewModeCommand());
+            Reaches(bus, new GarroRa.Commands.GuiFans.LoadDataCommand());
             bus.Send(new ShowNotifyCommand("已保存"));
             mainForm.Dispose();
         }
