@@ -67,7 +67,7 @@ namespace Tests
             Assert.True(session.OnTrial);
             Assert.True(session.TrialTimes > 0);
 
-            var bus = Program.Compose(session, _url, _url, new LogFactory(Path.Combine(_dir, "log.txt")), out var mainForm);
+            var bus = Program.Compose(session, _url, _url, new LogFactory(Path.Combine(Path.GetTempPath(), "StartTests.log")), out var mainForm);
             Assert.True(ClientLoginType.IsManager);
 
             // 001

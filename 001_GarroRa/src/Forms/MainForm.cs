@@ -84,8 +84,8 @@ namespace GarroRa.Forms
                 Host(_centerSplit.Panel2, nodeInfoForm);
             };
 
-            // 定时向服务端报到，取回给客户端的指令
-            _reportTimer = new System.Threading.Timer(_ => Report(), null, 1000, 60000);
+            // 显示后定时向服务端报到，取回给客户端的指令
+            _reportTimer = new System.Threading.Timer(_ => Report());
         }
 
         protected override void OnShown(EventArgs e)
@@ -94,6 +94,7 @@ namespace GarroRa.Forms
             _mainSplit.SplitterDistance = ClientSize.Width / 2;
             _leftSplit.SplitterDistance = _mainSplit.SplitterDistance / 2;
             _centerSplit.SplitterDistance = _centerSplit.Width - 240;
+            _reportTimer.Change(1000, 60000);
         }
 
         private bool IsMbMode => _leftTabs.SelectedIndex <= 0;

@@ -378,7 +378,7 @@ namespace GarroRa.Forms
                     url = url + "?mode=personal";
                 }
                 // Picking a project in the page opens it here, together with its link settings.
-                using (var dialog = new UnitProjectSelectForm(_commandSender, url, unitProject => OpenUnitProject(new UnitProjectModel { Id = unitProject.Id, Name = unitProject.Name }, unitProject.LinkSettings)))
+                using (var dialog = new UnitProjectSelectForm(_commandSender, url, unitProject => OpenUnitProject(new UnitProjectModel { Id = unitProject.Id, Name = unitProject.Name }, unitProject.LinkSettings), _unitProjects))
                 {
                     dialog.StartPosition = FormStartPosition.Manual;
                     // The dialog sits at the left edge of the screen, vertically centred on the

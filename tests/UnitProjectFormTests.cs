@@ -45,7 +45,8 @@ namespace Tests
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "UnitProjectFormTests_" + Guid.NewGuid().ToString("N"));
         private readonly ApiServer.Server _server;
         private readonly Bus _bus = new Bus();
-        private readonly ILogFactory _logFactory;
+        // One logger for all tests: the changed-cell queue of every test keeps running (and logging) after it.
+        private static readonly ILogFactory _logFactory = new LogFactory(Path.Combine(Path.GetTempPath(), "unitprojectform-tests.log"));
         private readonly Doubles _doubles = new Doubles();
         private readonly Thread _uiThread;
         private readonly List<UnitProjectModel> _unitProjects = new List<UnitProjectModel>
@@ -61,7 +62,6 @@ namespace Tests
         {
             Directory.CreateDirectory(_dir);
             PathUtils.RootPath = Path.Combine(_dir, "local");
-            _logFactory = new LogFactory(Path.Combine(Path.GetTempPath(), "garrora-tests.log"));
             var dataFile = Path.Combine(_dir, "data.json");
             File.WriteAllText(dataFile, Data(), Encoding.UTF8);
             _server = new ApiServer.Server(dataFile);
@@ -83,6 +83,7 @@ namespace Tests
             _bus.Register(new SystemTableHandlers(
                 new List<SystemTableModel> { new SystemTableModel { Title = "国标原始记录GB50300-2013", CellInfoId = 904 } },
                 new List<SystemTableModel> { new SystemTableModel { Title = "检验批报验单", CellInfoId = 903 } }));
+            _bus.Register(new LinkHandlers(new List<BraroRia.Models.LinkNodeModel>()));
             _bus.Register(new CommonHandlers());
             _bus.Register(new CollectHandlers());
             _bus.Register(new YuanHandlers());
@@ -343,6 +344,7 @@ namespace Tests
                 }
             });
             cell.SetCellString(2, 1, 0, "10m");
+            cell.SetCellString(4, 3, 0, "全");
         });
 
         private static CellPosition P(int col, int row) => new CellPosition { Col = col, Row = row, Sheet = 0 };
@@ -418,7 +420,7 @@ namespace Tests
         private void Run(Action action, params Task[] answers)
         {
             var task = Task.Run(() => Ui(action));
-            Assert.True(task.Wait(60000), "the job did not end");
+            Assert.True(task.Wait(60000), "the job did not end; open: " + OpenForms());
             foreach (var answer in answers)
             {
                 Assert.True(answer.Wait(1000), "a dialog was not answered");
@@ -426,59 +428,35 @@ namespace Tests
             WaitIdle(() => true);
         }
 
-        /// <summary>Answers the first dialog of type T that opens (on the UI thread).</summary>
-        private Task Answer<T>(Action<T> answer) where T : Form => Task.Run(() =>
+        /// <summary>Answers (on the UI thread) the first dialog of type T that opens.</summary>
+        private Task Answer<T>(Action<T> answer) where T : Form => Answer(f => f is T, f => answer((T)f));
+
+        /// <summary>Answers the save-file dialog of the job with the given path.</summary>
+        private Task AnswerSaveFile(string path) => Answer(f => f.GetType().FullName.Contains("CommonDialog"), f =>
         {
-            var deadline = DateTime.Now.AddSeconds(60);
-            while (DateTime.Now < deadline)
+            AllControls(f).OfType<ComboBox>().First(m => m.Text.EndsWith(Path.GetExtension(path))).Text = path;
+            Click(f, "Save");
+        });
+
+        /// <summary>Clicks OK on the message box of the job.</summary>
+        private Task AnswerMessageBox() => Answer(f => f.GetType().Name.Contains("MessageBox"),
+            f => AllControls(f).OfType<Button>().First(b => b.DialogResult == DialogResult.OK || b.Text == "OK").PerformClick());
+
+        private Task Answer(Func<Form, bool> match, Action<Form> answer) => Task.Run(() =>
+        {
+            for (var deadline = DateTime.Now.AddSeconds(60); DateTime.Now < deadline; Thread.Sleep(100))
             {
-                var form = Ui(() => Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible));
+                var form = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f)));
                 if (form != null)
                 {
                     _mbForm.BeginInvoke((MethodInvoker)(() => answer(form)));
                     return;
                 }
-                Thread.Sleep(100);
             }
-            throw new TimeoutException(typeof(T).Name + " did not open");
+            throw new TimeoutException("the dialog did not open; open: " + OpenForms());
         });
 
-        /// <summary>Answers the save-file dialog the job opens with the given path.</summary>
-        private Task AnswerSaveFile(string path) => Task.Run(() =>
-        {
-            var deadline = DateTime.Now.AddSeconds(60);
-            while (DateTime.Now < deadline)
-            {
-                var form = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().FullName.Contains("CommonDialog")));
-                if (form != null)
-                {
-                    _mbForm.BeginInvoke((MethodInvoker)(() =>
-                    {
-                        AllControls(form).OfType<ComboBox>().First(m => m.Text.EndsWith(Path.GetExtension(path))).Text = path;
-                        Click(form, "Save");
-                    }));
-                    return;
-                }
-                Thread.Sleep(100);
-            }
-        });
-
-        /// <summary>Clicks OK on the message box the job opens.</summary>
-        private Task AnswerMessageBox() => Task.Run(() =>
-        {
-            var deadline = DateTime.Now.AddSeconds(60);
-            while (DateTime.Now < deadline)
-            {
-                var form = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name.Contains("MessageBox")));
-                if (form != null)
-                {
-                    _mbForm.BeginInvoke((MethodInvoker)(() => AllControls(form).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick()));
-                    return;
-                }
-                Thread.Sleep(100);
-            }
-            throw new TimeoutException("the message box did not open");
-        });
+        private static string OpenForms() => string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " '" + f.Text + "' " + string.Join("|", AllControls(f).OfType<Label>().Select(l => l.Text)) + f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(f)));
 
         private static IEnumerable<Control> AllControls(Control root)
         {
@@ -493,10 +471,17 @@ namespace Tests
 
         private static void Click(Form form, string text) => AllControls(form).OfType<Button>().First(m => m.Text == text).PerformClick();
 
+        /// <summary>Selects the table named text in the dialog's tree or list.</summary>
         private static void Choose(Form form, string text)
         {
-            var tree = AllControls(form).OfType<TreeView>().First();
-            tree.SelectedNode = AllNodes(tree.Nodes).First(m => m.Text == text);
+            var tree = AllControls(form).OfType<TreeView>().FirstOrDefault();
+            if (tree != null)
+            {
+                tree.SelectedNode = AllNodes(tree.Nodes).First(m => m.Text == text);
+                return;
+            }
+            var list = AllControls(form).OfType<ListBox>().First();
+            list.SelectedIndex = Enumerable.Range(0, list.Items.Count).First(i => list.GetItemText(list.Items[i]) == text);
         }
 
         private static IEnumerable<TreeNode> AllNodes(TreeNodeCollection nodes)
@@ -517,7 +502,7 @@ namespace Tests
             var quiet = 0;
             while (quiet < 8)
             {
-                Assert.True(DateTime.Now < deadline, "the job did not finish");
+                Assert.True(DateTime.Now < deadline, "the job did not finish; open: " + OpenForms());
                 Thread.Sleep(150);
                 var busy = Ui(() => Application.OpenForms.Cast<Form>().Any(f => f is NY.Common.WinForm.Forms.ProgressTaskForm)) || !condition();
                 quiet = busy ? 0 : quiet + 1;
