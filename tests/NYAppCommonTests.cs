@@ -97,6 +97,17 @@ namespace Tests
         }
 
         [Fact]
+        public void OpeningAnotherRecord_ReplacesEveryTabOfTheLastOne()
+        {
+            OpenInfoCommand.InfoModel Sheet(string title) => new OpenInfoCommand.CellInfoModel { Id = title, Title = title, CellContent = CellUtils.GetBlankCellContent() };
+            _bus.Send(new OpenInfoCommand { Infos = new List<OpenInfoCommand.InfoModel> { Sheet("表格"), Sheet("报验单"), Sheet("原始记录") } });
+            _bus.Send(new OpenInfoCommand { Infos = new List<OpenInfoCommand.InfoModel> { Sheet("另一张") } });
+
+            var tabs = (TabControl)_centerForm.Controls.Find("TableTab", true).Single();
+            Assert.Equal(new[] { "另一张" }, tabs.TabPages.Cast<TabPage>().Select(m => m.Text));
+        }
+
+        [Fact]
         public void ReadonlySheet_GivesNoCellToCommands()
         {
             _bus.Send(new OpenInfoCommand

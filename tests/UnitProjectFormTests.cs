@@ -420,7 +420,7 @@ namespace Tests
         private void Run(Action action, params Task[] answers)
         {
             var task = Task.Run(() => Ui(action));
-            Assert.True(task.Wait(60000), "the job did not end; open: " + OpenForms());
+            if (!task.Wait(60000)) Assert.Fail("the job did not end; open: " + OpenForms());
             foreach (var answer in answers)
             {
                 Assert.True(answer.Wait(1000), "a dialog was not answered");
@@ -502,7 +502,8 @@ namespace Tests
             var quiet = 0;
             while (quiet < 8)
             {
-                Assert.True(DateTime.Now < deadline, "the job did not finish; open: " + OpenForms());
+                // the open forms are listed (off the UI thread) only when the wait fails
+                if (DateTime.Now >= deadline) Assert.Fail("the job did not finish; open: " + OpenForms());
                 Thread.Sleep(150);
                 var busy = Ui(() => Application.OpenForms.Cast<Form>().Any(f => f is NY.Common.WinForm.Forms.ProgressTaskForm)) || !condition();
                 quiet = busy ? 0 : quiet + 1;

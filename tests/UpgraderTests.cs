@@ -91,8 +91,8 @@ namespace Tests
 
         public void Dispose()
         {
-            foreach (var p in Process.GetProcessesByName("云上资料编制软件"))
-                try { p.Kill(); } catch (InvalidOperationException) { }
+            // the program the upgrader started runs under mono: found by its folder
+            using (var kill = Process.Start("pkill", "-f " + _root)) kill.WaitForExit();
             try { _server.Kill(); } catch (InvalidOperationException) { }
             try { Directory.Delete(_root, true); } catch (IOException) { }
         }

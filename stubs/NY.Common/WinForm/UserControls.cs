@@ -117,6 +117,8 @@ namespace NY.Common.WinForm.UserControls
             TextRenderer.DrawText(e.Graphics, e.Node.Text, font, bounds, fore, TextFormatFlags.VerticalCenter | TextFormatFlags.Left | TextFormatFlags.NoPrefix);
             if (!ReferenceEquals(font, e.Node.NodeFont ?? Font)) font.Dispose();
             base.OnDrawNode(e);
+            // the node is drawn above: a handler's DrawDefault would draw its text a second time over it
+            e.DrawDefault = false;
         }
     }
 }

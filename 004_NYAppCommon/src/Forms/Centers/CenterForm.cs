@@ -316,7 +316,8 @@ namespace NYAppCommon.Forms.Centers
 				// setting dialogs.
 				TableTab.SelectedIndexChanged -= TableTab_SelectedIndexChanged;
 
-				var tabs = TableTab.TabPages;
+				// a copy: the loop removes the tabs it walks (Mono's collection does not enumerate a snapshot)
+				var tabs = TableTab.TabPages.Cast<TabPage>().ToList();
 				// Only CellForm and PageForm tabs go back to the pools. A caller-supplied form is
 				// just removed from its tab and stays the caller's.
 				foreach (TabPage tab in tabs)
@@ -684,7 +685,8 @@ namespace NYAppCommon.Forms.Centers
 					_openInfoState = null;
 				}
 
-				var tabs = TableTab.TabPages;
+				// a copy: the loop removes the tabs it walks (Mono's collection does not enumerate a snapshot)
+				var tabs = TableTab.TabPages.Cast<TabPage>().ToList();
 				foreach (TabPage tab in tabs)
 				{
 					if (tab.Tag is CellForm)
