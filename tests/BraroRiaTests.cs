@@ -205,7 +205,7 @@ namespace Tests
         }
 
         /// <summary>An inspection-batch form: capacity at (2,1), one project whose check amount is 10% of it, at least 3.</summary>
-        private static AxCell JianCell(string capacity)
+        internal static AxCell JianCell(string capacity)
         {
             var cell = CellUtils.GetCell();
             J.JianUtils.SaveJian(cell, new J.Jian

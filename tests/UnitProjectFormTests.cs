@@ -27,7 +27,6 @@ using NY.Common.WinForm.Dialogs;
 using NY.Common.WinForm.UserControls;
 using NYAppCommon.Forms.Centers;
 using Xunit;
-using J = BraroRia.Jians.JianUnity;
 
 namespace Tests
 {
@@ -325,29 +324,13 @@ namespace Tests
             return content;
         }
 
-        /// <summary>An inspection-lot form: capacity at (2,1), one project checked at 10% of it, at least 3.</summary>
-        private static byte[] JianCell() => Cell(cell =>
+        /// <summary>BraroRia's inspection-lot form with a capacity of 10m, its check amount written as 全.</summary>
+        private static byte[] JianCell()
         {
-            J.JianUtils.SaveJian(cell, new J.Jian
-            {
-                CapacityPosition = P(2, 1),
-                PartAndUnits = new Dictionary<string, string> { { "", "m" } },
-                Projects = new List<J.Project>
-                {
-                    new J.Project
-                    {
-                        Name = "钢筋间距", Number = "1", IsPrimary = false,
-                        PartTotalAmountSettings = new Dictionary<string, J.AmountSetting> { { "", new J.AmountSetting { Type = J.AmountSettingType.Amount, Amount = 100 } } },
-                        PartCheckAmountSettings = new Dictionary<string, J.AmountSetting> { { "", new J.AmountSetting { Type = J.AmountSettingType.Multiple, Multiple = 0.1, MinAmount = 3 } } },
-                        TotalPosition = P(2, 3), MinCheckAmountPosition = P(3, 3), CheckAmountPosition = P(4, 3), RecordPosition = P(5, 3), ResultPosition = P(6, 3)
-                    }
-                }
-            });
-            cell.SetCellString(2, 1, 0, "10m");
+            var cell = BraroRiaTests.JianCell("10m");
             cell.SetCellString(4, 3, 0, "全");
-        });
-
-        private static CellPosition P(int col, int row) => new CellPosition { Col = col, Row = row, Sheet = 0 };
+            return CellUtils.GetContent(cell);
+        }
 
         private static CellArea A(int startCol, int startRow, int endCol, int endRow) =>
             new CellArea { Sheet = 0, StartCol = startCol, StartRow = startRow, EndCol = endCol, EndRow = endRow };

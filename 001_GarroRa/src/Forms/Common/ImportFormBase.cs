@@ -1,4 +1,5 @@
 using GarroRa.Models;
+using NY.Common.Delegates;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -76,6 +77,42 @@ namespace GarroRa.Forms.Common
                 page.Value.ShowOnPage(tabPage, host);
             }
             host.ClientSize = new Size(628, 496);
+        }
+    }
+    /// <summary>
+    /// 导入树的节点（各导入窗口的 NodeModel 都是它）：模板或工序节点，以及单位工程的目录和表格（IsUser）
+    /// </summary>
+    public class ImportNodeModel<T> where T : ImportNodeModel<T>
+    {
+        public long Id { get; set; }
+        public long? ParentId { get; set; }
+        public string Title { get; set; }
+        public MbNodeType NodeType { get; set; }
+        public bool IsUser { get; set; }
+        public bool Checked { get; set; }
+        public long TableCellFileId { get; set; }
+        public long? BaoYanCellFileId { get; set; }
+        public long? YuanShiCellFileId { get; set; }
+        public XFunc<byte[]> GetPrimaryCellDataFunc { get; set; }
+        public XFunc<byte[]> GetBaoYanCellDataFunc { get; set; }
+        public XFunc<byte[]> GetYuanShiCellDataFunc { get; set; }
+        public List<T> ChildNodes { get; set; } = new List<T>();
+
+        /// <summary>
+        /// 单位工程的表格导入为表格节点（对应表格 infoId），其余（模板节点、目录）导入为目录
+        /// </summary>
+        internal WbsModel ToWbsNode(long infoId)
+        {
+            bool isInfo = IsUser && NodeType != MbNodeType.Folder;
+            return new WbsModel
+            {
+                Id = Id,
+                ParentId = ParentId,
+                IsFolder = !isInfo,
+                Name = Title,
+                InfoId = isInfo ? infoId : (long?)null,
+                NodeType = NodeType
+            };
         }
     }
 }

@@ -51,22 +51,7 @@ namespace GarroRa.Forms.Common
     /// </summary>
     public class ImportTemplateForm : ImportFormBase
     {
-        public class NodeModel
-        {
-            public long Id { get; set; }
-            public long? ParentId { get; set; }
-            public string Title { get; set; }
-            public MbNodeType NodeType { get; set; }
-            public bool IsUser { get; set; }
-            public bool Checked { get; set; }
-            public long TableCellFileId { get; set; }
-            public long? BaoYanCellFileId { get; set; }
-            public long? YuanShiCellFileId { get; set; }
-            public XFunc<byte[]> GetPrimaryCellDataFunc { get; set; }
-            public XFunc<byte[]> GetBaoYanCellDataFunc { get; set; }
-            public XFunc<byte[]> GetYuanShiCellDataFunc { get; set; }
-            public List<NodeModel> ChildNodes { get; set; } = new List<NodeModel>();
-        }
+        public class NodeModel : ImportNodeModel<NodeModel> { }
 
         private readonly ICommandSender _commandSender;
 
@@ -79,8 +64,7 @@ namespace GarroRa.Forms.Common
 
         protected override WbsModel ToImportNode(object tag)
         {
-            var node = (NodeModel)tag;
-            return ImportWbsPackageForm.ToWbsNode(node.Id, node.ParentId, node.Title, node.NodeType, node.IsUser, 0);
+            return ((NodeModel)tag).ToWbsNode(0);
         }
 
         protected override void SendImportNodes(List<WbsModel> nodes, List<object> tags)
@@ -98,22 +82,7 @@ namespace GarroRa.Forms.Common
     /// </summary>
     public class ImportProcessForm : ImportFormBase
     {
-        public class NodeModel
-        {
-            public long Id { get; set; }
-            public long? ParentId { get; set; }
-            public string Title { get; set; }
-            public MbNodeType NodeType { get; set; }
-            public bool IsUser { get; set; }
-            public bool Checked { get; set; }
-            public long TableCellFileId { get; set; }
-            public long? BaoYanCellFileId { get; set; }
-            public long? YuanShiCellFileId { get; set; }
-            public XFunc<byte[]> GetPrimaryCellDataFunc { get; set; }
-            public XFunc<byte[]> GetBaoYanCellDataFunc { get; set; }
-            public XFunc<byte[]> GetYuanShiCellDataFunc { get; set; }
-            public List<NodeModel> ChildNodes { get; set; } = new List<NodeModel>();
-        }
+        public class NodeModel : ImportNodeModel<NodeModel> { }
 
         private readonly ICommandSender _commandSender;
 
@@ -126,8 +95,7 @@ namespace GarroRa.Forms.Common
 
         protected override WbsModel ToImportNode(object tag)
         {
-            var node = (NodeModel)tag;
-            return ImportWbsPackageForm.ToWbsNode(node.Id, node.ParentId, node.Title, node.NodeType, node.IsUser, 0);
+            return ((NodeModel)tag).ToWbsNode(0);
         }
 
         protected override void SendImportNodes(List<WbsModel> nodes, List<object> tags)

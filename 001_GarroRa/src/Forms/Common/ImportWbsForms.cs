@@ -1,7 +1,6 @@
 using GarroRa.Commands.UnitProjects;
 using GarroRa.Models;
 using NY.Common.Bus;
-using NY.Common.Delegates;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -26,23 +25,10 @@ namespace GarroRa.Forms.Common
     /// </summary>
     public class ImportWbsMbForm : ImportFormBase
     {
-        public class NodeModel
+        public class NodeModel : ImportNodeModel<NodeModel>
         {
-            public long Id { get; set; }
-            public long? ParentId { get; set; }
             /// <summary>树中原来的 Id（单位工程的表格即表格 Id）</summary>
             public long InfoId { get; set; }
-            public string Title { get; set; }
-            public MbNodeType NodeType { get; set; }
-            public bool IsUser { get; set; }
-            public bool Checked { get; set; }
-            public long TableCellFileId { get; set; }
-            public long? BaoYanCellFileId { get; set; }
-            public long? YuanShiCellFileId { get; set; }
-            public XFunc<byte[]> GetPrimaryCellDataFunc { get; set; }
-            public XFunc<byte[]> GetBaoYanCellDataFunc { get; set; }
-            public XFunc<byte[]> GetYuanShiCellDataFunc { get; set; }
-            public List<NodeModel> ChildNodes { get; set; } = new List<NodeModel>();
         }
 
         private readonly ICommandSender _commandSender;
@@ -57,7 +43,7 @@ namespace GarroRa.Forms.Common
         protected override WbsModel ToImportNode(object tag)
         {
             var node = (NodeModel)tag;
-            return ImportWbsPackageForm.ToWbsNode(node.Id, node.ParentId, node.Title, node.NodeType, node.IsUser, node.InfoId);
+            return node.ToWbsNode(node.InfoId);
         }
 
         protected override void SendImportNodes(List<WbsModel> nodes, List<object> tags)
@@ -71,23 +57,10 @@ namespace GarroRa.Forms.Common
     /// </summary>
     public class ImportWbsPackageForm : ImportFormBase
     {
-        public class NodeModel
+        public class NodeModel : ImportNodeModel<NodeModel>
         {
-            public long Id { get; set; }
-            public long? ParentId { get; set; }
             /// <summary>树中原来的 Id（单位工程的表格即表格 Id）</summary>
             public long InfoId { get; set; }
-            public string Title { get; set; }
-            public MbNodeType NodeType { get; set; }
-            public bool IsUser { get; set; }
-            public bool Checked { get; set; }
-            public long TableCellFileId { get; set; }
-            public long? BaoYanCellFileId { get; set; }
-            public long? YuanShiCellFileId { get; set; }
-            public XFunc<byte[]> GetPrimaryCellDataFunc { get; set; }
-            public XFunc<byte[]> GetBaoYanCellDataFunc { get; set; }
-            public XFunc<byte[]> GetYuanShiCellDataFunc { get; set; }
-            public List<NodeModel> ChildNodes { get; set; } = new List<NodeModel>();
         }
 
         private readonly ICommandSender _commandSender;
@@ -102,29 +75,12 @@ namespace GarroRa.Forms.Common
         protected override WbsModel ToImportNode(object tag)
         {
             var node = (NodeModel)tag;
-            return ToWbsNode(node.Id, node.ParentId, node.Title, node.NodeType, node.IsUser, node.InfoId);
+            return node.ToWbsNode(node.InfoId);
         }
 
         protected override void SendImportNodes(List<WbsModel> nodes, List<object> tags)
         {
             _commandSender.Send(new GarroRa.Commands.Wbs.ImportDataCommand { WbsNodes = nodes });
-        }
-
-        /// <summary>
-        /// 单位工程的表格导入为表格节点，其余（模板节点、目录）导入为目录
-        /// </summary>
-        internal static WbsModel ToWbsNode(long id, long? parentId, string title, MbNodeType nodeType, bool isUser, long infoId)
-        {
-            bool isInfo = isUser && nodeType != MbNodeType.Folder;
-            return new WbsModel
-            {
-                Id = id,
-                ParentId = parentId,
-                IsFolder = !isInfo,
-                Name = title,
-                InfoId = isInfo ? infoId : (long?)null,
-                NodeType = nodeType
-            };
         }
     }
 }

@@ -34,20 +34,5 @@ namespace GarroRa.Forms.Common.BaoYanDataSettings
         {
             return TableNameTextBox.Text + AdditionalContentTextBox.Text;
         }
-
-        protected override string GetSecondOptionConcatStr()
-        {
-            return ManualInputTextBox.Text;
-        }
-
-        protected override void RevertData(OptionDataType optionDataType)
-        {
-            RevertSettingTexts(_originalBydWorkNameDataSettings, optionDataType);
-        }
-
-        protected override void LoadReturnData()
-        {
-            SaveSettingTexts(_bydWorkNameDataSettings);
-        }
     }
 }

@@ -7,7 +7,7 @@ namespace GarroRa.Forms.Common.BaoYanDataSettings
 {
     /// <summary>
     /// 报验单名称设置窗口的基类：第一项“自动填写”由若干名称行加附加内容拼成，第二项“手动输入”为一段文字。
-    /// 子类决定显示哪几行（InterfaceAdjust）、两项各自拼出的文字和确定时写回设置的方式。
+    /// 子类决定显示哪几行（InterfaceAdjust）和第一项拼出的文字；第二项、还原和确定时写回默认按各文本框与设置一一对应。
     /// </summary>
     internal class WorkNameSettingBaseForm : Form
     {
@@ -102,11 +102,11 @@ namespace GarroRa.Forms.Common.BaoYanDataSettings
 
         protected virtual string GetFirstOptionConcatStr() => string.Empty;
 
-        protected virtual string GetSecondOptionConcatStr() => string.Empty;
+        protected virtual string GetSecondOptionConcatStr() => ManualInputTextBox.Text;
 
-        protected virtual void RevertData(OptionDataType optionDataType) { }
+        protected virtual void RevertData(OptionDataType optionDataType) => RevertSettingTexts(_originalBydWorkNameDataSettings, optionDataType);
 
-        protected virtual void LoadReturnData() { }
+        protected virtual void LoadReturnData() => SaveSettingTexts(_bydWorkNameDataSettings);
 
         protected void SetFirstRowVisible(bool visible)
         {

@@ -32,20 +32,5 @@ namespace GarroRa.Forms.Common.BaoYanDataSettings
         {
             return PartNameTextBox.Text + TableNameTextBox.Text + AdditionalContentTextBox.Text;
         }
-
-        protected override string GetSecondOptionConcatStr()
-        {
-            return ManualInputTextBox.Text;
-        }
-
-        protected override void RevertData(OptionDataType optionDataType)
-        {
-            RevertSettingTexts(_originalBydWorkNameDataSettings, optionDataType);
-        }
-
-        protected override void LoadReturnData()
-        {
-            SaveSettingTexts(_bydWorkNameDataSettings);
-        }
     }
 }
