@@ -71,7 +71,10 @@ namespace Tests
             Assert.True(ClientLoginType.IsManager);
 
             // 001
-            Assert.Equal(3, bus.SendAndGetResult(new GetLinksCommand(), m => m.ReturnLinks).Count);
+            var links = bus.SendAndGetResult(new GetLinksCommand(), m => m.ReturnLinks);
+            Assert.Equal(11, links.Count);
+            // UnitProjectForm reads the link contents by the codes of the link tree without checking
+            Assert.All(links, l => Assert.True(session.UnitProjects[0].LinkSettings.ContainsKey(l.Id), l.Id));
             Assert.Single(bus.SendAndGetResult(new GetBaoYanTablesCommand(), m => m.ReturnTables));
             Assert.DoesNotContain(bus.SendAndGetResult(new GetProjectsWithJoinedCommand(), m => m.ReturnProjects).JoinedProjects, m => m.Id == 1);
             Assert.StartsWith(_url, bus.SendAndGetResult(new GetCenterPageCommand(), m => m.ReturnUrl));

@@ -10,6 +10,8 @@
 // * Success: HTTP 200, the body is the JSON of the result itself (no envelope; a string result is a JSON string
 //   literal); routes whose result the client ignores answer 200 with an empty body.
 // * Failure: a non-2xx status with the message as plain UTF-8 text; the client throws BizException(message).
+// * Link contents: the session's unit projects and common/getLinkSettings answer every code of GlobalSettings.Links
+//   (the client reads them by code without checking), "" where the unit project has no content.
 // * Sign-in is not rebuilt: GET {base}/clientApi/session?projectId=N answers the start's session (see Session()).
 //   It always answers unpaid: OnTrial true with the positive TrialTimes of the data file.
 // * Files: common/getTempFileUploadInfo hands out {PutUrl={base}/upload/{key}, Authorization, FilePath=temp/{key}/{name}};
@@ -131,7 +133,7 @@ namespace ApiServer
                     ["ProjectInformationType"] = project["ProjectInformationType"],
                     ["LoginType"] = s["LoginType"],
                     ["UnitProjects"] = new JArray(Sorted(All("UnitProjects").Where(u => (long)u["ProjectId"] == projectId))
-                        .Select(u => new JObject { ["Id"] = u["Id"], ["Name"] = u["Name"], ["PureName"] = u["PureName"], ["LinkSettings"] = u["LinkSettings"] ?? new JObject() })),
+                        .Select(u => new JObject { ["Id"] = u["Id"], ["Name"] = u["Name"], ["PureName"] = u["PureName"], ["LinkSettings"] = LinkSettings(u) })),
                     ["BuyPageUrl"] = s["BuyPageUrl"],
                     ["OnTrial"] = true,
                     ["TrialTimes"] = trialTimes,
@@ -407,6 +409,14 @@ namespace ApiServer
 
         private JObject UnitProject(long id) => Find("UnitProjects", id);
 
+        /// <summary>The unit project's link contents under every code of GlobalSettings.Links, "" where it has none.</summary>
+        private JObject LinkSettings(JObject u)
+        {
+            var all = new JObject(((JArray)_db["GlobalSettings"]?["Links"] ?? new JArray()).Select(l => new JProperty((string)l["Id"], "")));
+            all.Merge(u["LinkSettings"]);
+            return all;
+        }
+
         // ---------------------------------------------------------------- routes
 
         private void R(string key, Func<Ctx, object> f) => _routes.Add(key, f);
@@ -417,7 +427,7 @@ namespace ApiServer
             R("GET common/logout", c => { Coll("Tokens").Where(t => (string)t == c.Token).ToList().ForEach(t => t.Remove()); _changed = true; return null; });
             R("GET common/deleteLoginLog", c => { All("LoginLogs").Where(l => (string)l["Token"] == c.Token).ToList().ForEach(l => l.Remove()); _changed = true; return null; });
             R("POST common/saveLinkSettings", c => { var u = UnitProject((long)c.B["UnitProjectId"]); u["LinkSettings"] = c.B["LinkAndSettings"] as JObject ?? new JObject(); _changed = true; return null; });
-            R("GET common/getLinkSettings", c => UnitProject(c.L("unitProjectId"))["LinkSettings"] ?? new JObject());
+            R("GET common/getLinkSettings", c => LinkSettings(UnitProject(c.L("unitProjectId"))));
             R("GET common/getGlobalSettings", c => _db["GlobalSettings"] ?? new JObject());
             R("GET common/getTempFileUploadInfo", c =>
             {
