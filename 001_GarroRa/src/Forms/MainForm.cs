@@ -212,27 +212,31 @@ namespace GarroRa.Forms
 
         public void Handle(ShowGongLuBaoGaoDangParameterDesignFormCommand command)
         {
-            var form = new GongLuBaoGaoDangSettingForm(_commandSender, _logFactory);
+            var form = new GongLuBaoGaoDangParameterDesignForm(_commandSender, () => _commandSender.SendAndGetResult(new Commands.Mbs.GetMbNodeCellDataCommand
+            {
+                MbNodeId = command.Info.MbNodeId,
+                OfficialMb = command.Info.OfficialMb
+            }, m => m.ReturnCellData), command.FillInfoAction);
             form.SetCell(command.Cell);
-            form.FormClosed += (s, e) => command.FillInfoAction?.Invoke(command.Cell);
             ShowParameterDesignForm(form);
         }
 
         public void Handle(ShowGongLuPingDingBiaoParameterDesignFormCommand command)
         {
-            var form = new GongLuPingDingBiaoSettingForm(_commandSender, _logFactory);
+            var form = new GongLuPingDingBiaoParameterDesignForm(_commandSender);
             form.SetCell(command.Cell);
             ShowParameterDesignForm(form);
         }
 
         public void Handle(CloseParameterDesignFormCommand command)
         {
-            _parameterDesignForm?.Close();
+            // Dispose, not Close: a record opens and closes under the modal progress window, and a form does not close while another is modal
+            _parameterDesignForm?.Dispose();
         }
 
         private void ShowParameterDesignForm(Form form)
         {
-            _parameterDesignForm?.Close();
+            _parameterDesignForm?.Dispose();
             _parameterDesignForm = form;
             form.FormClosed += (s, e) => { if (_parameterDesignForm == form) _parameterDesignForm = null; };
             form.Owner = this;

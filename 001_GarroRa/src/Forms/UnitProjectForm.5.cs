@@ -133,7 +133,7 @@ namespace GarroRa.Forms
                         // The side panels of the highway module follow the opened table.
                         openInfoCommand.AfterOpenAction = () =>
                         {
-                            ShowCellGongLuForm();
+                            ShowCellGongLuForm(info);
                             Text = $"[编辑中]{_unitProject.PureName}";
                         };
                         openInfoCommand.BeforeCloseAction = () =>
@@ -145,6 +145,10 @@ namespace GarroRa.Forms
                                 ButtonName = "btnInfoSelector",
                                 IsChecked = false
                             });
+                            if (_gongLuEnabled)
+                            {
+                                _commandSender.Send(new Commands.Mains.CloseParameterDesignFormCommand());
+                            }
                             Text = $"{_unitProject.PureName}";
                         };
                         openInfoCommand.Infos = new List<OpenInfoCommand.InfoModel>();
@@ -634,9 +638,9 @@ namespace GarroRa.Forms
         }
 
         /// <summary>
-        /// 公路模块：打开的表格是公路报告单或评定表时，显示它的设置窗体
+        /// 公路模块：打开的表格是公路报告单或评定表时，在界面线程上显示它的参数设计窗体
         /// </summary>
-        private void ShowCellGongLuForm()
+        private void ShowCellGongLuForm(InfoModel info)
         {
             if (!_gongLuEnabled)
             {
@@ -649,11 +653,20 @@ namespace GarroRa.Forms
             }
             if (BraroRia.GongLus.GongLuUtils.GetBaoGaoDang(cell, false) != null)
             {
-                _commandSender.Send(new ShowBaoGaoDangSettingCommand());
+                this.Invoke(() => _commandSender.Send(new Commands.Mains.ShowGongLuBaoGaoDangParameterDesignFormCommand
+                {
+                    Cell = cell,
+                    Info = info,
+                    FillInfoAction = c => CellFillDefaultInfo(c, false)
+                }));
             }
             else if (BraroRia.GongLus.GongLuUtils.GetPingDingBiao(cell, false) != null)
             {
-                _commandSender.Send(new ShowPingDingBiaoSettingCommand());
+                this.Invoke(() => _commandSender.Send(new Commands.Mains.ShowGongLuPingDingBiaoParameterDesignFormCommand
+                {
+                    Cell = cell,
+                    Info = info
+                }));
             }
         }
 
