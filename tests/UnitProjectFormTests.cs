@@ -25,6 +25,7 @@ using NY.Common.Bus;
 using NY.Common.Logging;
 using NY.Common.WinForm.Dialogs;
 using NY.Common.WinForm.UserControls;
+using NYAppCommon.Commands.CenterForms.Cells;
 using NYAppCommon.Forms.Centers;
 using Xunit;
 
@@ -144,6 +145,39 @@ namespace Tests
             Ui(() => _bus.Publish(new ChangePackageNodeEvent { Package = TablePackage() }));
             WaitIdle(() => Ui(() => PackageTree.Nodes.Count) > 0);
             Assert.Equal(new[] { "基础工序", "土方开挖检验批(一层)" }, Ui(() => Titles(PackageTree)));
+        }
+
+        [Fact]
+        public void SwitchingTheUnitProjectClosesItsOpenRecord()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+            Ui(() => InfoTree.SetCurrentNode(AllNodes(InfoTree.Nodes).Single(m => m.Text.Trim() == "一层")));
+            WaitIdle(() => Ui(() => _bus.SendAndGetResult(new GetCurrentCellCommand(), m => m.ReturnCell)) != null);
+
+            Open(FullUnitProjectId);
+            Assert.Null(Ui(() => _bus.SendAndGetResult(new GetCurrentCellCommand(), m => m.ReturnCell)));
+        }
+
+        [Fact]
+        public void SetsThePlannedCompletionDateOfAProcess()
+        {
+            Open(UnitProjectId);
+            Ui(() => _bus.Send(new TurnViewModeCommand { Mode = TurnViewModeCommand.ViewMode.Package }));
+            Ui(() => _bus.Publish(new ChangePackageNodeEvent { Package = TablePackage() }));
+            WaitIdle(() => Ui(() => PackageTree.Nodes.Count) > 0);
+            Ui(() => PackageTree.SetCurrentNode(PackageTree.Nodes[0], false));
+
+            Run(() => MenuItem("PackageSetPlannedCompletionDateMenuItem").PerformClick(), Answer<PlannedCompletionDateDialog>(f =>
+            {
+                var picker = AllControls(f).OfType<DateTimePicker>().Single();
+                picker.Value = new DateTime(2026, 12, 31);
+                picker.Checked = true;
+                Click(f, "确定");
+            }));
+
+            var package = _bus.SendAndGetResult(new GetInfoPackagesCommand { UnitProjectId = UnitProjectId }, m => m.ReturnList).Single();
+            Assert.Equal(new DateTime(2026, 12, 31), _bus.SendAndGetResult(new GarroRa.Commands.Apis.TablePackages.GetPlannedCompletionDateCommand { InfoPackageId = package.Id }, m => m.ReturnPlannedCompletionDate));
         }
 
         [Fact]

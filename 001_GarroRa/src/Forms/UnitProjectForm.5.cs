@@ -116,12 +116,14 @@ namespace GarroRa.Forms
                     {
                         openInfoCommand.AfterOpenAction = () =>
                         {
+                            _centerFormOpenNode = node;
                             // The window title marks read-only mode while a form is open.
                             // BeforeCloseAction puts back the plain project name.
                             Text = $"[只读模式]{_unitProject.PureName}";
                         };
                         openInfoCommand.BeforeCloseAction = () =>
                         {
+                            _centerFormOpenNode = null;
                             Text = $"{_unitProject.PureName}";
                         };
                         openInfoCommand.Infos = new List<OpenInfoCommand.InfoModel>();
@@ -133,11 +135,13 @@ namespace GarroRa.Forms
                         // The side panels of the highway module follow the opened table.
                         openInfoCommand.AfterOpenAction = () =>
                         {
+                            _centerFormOpenNode = node;
                             ShowCellGongLuForm();
                             Text = $"[编辑中]{_unitProject.PureName}";
                         };
                         openInfoCommand.BeforeCloseAction = () =>
                         {
+                            _centerFormOpenNode = null;
                             // Closing the form also unchecks the info selector button, so that
                             // panel does not stay linked to an info that is no longer open.
                             WorkCenterFormButtonClickHandler(null, new WorkCenterFormButtonClickEvent()

@@ -323,7 +323,7 @@ namespace GarroRa.Forms
                 }
                 date = dialog.ReturnDate;
             }
-            _commandSender.Send(new SetBatchPlannedCompletionDateCommand { Ids = packages.Mapping(m => m.Id), PlannedCompletionDate = date });
+            packages.ForEach(m => _commandSender.Send(new GarroRa.Commands.Apis.TablePackages.UpdatePlannedCompletionDateCommand { InfoPackageId = m.Id, PlannedCompletionDate = date }));
         }
 
         private void PackageOutputPdfMenuItem_Click(object sender, EventArgs e)
