@@ -19,7 +19,10 @@ namespace NY.Common.WinForm.UserControls
         private readonly List<TreeNode> _selectedNodes = new List<TreeNode>();
         private bool _settingNode;
 
-        public TreeNode CurrentNode { get; private set; }
+        private TreeNode _currentNode;
+
+        /// <summary>The current node; a node no longer in this tree is not current.</summary>
+        public TreeNode CurrentNode { get => _currentNode?.TreeView == this ? _currentNode : null; private set => _currentNode = value; }
 
         /// <summary>The selected nodes: the current node, plus those added with Ctrl+click.</summary>
         public List<TreeNode> SelectedNodes => new List<TreeNode>(_selectedNodes);
