@@ -244,6 +244,7 @@ namespace Tests
 
             Run(() => _bus.Send(new ShowBuildBaoYanCommand()), Answer<SelectTableForBYDDialog>(f => { Choose(f, "检验批报验单"); Click(f, "生成"); }));
             WaitIdle(() => Info(_firstInfoId).BaoYanCellFileId != null);
+            Assert.Equal("测试工程", CellUtils.GetCell(Download(Info(_firstInfoId).BaoYanCellFileId.Value)).GetCellString(2, 2, 0));
 
             Select("一层");
             Run(() => _bus.Send(new ShowBuildYuanShiCommand()), Answer<SelectOriginalRecordInfoForm>(f => { Choose(f, "国标原始记录GB50300-2013"); Click(f, "确定"); }));
@@ -256,6 +257,9 @@ namespace Tests
         public void ASubItemSummaryListsTheInspectionLotsOfTheSubItem()
         {
             Open(UnitProjectId);
+            // a record clicked before is no longer current once its template is left
+            SelectTemplate(103);
+            Select("一层");
             SelectTemplate(106);
 
             Run(() => _bus.Send(new ShowBuildCollectionCommand()));
@@ -285,6 +289,26 @@ namespace Tests
             var ledger = CellUtils.GetCell();
             CellUtils.ImportExcel(ledger, path);
             Assert.Equal(new[] { "1", "一层" }, new[] { ledger.GetCellString(1, 2, 0), ledger.GetCellString(3, 2, 0) });
+        }
+
+        [Fact]
+        public void SignSettingsKeepTheOrderTheCompaniesAreTicked()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+            Select("一层");
+
+            Run(() => MenuItem("InfoSignatureSettingMenuItem").PerformClick(), Answer<GarroRa.Forms.Common.Signature.SignSettingDialog>(f =>
+            {
+                AllControls(f).OfType<ComboBox>().Single().SelectedIndex = 0;
+                var companies = AllControls(f).OfType<CheckedListBox>().Single();
+                companies.SetItemChecked(1, true);
+                companies.SetItemChecked(0, true);
+                Click(f, "确定");
+            }));
+
+            var setting = _bus.SendAndGetResult(new GarroRa.Commands.Apis.Signature.GetSignSettingCommand { InfoId = _firstInfoId }, m => m.ReturnSignSetting);
+            Assert.Equal(new long[] { 52, 51 }, setting.SignList.OrderBy(m => m.SignOrder).Select(m => m.CompanyId));
         }
 
         [Fact]
@@ -320,7 +344,11 @@ namespace Tests
                     CellUtils.DefineAreaVar(c, "检验批容量[]", A(3, 2, 3, 3));
                     CellUtils.DefineAreaVar(c, "部位/区段[]", A(4, 2, 4, 3));
                 })),
-                CellFile(903, Cell(c => c.SetCellString(1, 1, 0, "检验批报验单"))),
+                CellFile(903, Cell(c =>
+                {
+                    c.SetCellString(1, 1, 0, "检验批报验单");
+                    BraroRia.Links.LinkUtils.SetLinkModel(c, new CellPosition { Sheet = 0, Col = 2, Row = 2 }, "a100", null);
+                })),
                 CellFile(904, Cell(c =>
                 {
                     CellUtils.DefineAreaVar(c, "编号[]", A(1, 2, 1, 3));
@@ -333,6 +361,8 @@ namespace Tests
   ""NextId"": 1000,
   ""Session"": { ""TrialTimes"": " + TrialTimes + @", ""BuyPageUrl"": ""http://127.0.0.1:1/buy"", ""LoginType"": { ""IsManager"": true, ""ProvinceFilterConfig"": -1 } },
   ""Projects"": [ { ""Id"": 1, ""Name"": ""测试工程"", ""Section"": ""MyProjects"", ""ProjectInformationType"": ""1"" } ],
+  ""Companies"": [ { ""Id"": 51, ""ProjectId"": 1, ""CompanyName"": ""施工单位"" }, { ""Id"": 52, ""ProjectId"": 1, ""CompanyName"": ""监理单位"" } ],
+  ""ArchiveCategories"": [ [ { ""Id"": 61, ""Code"": ""C"", ""Name"": ""施工文件"" } ] ],
   ""UnitProjects"": [ { ""Id"": 11, ""ProjectId"": 1, ""Name"": ""1#楼"", ""PureName"": ""1#楼"", ""SortNo"": 1 },
                       { ""Id"": 12, ""ProjectId"": 1, ""Name"": ""2#楼"", ""PureName"": ""2#楼"", ""SortNo"": 2 } ],
   ""Mbs"": [ { ""MbId"": 1, ""Name"": ""建筑工程验收表格"", ""Province"": 0, ""Profession"": 1, ""SortNo"": 1, ""MbVersion"": 1 } ],

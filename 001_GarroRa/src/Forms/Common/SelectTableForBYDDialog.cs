@@ -1,4 +1,5 @@
 using AxCELL50LibU;
+using BraroRia.Commands.Common;
 using BraroRia.Links;
 using BraroRia.Models;
 using GarroRa.Commands.AppDatas;
@@ -215,7 +216,11 @@ namespace GarroRa.Forms.Common
             {
                 _commandSender.Send(new SetDefaultBydCommand { TableId = _selectedId });
             }
-            ReturnResult = new ResultModel { CellContent = _selectedContent };
+            // the link contents shown are filled into the chosen template, as the original record's defaults are
+            var cell = CellUtils.GetCell(_selectedContent);
+            _commandSender.Send(new FillLinkDefaultContentCommand { Cell = cell, AllFill = true, GetLinkFirstValueFunc = linkId => _getLinkContent(linkId) });
+            ReturnResult = new ResultModel { CellContent = CellUtils.GetContent(cell) };
+            CellUtils.Release(cell);
             DialogResult = DialogResult.OK;
             Close();
         }

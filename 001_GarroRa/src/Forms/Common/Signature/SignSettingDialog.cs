@@ -19,6 +19,7 @@ namespace GarroRa.Forms.Common.Signature
         private readonly CheckedListBox _companyListBox = new CheckedListBox { Left = 90, Top = 44, Width = 300, Height = 200, CheckOnClick = true };
         private readonly List<ArchiveCategoryModel> _categories;
         private readonly List<CompanyModel> _companies;
+        private readonly List<int> _checkedOrder = new List<int>();
 
         public SignSettingDialog(ICommandSender commandSender, long projectId, long infoId)
         {
@@ -71,6 +72,13 @@ namespace GarroRa.Forms.Common.Signature
             {
                 _companyListBox.Items.Add(company.CompanyName, ordered.Contains(company));
             }
+            // 勾选顺序：已设置的按签章顺序，之后按勾选先后
+            foreach (int index in _companyListBox.CheckedIndices) _checkedOrder.Add(index);
+            _companyListBox.ItemCheck += (s, e) =>
+            {
+                _checkedOrder.Remove(e.Index);
+                if (e.NewValue == CheckState.Checked) _checkedOrder.Add(e.Index);
+            };
             okButton.Click += (s, e) => Save();
         }
 
@@ -83,7 +91,7 @@ namespace GarroRa.Forms.Common.Signature
             }
             var category = _categories[_categoryComboBox.SelectedIndex];
             var signList = new List<SignSettingModel.SignFlowItemModel>();
-            foreach (int index in _companyListBox.CheckedIndices)
+            foreach (int index in _checkedOrder)
             {
                 signList.Add(new SignSettingModel.SignFlowItemModel { CompanyId = _companies[index].Id, SignOrder = signList.Count + 1 });
             }
