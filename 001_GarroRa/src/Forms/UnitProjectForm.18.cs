@@ -559,6 +559,7 @@ namespace GarroRa.Forms
                 var info = (InfoModel)tn.Tag;
                 var item = new PackagePrintForm.NodeModel
                 {
+                    Id = info.Id,
                     Title = tn.Text,
                 };
                 // File contents are fetched lazily, so only the sheets actually printed are
@@ -574,7 +575,7 @@ namespace GarroRa.Forms
                 }
                 items.Add(item);
             }
-            using (var frm = new PackagePrintForm(items, _commandSender))
+            using (var frm = new PackagePrintForm(items, _commandSender, _eventPublisher))
             {
                 frm.StartPosition = FormStartPosition.CenterParent;
                 frm.ShowDialog(this);
