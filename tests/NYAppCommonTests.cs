@@ -108,6 +108,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ClosingTheRecord_WhileItsCellHasTheFocus_LeavesTheFormOpen()
+        {
+            var cell = Open(CellUtils.GetBlankCellContent());
+            cell.Select();
+
+            _bus.Send(new CloseInfoCommand());
+            Application.DoEvents();
+
+            Assert.Empty(((TabControl)_centerForm.Controls.Find("TableTab", true).Single()).TabPages);
+        }
+
+        [Fact]
         public void ReadonlySheet_GivesNoCellToCommands()
         {
             _bus.Send(new OpenInfoCommand

@@ -685,6 +685,7 @@ namespace NYAppCommon.Forms.Centers
 					_openInfoState = null;
 				}
 
+				TableTab.Visible = false;
 				// a copy: the loop removes the tabs it walks (Mono's collection does not enumerate a snapshot)
 				var tabs = TableTab.TabPages.Cast<TabPage>().ToList();
 				foreach (TabPage tab in tabs)
@@ -703,8 +704,6 @@ namespace NYAppCommon.Forms.Centers
 
 					TableTab.TabPages.Remove(tab);
 				}
-
-				TableTab.Visible = false;
 			});
 		}
 
