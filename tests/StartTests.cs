@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using BraroRia.Commands.Collects;
 using BraroRia.Commands.Common;
 using BraroRia.Commands.GongLus;
@@ -17,6 +19,7 @@ using GarroRa.Commands.Links;
 using GarroRa.Commands.Mains;
 using GarroRa.Commands.PageUrls;
 using GarroRa.Commands.SystemTables;
+using GarroRa.Forms;
 using GarroRa.Utils;
 using NY.Cell;
 using NY.Common.Bus;
@@ -103,6 +106,37 @@ namespace Tests
             Reaches(bus, new GarroRa.Commands.GuiFans.LoadDataCommand());
             bus.Send(new ShowNotifyCommand("已保存"));
             mainForm.Dispose();
+        }
+
+        [Fact]
+        public void ABizExceptionOfAClickHandler_IsShownAsTips_AndTheProgramRunsOn()
+        {
+            MainForm mainForm = null;
+            Exception ended = null;
+            var ui = new Thread(() =>
+            {
+                var bus = Program.Compose(Program.SignIn(_url, 1), _url, _url, new LogFactory(Path.Combine(Path.GetTempPath(), "StartTests.log")), out mainForm);
+                var menuItem = typeof(UnitProjectForm).GetField("PackageSetPlannedCompletionDateMenuItem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                // 计划完成日期 with no 工序 selected; Mono hands what a Load or click handler throws to Application.ThreadException
+                mainForm.Load += (s, e) => ((ToolStripItem)menuItem.GetValue(mainForm.Controls.Find("UnitProjectForm", true).Single())).PerformClick();
+                try { Program.Run(bus, mainForm); }
+                catch (Exception e) { ended = e; }
+            });
+            ui.IsBackground = true;
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+
+            Form box = null;
+            for (var deadline = DateTime.Now.AddSeconds(30); box == null && ui.IsAlive && DateTime.Now < deadline; Thread.Sleep(100))
+            {
+                box = mainForm?.IsHandleCreated == true ? (Form)mainForm.Invoke((Func<Form>)(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "提示"))) : null;
+            }
+            Assert.Null(ended);
+            Assert.Equal("请选择工序", box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box));
+            mainForm.Invoke((MethodInvoker)box.Close);
+            Assert.True(ui.IsAlive);
+            mainForm.Invoke((MethodInvoker)mainForm.Close);
+            ui.Join();
         }
     }
 }

@@ -2,6 +2,7 @@ using BraroRia.Handlers;
 using BraroRia.Models;
 using GarroRa.Commands.Apis.Common;
 using GarroRa.Commands.Links;
+using GarroRa.Commands.Mains;
 using GarroRa.Forms;
 using GarroRa.Handlers;
 using GarroRa.Models;
@@ -27,20 +28,30 @@ namespace GarroRa
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
             string siteUrl = ConfigUtils.GetConfig("siteUrl");
             long projectId = long.Parse(ConfigUtils.GetConfig("projectId"));
             var logFactory = new LogFactory(Path.Combine(PathUtils.RootPath, "logs", "client.log"));
             try
             {
                 var session = SignIn(siteUrl, projectId);
-                Compose(session, siteUrl, ConfigUtils.GetConfig("tbSiteUrl"), logFactory, out var mainForm);
-                Application.Run(mainForm);
+                var bus = Compose(session, siteUrl, ConfigUtils.GetConfig("tbSiteUrl"), logFactory, out var mainForm);
+                Run(bus, mainForm);
             }
             catch (Exception e)
             {
                 logFactory.Create<MainForm>().Error("start", e);
                 MessageBox.Show(e.Message, "云上资料编制软件", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
+        }
+
+        /// <summary>
+        /// 运行主窗体：界面线程上未处理的异常（如处理器抛出的 BizException）交给主窗体提示，程序继续运行。<br />
+        /// </summary>
+        internal static void Run(ICommandSender bus, MainForm mainForm)
+        {
+            Application.ThreadException += (s, e) => bus.Send(new TipsExceptionCommand { Exception = e.Exception });
+            Application.Run(mainForm);
         }
 
         /// <summary>
