@@ -146,6 +146,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ALinkTheHandlersWrite_IsSaved()
+        {
+            var saved = new List<byte[]>();
+            var cell = Open(CellUtils.GetBlankCellContent(), c => saved.Add(CellUtils.GetContent(c)));
+            cell.SelectRange(2, 3, 2, 3);
+
+            _bus.Send(new AddDateLinkCommand());
+            _bus.Send(new SaveCellIfOpenCommand());
+
+            Assert.Equal("  年  月  日", CellUtils.GetCell(saved.Single()).GetCellString(2, 3, 0));
+        }
+
+        [Fact]
         public void BuildRandomAndTest_FillTheEvaluationAreaAndItsStatistics()
         {
             var source = CellUtils.GetCell();

@@ -202,6 +202,25 @@ namespace Tests
         }
 
         [Fact]
+        public void TypingACapacityRebuildsTheProjectRows()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+            Run(() => InfoTree.SetCurrentNode(AllNodes(InfoTree.Nodes).Single(m => m.Text.Trim() == "一层")));
+            var cell = Ui(() => _bus.SendAndGetResult(new NYAppCommon.Commands.CenterForms.Cells.GetCurrentCellCommand(), m => m.ReturnCell));
+
+            Ui(() =>
+            {
+                cell.StartEdit(2, 1);
+                cell.Controls.OfType<TextBox>().Single().Text = "40";
+                cell.SaveEdit();
+            });
+
+            WaitIdle(() => Ui(() => cell.GetCellString(2, 1, 0)) == "40m");
+            Assert.Equal(new[] { "100", "4", "4" }, Enumerable.Range(2, 3).Select(c => Ui(() => cell.GetCellString(c, 3, 0))).ToArray());
+        }
+
+        [Fact]
         public void BuildsTheReportSheetAndTheOriginalRecordOfARecord()
         {
             Open(UnitProjectId);

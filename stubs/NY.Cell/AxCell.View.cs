@@ -14,6 +14,7 @@ namespace AxCELL50LibU {
         private int _editSheet = -1, _editCol, _editRow;
         private int _firstCol = 1, _firstRow = 1;
         private bool _selecting;
+        private bool _raisingEdit;
         private readonly System.Collections.Generic.Dictionary<int, Tuple<string, Image>> _images = new System.Collections.Generic.Dictionary<int, Tuple<string, Image>>();
         private const int HeaderWidth = 40;
         private const int SheetBarHeight = 20;
@@ -108,15 +109,22 @@ namespace AxCELL50LibU {
         }
 
         internal void CloseEditor(bool commit) {
-            if (_editor == null || _editSheet < 0) return;
+            if (_editor == null || _editSheet < 0 || _raisingEdit) return;
             int sheet = _editSheet;
-            _editSheet = -1;
-            if (commit && _editor.Text != GetCellString(_editCol, _editRow, sheet)) {
-                SetCellString(_editCol, _editRow, sheet, _editor.Text);
-                RaiseCellEdited(_editCol, _editRow, sheet);
+            string stored = GetCellString(_editCol, _editRow, sheet);
+            bool changed = commit && _editor.Text != stored;
+            try {
+                // raised while the editor still holds the typed text, as the control does: handlers read it beside the stored one
+                _raisingEdit = changed;
+                if (changed) RaiseCellEdited(_editCol, _editRow, sheet);
+            } finally {
+                _raisingEdit = false;
+                _editSheet = -1;
+                // what a handler wrote to the cell meanwhile (the capacity with its unit) stands: on the control it lands after the commit
+                if (changed && GetCellString(_editCol, _editRow, sheet) == stored) SetCellString(_editCol, _editRow, sheet, _editor.Text);
+                _editor.Visible = false;
+                Invalidate();
             }
-            _editor.Visible = false;
-            Invalidate();
         }
 
         private void Editor_KeyDown(object sender, KeyEventArgs e) {

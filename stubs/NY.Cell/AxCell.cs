@@ -13,13 +13,13 @@ namespace AxCELL50LibU {
     public partial class AxCell : Control {
         internal CellBook Book { get; private set; } = CellBook.CreateBlank();
 
-        /// <summary>Set by user edits and CellUtils.SetModified; cleared when new content is loaded.</summary>
+        /// <summary>Set by every change of the content (as the control marks its workbook changed) and CellUtils.SetModified; cleared when new content is loaded.</summary>
         internal bool Modified { get; set; }
 
         /// <summary>When true the user can select but not edit, delete or toggle check boxes (API writes still work).</summary>
         public bool ReadOnly { get; set; }
 
-        /// <summary>Raised after the user's edit of a cell is committed (editor commit that changed the text, Delete clearing a text).</summary>
+        /// <summary>Raised when the user's edit of a cell is committed: an editor commit that changes the text raises it before storing the text, while GetCellStringInEditing still gives it; Delete raises it after clearing a text.</summary>
         public event Action<NY.Cell.Models.CellPosition> CellEdited;
 
         /// <summary>Raised after a click toggled a check box cell.</summary>
@@ -55,6 +55,7 @@ namespace AxCELL50LibU {
         internal void SetBook(CellBook book) {
             CloseEditor(false);
             Book = book;
+            Modified = true;
             ClampCurrent();
             Repaint();
         }
@@ -86,6 +87,7 @@ namespace AxCELL50LibU {
         /// <summary>The cell to write to, created if needed; null when the address is outside the workbook.</summary>
         internal CellItem WriteItem(int col, int row, int sheet) {
             var s = Book.GetSheet(sheet);
+            Modified |= s != null;
             return s == null ? null : s.GetOrAdd(col, row);
         }
 
@@ -127,6 +129,7 @@ namespace AxCELL50LibU {
             var s = Book.GetSheet(sheet);
             if (s != null) {
                 s.Label = label;
+                Modified = true;
                 Repaint();
             }
         }
@@ -144,6 +147,7 @@ namespace AxCELL50LibU {
             for (int i = 0; i < count; i++) {
                 Book.Sheets.Insert(sheet + i, CellSheet.CreateBlank(sheet + i));
             }
+            Modified = true;
             Repaint();
         }
 
@@ -155,6 +159,7 @@ namespace AxCELL50LibU {
             Book.Sheets.RemoveRange(sheet, count);
             Book.Vars.RemoveAll(v => (v.Type == CellVariable.TypeCell || v.Type == CellVariable.TypeArea) && v.Sheet >= sheet && v.Sheet < sheet + count);
             Book.ShiftSheetVars(sheet + count, -count);
+            Modified = true;
             ClampCurrent();
             Repaint();
         }
@@ -166,6 +171,7 @@ namespace AxCELL50LibU {
             var copy = from.Clone();
             copy.Label = Book.Sheets[toSheet].Label;
             Book.Sheets[toSheet] = copy;
+            Modified = true;
             Repaint();
         }
 
@@ -173,6 +179,7 @@ namespace AxCELL50LibU {
         public void InsertSheetFromFile(string fileName, int fromSheet, int count, int toSheet) {
             var from = CellBook.FromBytes(File.ReadAllBytes(fileName));
             Book.InsertSheetsFrom(from, fromSheet, count, toSheet, false);
+            Modified = true;
             Repaint();
         }
         #endregion
@@ -187,6 +194,7 @@ namespace AxCELL50LibU {
             var item = string.IsNullOrEmpty(value) ? Item(col, row, sheet) : WriteItem(col, row, sheet);
             if (item != null) {
                 item.Text = value;
+                Modified = true;
                 Repaint();
             }
         }
@@ -209,6 +217,7 @@ namespace AxCELL50LibU {
         public void SetCellNote(int col, int row, int sheet, string note) {
             var item = string.IsNullOrEmpty(note) ? Item(col, row, sheet) : WriteItem(col, row, sheet);
             if (item != null) item.Note = string.IsNullOrEmpty(note) ? null : note;
+            Modified |= item != null;
         }
 
         public string GetCellTip(int col, int row, int sheet) {
@@ -219,6 +228,7 @@ namespace AxCELL50LibU {
         public void SetCellTip(int col, int row, int sheet, string tip) {
             var item = string.IsNullOrEmpty(tip) ? Item(col, row, sheet) : WriteItem(col, row, sheet);
             if (item != null) item.Tip = string.IsNullOrEmpty(tip) ? null : tip;
+            Modified |= item != null;
         }
 
         /// <summary>Date display style; 0 = none (the program uses 12 for its date format).</summary>
@@ -230,6 +240,7 @@ namespace AxCELL50LibU {
         public void SetCellDateStyle(int col, int row, int sheet, int style) {
             var item = style == 0 ? Item(col, row, sheet) : WriteItem(col, row, sheet);
             if (item != null) item.DateStyle = style;
+            Modified |= item != null;
         }
 
         public int GetCellNumType(int col, int row, int sheet) {
@@ -294,6 +305,7 @@ namespace AxCELL50LibU {
             try {
                 var bytes = File.ReadAllBytes(fileName);
                 Book.Images.Add(Convert.ToBase64String(bytes));
+                Modified = true;
                 return Book.Images.Count - 1;
             } catch (IOException) {
                 return -1;
@@ -308,6 +320,7 @@ namespace AxCELL50LibU {
             if (s == null) return;
             s.FloatImages.RemoveAll(f => f.Name == name);
             s.FloatImages.Add(new FloatImage { Name = name, Col = col, Row = row, ImageIndex = imageIndex });
+            Modified = true;
             Repaint();
         }
 
@@ -320,6 +333,7 @@ namespace AxCELL50LibU {
             if (y != -1) f.Y = y;
             if (width != -1) f.Width = width;
             if (height != -1) f.Height = height;
+            Modified = true;
             Repaint();
         }
         #endregion
@@ -328,6 +342,7 @@ namespace AxCELL50LibU {
         public void DefineStringVar(string name, string value) {
             if (string.IsNullOrEmpty(name)) return;
             Book.DefineVar(new CellVariable { Name = name, Type = CellVariable.TypeString, Value = value });
+            Modified = true;
         }
 
         /// <summary>True and the value when a string variable of that name exists.</summary>
@@ -346,6 +361,7 @@ namespace AxCELL50LibU {
         public void DeleteVar(int index) {
             if (index >= 0 && index < Book.Vars.Count) {
                 Book.Vars.RemoveAt(index);
+                Modified = true;
             }
         }
 

@@ -61,7 +61,7 @@ namespace NY.Cell {
             cell.Modified = modified;
         }
 
-        /// <summary>Whether the workbook was changed by the user (or marked so) since it was loaded.</summary>
+        /// <summary>Whether the workbook's content was changed (or marked so) since it was loaded.</summary>
         public static bool GetModified(AxCell cell) {
             return cell.Modified;
         }
@@ -70,6 +70,7 @@ namespace NY.Cell {
         public static void MergeSheet(AxCell cell, AxCell fromCell) {
             var book = cell.Book;
             book.InsertSheetsFrom(fromCell.Book, 0, fromCell.Book.Sheets.Count, book.Sheets.Count, false);
+            cell.Modified = true;
             cell.ReDraw();
         }
 
@@ -231,6 +232,7 @@ namespace NY.Cell {
                 if (endCol > s.Cols) s.Cols = endCol;
                 if (endRow > s.Rows) s.Rows = endRow;
             }
+            cell.Modified = true;
             cell.ReDraw();
             return new CellPosition { Sheet = area.Sheet, Col = startCol, Row = startRow };
         }
@@ -252,6 +254,7 @@ namespace NY.Cell {
                 result.EndRow = Math.Max(result.EndRow, m.EndRow);
                 s.Merges.Remove(m);
             }
+            cell.Modified = true;
             cell.ReDraw();
             return ToArea(result, area.Sheet);
         }
@@ -312,11 +315,13 @@ namespace NY.Cell {
                 Name = name, Type = CellVariable.TypeArea, Sheet = area.Sheet,
                 Col = area.StartCol, Row = area.StartRow, EndCol = area.EndCol, EndRow = area.EndRow
             });
+            cell.Modified = true;
         }
 
         public static void DefineCellVar(AxCell cell, string name, CellPosition position) {
             if (string.IsNullOrEmpty(name) || position == null) return;
             cell.Book.DefineVar(new CellVariable { Name = name, Type = CellVariable.TypeCell, Sheet = position.Sheet, Col = position.Col, Row = position.Row });
+            cell.Modified = true;
         }
 
         public static void DeleteVar(AxCell cell, string name) {
@@ -325,6 +330,7 @@ namespace NY.Cell {
 
         public static void DeleteAllVar(AxCell cell) {
             cell.Book.Vars.Clear();
+            cell.Modified = true;
         }
         #endregion
 
@@ -350,6 +356,7 @@ namespace NY.Cell {
         public static void SetEmptyBackgroundColor(AxCell cell, CellPosition position) {
             var item = cell.Item(position.Col, position.Row, position.Sheet);
             if (item != null) item.BackColor = null;
+            cell.Modified |= item != null;
             cell.ReDraw();
         }
 
@@ -393,6 +400,7 @@ namespace NY.Cell {
             var s = area == null ? null : cell.Sheet(area.Sheet);
             if (s == null) return;
             s.GridLines.Add(new GridLine { StartCol = area.StartCol, StartRow = area.StartRow, EndCol = area.EndCol, EndRow = area.EndRow, Border = (int)border, LineType = (int)type });
+            cell.Modified = true;
         }
         #endregion
 
@@ -402,6 +410,7 @@ namespace NY.Cell {
             if (item != null) {
                 item.ImageIndex = -1;
                 item.Mark = null;
+                cell.Modified = true;
             }
             cell.ReDraw();
         }
