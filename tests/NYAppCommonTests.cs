@@ -108,6 +108,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ClosingTheRecord_WhileItsCellHasTheFocus_LeavesTheFormOpen()
+        {
+            var cell = Open(CellUtils.GetBlankCellContent());
+            cell.Select();
+
+            _bus.Send(new CloseInfoCommand());
+            Application.DoEvents();
+
+            Assert.Empty(((TabControl)_centerForm.Controls.Find("TableTab", true).Single()).TabPages);
+        }
+
+        [Fact]
         public void ReadonlySheet_GivesNoCellToCommands()
         {
             _bus.Send(new OpenInfoCommand
@@ -131,6 +143,19 @@ namespace Tests
 
             _bus.Send(new ClearSelectCellsLinkCommand());
             Assert.Empty(LinkUtils.GetCellLinkModels(cell));
+        }
+
+        [Fact]
+        public void ALinkTheHandlersWrite_IsSaved()
+        {
+            var saved = new List<byte[]>();
+            var cell = Open(CellUtils.GetBlankCellContent(), c => saved.Add(CellUtils.GetContent(c)));
+            cell.SelectRange(2, 3, 2, 3);
+
+            _bus.Send(new AddDateLinkCommand());
+            _bus.Send(new SaveCellIfOpenCommand());
+
+            Assert.Equal("  年  月  日", CellUtils.GetCell(saved.Single()).GetCellString(2, 3, 0));
         }
 
         [Fact]
