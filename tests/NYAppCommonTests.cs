@@ -97,6 +97,23 @@ namespace Tests
         }
 
         [Fact]
+        public void UnDo_AfterTwoTypedEdits_TakesBackOnlyTheLast()
+        {
+            var cell = Open(CellUtils.GetBlankCellContent());
+            foreach (var (col, text) in new[] { (1, "一"), (2, "二") })
+            {
+                cell.StartEdit(col, 1);
+                cell.Controls.OfType<TextBox>().Single().Text = text;
+                cell.SaveEdit();
+                Application.DoEvents();
+            }
+
+            _bus.Send(new UnDoCommand());
+            Assert.Equal("", cell.GetCellString(2, 1, 0));
+            Assert.Equal("一", cell.GetCellString(1, 1, 0));
+        }
+
+        [Fact]
         public void OpeningAnotherRecord_ReplacesEveryTabOfTheLastOne()
         {
             OpenInfoCommand.InfoModel Sheet(string title) => new OpenInfoCommand.CellInfoModel { Id = title, Title = title, CellContent = CellUtils.GetBlankCellContent() };

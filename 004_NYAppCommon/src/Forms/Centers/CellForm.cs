@@ -78,8 +78,10 @@ namespace NYAppCommon.Forms.Centers
             _cell.MouseUp += (s, e) => UpdateCurrentCellTagName();
             _cell.CellEdited += position =>
             {
-                RecordChange();
                 _state?.CellEditAction?.Invoke(_cell);
+                // a typed text is stored after this event: the undo step is taken once it stands
+                if (IsHandleCreated) BeginInvoke(new Action(RecordChange));
+                else RecordChange();
             };
             _cell.CheckChanged += position =>
             {
