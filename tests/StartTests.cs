@@ -30,28 +30,8 @@ namespace Tests
     /// The start's composition (what Program.Main runs, without showing the window) against the API stand-in.
     /// </summary>
     [Collection("GarroRa local data")]
-    public class StartTests : IDisposable
+    public class StartTests : StartTestsBase
     {
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "StartTests_" + Guid.NewGuid().ToString("N"));
-        readonly ApiServer.Server _server;
-        readonly string _url;
-
-        public StartTests()
-        {
-            Directory.CreateDirectory(_dir);
-            var dataFile = Path.Combine(_dir, "data.json");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "demo-data.json"), dataFile);
-            _server = new ApiServer.Server(dataFile);
-            _url = _server.Start(0);
-            PathUtils.RootPath = Path.Combine(_dir, "local");
-        }
-
-        public void Dispose()
-        {
-            _server.Dispose();
-            try { Directory.Delete(_dir, true); } catch (IOException) { }
-        }
-
         // The command reached a handler: it may refuse the blank input, but the bus knows where it goes.
         static void Reaches(Bus bus, Command command)
         {
@@ -103,6 +83,33 @@ namespace Tests
             Reaches(bus, new GarroRa.Commands.GuiFans.LoadDataCommand());
             bus.Send(new ShowNotifyCommand("已保存"));
             mainForm.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// A copy of the demo data served by the API stand-in, and the local data in a folder of the test's own.
+    /// </summary>
+    public abstract class StartTestsBase : IDisposable
+    {
+        protected readonly string _dir;
+        protected readonly ApiServer.Server _server;
+        protected readonly string _url;
+
+        protected StartTestsBase()
+        {
+            _dir = Path.Combine(Path.GetTempPath(), GetType().Name + "_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_dir);
+            var dataFile = Path.Combine(_dir, "data.json");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "demo-data.json"), dataFile);
+            _server = new ApiServer.Server(dataFile);
+            _url = _server.Start(0);
+            PathUtils.RootPath = Path.Combine(_dir, "local");
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
     }
 }

@@ -1,4 +1,6 @@
+using BraroRia.Formulas;
 using GarroRa.Commands.Apis.Common;
+using GarroRa.Commands.AppSettings;
 using GarroRa.Commands.InfoChangedCells;
 using GarroRa.Commands.Mains;
 using GarroRa.Commands.UnitProjects;
@@ -7,6 +9,8 @@ using NY.Common.Bus;
 using NY.Common.Exceptions;
 using NY.Common.Extensions;
 using NY.Common.Logging;
+using NYAppCommon.Commands.CenterForms.Cells;
+using NYAppCommon.Commands.CenterForms.CellSettings;
 using NYAppCommon.Forms.CellSetting;
 using NYAppCommon.Forms.Centers;
 using System;
@@ -58,6 +62,52 @@ namespace GarroRa.Forms
             var tool = new ToolStrip();
             tool.Items.Add("刷新", null, (s, e) => _eventPublisher.Publish(new RefreshDataEvent { DateTime = DateTime.Now, Mode = IsMbMode ? RefreshDataEvent.ViewMode.Mb : RefreshDataEvent.ViewMode.Package }));
             tool.Items.Add("搜索", null, (s, e) => _eventPublisher.Publish(new OpenSearchFormEvent { DateTime = DateTime.Now, Mode = IsMbMode ? OpenSearchFormEvent.ViewMode.Mb : OpenSearchFormEvent.ViewMode.Package }));
+            // 菜单：每项只发送其命令，由工作表和单位工程窗体处理
+            var menu = new MenuStrip();
+            menu.Items.Add(Menu("编辑", Item("撤销", () => new UnDoCommand()), Item("重做", () => new ReDoCommand()),
+                Item("剪切", () => new CutCommand()), Item("复制", () => new CopyCommand()), Item("粘贴", () => new PasteCommand()),
+                Item("选择性粘贴", () => new PasteWhatCommand()), Item("全选", () => new SelectAllCommand()), Item("删除文字", () => new DeleteTextCommand()),
+                Item("清除格式", () => new ClearFormatCommand()), Item("清除所有", () => new ClearAllCommand()), Item("清除关联Excel", () => new DeleteExcelFormulaCommand())));
+            menu.Items.Add(Menu("插入", Item("从文件插入图片", () => new InsertImageFromFileCommand()), Item("从截屏插入图片", () => new InsertImageFromCutScreenCommand()),
+                Menu("插入默认图片", Item("三角形", () => new InsertDefaultImageCommand { Image = InsertDefaultImageCommand.ImageType.Sjx }),
+                    Item("圆形", () => new InsertDefaultImageCommand { Image = InsertDefaultImageCommand.ImageType.Yx }),
+                    Item("方形", () => new InsertDefaultImageCommand { Image = InsertDefaultImageCommand.ImageType.Fx })),
+                Item("删除图片", () => new DeleteImageCommand()), Item("插入特殊字符", () => new ShowInsertSpecialCharCommand()),
+                Item("设置复选框", () => new SetCheckBoxCommand()), Item("清除复选框", () => new RemoveCheckboxCommand())));
+            menu.Items.Add(Menu("单元格", Item("单元格属性设置", () => new EditCellPropertyCommand()), Item("编辑单元格备注", () => new EditCellRemarkCommand()),
+                Item("锁定/取消锁定", () => new SetLockOrUnlockCommand()), Item("添加日期链接", () => new AddDateLinkCommand()),
+                Item("范围取消链接", () => new ClearSelectCellsLinkCommand()), Item("更新当前单元格标识名", () => new UpdateCurrentCellTagNameCommand()),
+                Item("变量管理", () => new ShowCellVarManageCommand())));
+            menu.Items.Add(Menu("填充与设置", Item("随机生成", () =>
+                {
+                    var s = GetSettings();
+                    return new BuildRandomCommand(RandomFillingRangeType.All, s.RandomDecimalDigits, s.RandomLess2DecimalDigits, s.RandomPassPercentStart, s.RandomPassPercentEnd,
+                        s.PassRateDecimalDigits, s.JianCheckRecordFormat, s.JianTFCheckRecordFormat, s.TFPrimaryProjectRandomQualifiedPercentStart, s.TFPrimaryProjectRandomQualifiedPercentEnd,
+                        s.TFCommonProjectRandomQualifiedPercentStart, s.TFCommonProjectRandomQualifiedPercentEnd, UnitProjectForm.GetRandomFailNumberIcon(s.FailNumberIcon), s.NoPassMultiple,
+                        s.JianCheckRecordAllCapacityFormat, s.JianCheckResultFormat);
+                }), Item("生成试验数据", () => new BuildTestCommand()),
+                Item("随机设置", () => new ShowRandomSettngCommand()), Item("高级随机设置", () => new ShowMultipleRandomSettingCommand()),
+                Item("合格率设置", () => new ShowHglSettingCommand()), Item("检验批设置", () => new ShowJianSettingCommand()),
+                Item("结构实验室检验批设置", () => new ShowJianTFSettingCommand()), Item("报告单设置", () => new ShowBaoGaoDangSettingCommand()),
+                Item("评定表设置", () => new ShowPingDingBiaoSettingCommand())));
+            menu.Items.Add(Menu("文件", Item("导入Excel", () => new ShowImportExcelCommand()), Item("导入表格文件", () =>
+                {
+                    using (var dialog = new OpenFileDialog { Filter = "表格文件|*.cll|所有文件|*.*" })
+                        return dialog.ShowDialog(this) == DialogResult.OK ? new ImportCellFileCommand { FilePath = dialog.FileName } : null;
+                }),
+                Item("导出PDF", () => new ShowExportPdfCommand { SigleColor = GetSettings().SigleColorPrint, QrCodeContent = GetQrCodeContent(false) }),
+                Item("导出Excel", () => new ShowExportExcelCommand()),
+                Item("导出当前页PDF", () => new ShowExportCurrentTabPdfCommand { SigleColor = GetSettings().SigleColorPrint }),
+                Item("导出当前页Excel", () => new ShowExportCurrentTabExcelCommand()),
+                Item("打印", () => new NYAppCommon.Commands.CenterForms.Cells.PrintCommand()),
+                Item("打印预览", () => new PrintViewCommand { SigleColorPrint = GetSettings().SigleColorPrint, QrCodeContent = GetQrCodeContent(true) }),
+                Item("打印设置", () => new PrintPageSetupCommand())));
+            menu.Items.Add(Menu("单位工程", Item("关闭单位工程", () => new CloseUnitProjectCommand()), Item("单位工程信息", () => new ShowUnitProjectInfoEditCommand()),
+                Item("快速添加表格", () => new FastAddTableCommand()), Item("快速新增包", () => new FastAddPackageCommand()),
+                Item("生成报验单", () => new ShowBuildBaoYanCommand()), Item("生成原始记录", () => new ShowBuildYuanShiCommand()),
+                Item("打印表格", () => new Commands.UnitProjects.PrintCommand()), Item("导出组卷", () => new ExportCommand()),
+                Item("导出汇总", () => new ExportSummaryCommand()), Item("重新加载", () => new ReloadDataCommand())));
+            MainMenuStrip = menu;
             var status = new StatusStrip();
             status.Items.Add(_notifyLabel);
             _notifyTimer.Tick += (s, e) => { _notifyTimer.Stop(); _notifyLabel.Text = ""; };
@@ -72,6 +122,7 @@ namespace GarroRa.Forms
             _mainSplit.Panel2.Controls.Add(_centerSplit);
             Controls.Add(_mainSplit);
             Controls.Add(tool);
+            Controls.Add(menu);
             Controls.Add(status);
 
             // 各窗体在主窗体载入时才嵌入，它们的 Load、Shown 在主窗体句柄建好之后发生
@@ -98,6 +149,38 @@ namespace GarroRa.Forms
         }
 
         private bool IsMbMode => _leftTabs.SelectedIndex <= 0;
+
+        private static ToolStripMenuItem Menu(string text, params ToolStripItem[] items)
+        {
+            var menu = new ToolStripMenuItem(text);
+            menu.DropDownItems.AddRange(items);
+            return menu;
+        }
+
+        /// <summary>
+        /// 菜单项：点击时发送命令（为 null 则不发送），命令的类型记在 Tag 中。<br />
+        /// </summary>
+        private ToolStripMenuItem Item<T>(string text, Func<T> command) where T : Command
+        {
+            var item = new ToolStripMenuItem(text) { Tag = typeof(T) };
+            item.Click += (s, e) =>
+            {
+                try
+                {
+                    var c = command();
+                    if (c != null) _commandSender.Send(c);
+                }
+                catch (Exception ex)
+                {
+                    Handle(new TipsExceptionCommand { Exception = ex });
+                }
+            };
+            return item;
+        }
+
+        private GetSettingsCommand.Setting GetSettings() => _commandSender.SendAndGetResult(new GetSettingsCommand(), m => m.ReturnSetting);
+
+        private string GetQrCodeContent(bool isPrintModal) => _commandSender.SendAndGetResult(new GetQrCodeContentCommand { IsPrintModal = isPrintModal }, m => m.ReturnContent);
 
         private void AddTab(string title, Form form)
         {

@@ -269,7 +269,7 @@ namespace GarroRa.Forms
         /// </summary>
         /// <param name="failNumberIcon"></param>
         /// <returns></returns>
-        private RandomFailNumberIconType GetRandomFailNumberIcon(int failNumberIcon)
+        internal static RandomFailNumberIconType GetRandomFailNumberIcon(int failNumberIcon)
         {
             var type = RandomFailNumberIconType.ShanJiaoXing;
             // Only 0 to 4 are accepted. Both 0 and 4 map to Zero, and any other value throws
