@@ -134,6 +134,21 @@ namespace Tests
         }
 
         [Fact]
+        public void SpecialChar_IsTypedIntoTheCurrentCell()
+        {
+            var cell = Open(CellUtils.GetBlankCellContent());
+            cell.SelectRange(2, 3, 2, 3);
+
+            _bus.Send(new ShowInsertSpecialCharCommand());
+            var dialog = Application.OpenForms.OfType<NYAppCommon.Forms.Common.SpecialCharDialog>().Single();
+            dialog.Controls[0].Controls.OfType<Button>().Single(m => m.Text == "℃").PerformClick();
+            dialog.Close();
+            cell.SaveEdit();
+
+            Assert.Equal("℃", cell.GetCellString(2, 3, 0));
+        }
+
+        [Fact]
         public void BuildRandomAndTest_FillTheEvaluationAreaAndItsStatistics()
         {
             var source = CellUtils.GetCell();

@@ -144,7 +144,10 @@ namespace NY.Common.Utils
             return sb.ToString();
         }
 
-        /// <summary>Inserts the text at the caret of the focused text box; false when the focused control takes no text.</summary>
+        /// <summary>
+        /// Inserts the text at the caret of the focused text box; another focused control gets it typed, as the keyboard
+        /// would (the cell grid opens its editor on a key press); false when the focused control takes no text.
+        /// </summary>
         public static bool CurosorInsertText(string text)
         {
             var focused = FindFocused();
@@ -158,13 +161,20 @@ namespace NY.Common.Utils
                 combo.SelectedText = text ?? string.Empty;
                 return true;
             }
+            if (focused != null && !string.IsNullOrEmpty(text))
+            {
+                typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(focused, new object[] { new KeyPressEventArgs(text[0]) });
+                return FindFocused() is TextBoxBase && (text.Length == 1 || CurosorInsertText(text.Substring(1)));
+            }
             return false;
         }
 
+        /// <summary>The focused control of the calling thread's forms on screen (in a window), as focus is kept per UI thread.</summary>
         private static Control FindFocused()
         {
             foreach (Form form in Application.OpenForms)
             {
+                if (form.InvokeRequired || form.TopLevelControl == null) continue;
                 var found = FindFocused(form);
                 if (found != null) return found;
             }
