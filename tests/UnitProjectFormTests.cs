@@ -254,6 +254,28 @@ namespace Tests
         }
 
         [Fact]
+        public void AContentChosenForALinkFillsEveryCellOfThatLink()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+            Ui(() => InfoTree.SetCurrentNode(AllNodes(InfoTree.Nodes).Single(m => m.Text.Trim() == "一层")));
+            AxCell cell = null;
+            WaitIdle(() => (cell = Ui(() => _bus.SendAndGetResult(new NYAppCommon.Commands.CenterForms.Cells.GetCurrentCellCommand(), m => m.ReturnCell))) != null);
+            Ui(() =>
+            {
+                BraroRia.Links.LinkUtils.SetLinkModel(cell, new CellPosition { Col = 1, Row = 5 }, "a100", null);
+                BraroRia.Links.LinkUtils.SetLinkModel(cell, new CellPosition { Col = 1, Row = 6 }, "a100", null);
+                cell.SelectRange(1, 5, 1, 5);
+            });
+
+            // a double click on the cell
+            Run(() => typeof(Control).GetMethod("OnMouseDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(cell, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) }),
+                Answer<GarroRa.Forms.Mains.UnitProjects.LinkContentSelectDialog>(f => { Choose(f, "测试工程"); Click(f, "确定"); }));
+
+            Assert.Equal(new[] { "测试工程", "测试工程" }, Ui(() => new[] { cell.GetCellString(1, 5, 0), cell.GetCellString(1, 6, 0) }));
+        }
+
+        [Fact]
         public void TheTrialRefusesANewTableOnceTheCountIsReached()
         {
             Open(FullUnitProjectId);
@@ -335,7 +357,7 @@ namespace Tests
         private static CellArea A(int startCol, int startRow, int endCol, int endRow) =>
             new CellArea { Sheet = 0, StartCol = startCol, StartRow = startRow, EndCol = endCol, EndRow = endRow };
 
-        private static Dictionary<string, string> LinkContents() => new Dictionary<string, string> { { "a100", "测试工程" }, { "a101", "1#楼" } };
+        private static Dictionary<string, string> LinkContents() => new Dictionary<string, string> { { "a100", "测试工程" }, { "a101", "1#楼" }, { "a122", "" }, { "a123", "" } };
 
         private static TablePackageModel TablePackage() => new TablePackageModel
         {
