@@ -82,7 +82,7 @@ namespace Tests
             _bus.Register(new SystemTableHandlers(
                 new List<SystemTableModel> { new SystemTableModel { Title = "国标原始记录GB50300-2013", CellInfoId = 904 } },
                 new List<SystemTableModel> { new SystemTableModel { Title = "检验批报验单", CellInfoId = 903 } }));
-            _bus.Register(new LinkHandlers(new List<BraroRia.Models.LinkNodeModel>()));
+            _bus.Register(new LinkHandlers(new List<BraroRia.Models.LinkNodeModel> { new BraroRia.Models.LinkNodeModel { Id = "a100", Name = "工程名称", Type = BraroRia.Models.LinkNodeType.Link } }));
             _bus.Register(new CommonHandlers());
             _bus.Register(new CollectHandlers());
             _bus.Register(new YuanHandlers());
@@ -276,6 +276,31 @@ namespace Tests
         }
 
         [Fact]
+        public void ClosingTheUnitProjectEmptiesTheTrees()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+
+            Run(() => _bus.Send(new CloseUnitProjectCommand()));
+
+            Assert.Empty(Ui(() => Titles(InfoTree).Concat(Titles(PackageTree))));
+        }
+
+        [Fact]
+        public void AContentChangedInTheUnitProjectInfoFillsANewTable()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+
+            Run(() => _bus.Send(new ShowUnitProjectInfoEditCommand()), Answer<UnitProjectLinksSettingDialog>(f => { Choose(f, "工程名称"); Fill(f, "新工程"); Click(f, "确定"); }));
+            Run(() => _bus.Send(new ShowAddTableCommand()), Answer<PartBuilderDialog>(f => { Fill(f, "三层"); Click(f, "确定"); }));
+            WaitIdle(() => Infos(UnitProjectId).Any(m => m.Title == "三层"));
+
+            var cell = CellUtils.GetCell(Download(Infos(UnitProjectId).Single(m => m.Title == "三层").TableCellFileId));
+            Assert.Equal("新工程", cell.GetCellString(1, 8, 0));
+        }
+
+        [Fact]
         public void TheTrialRefusesANewTableOnceTheCountIsReached()
         {
             Open(FullUnitProjectId);
@@ -346,11 +371,12 @@ namespace Tests
             return content;
         }
 
-        /// <summary>BraroRia's inspection-lot form with a capacity of 10m, its check amount written as 全.</summary>
+        /// <summary>BraroRia's inspection-lot form with a capacity of 10m, its check amount written as 全, and a cell linked to 工程名称 (a100).</summary>
         private static byte[] JianCell()
         {
             var cell = BraroRiaTests.JianCell("10m");
             cell.SetCellString(4, 3, 0, "全");
+            BraroRia.Links.LinkUtils.SetLinkModel(cell, new CellPosition { Col = 1, Row = 8 }, "a100", null);
             return CellUtils.GetContent(cell);
         }
 
