@@ -92,6 +92,28 @@ namespace Tests
         }
 
         [Fact]
+        public void TheStartAppliesTheSavedPassRateDecimals()
+        {
+            var session = Program.SignIn(_url, 1);
+            var logFactory = new LogFactory(Path.Combine(Path.GetTempPath(), "StartTests.log"));
+            var first = Program.Compose(session, _url, _url, logFactory, out _);
+            first.Send(new SaveSettingsCommand { DecimalPoint = 2 });
+            // the next start, with the pass-rate format a new process has
+            first.Send(new InitialDecimalPoint());
+            var bus = Program.Compose(session, _url, _url, logFactory, out _);
+            try
+            {
+                var cell = BraroRiaTests.JianCell("45");
+                bus.Send(new JianV4CellChangeCommand { Cell = cell, ChangePosition = new NY.Cell.Models.CellPosition { Col = 2, Row = 1 }, BuildRandom = true, GetPassPercentFunc = () => 80 });
+                Assert.Equal("80.00%", cell.GetCellString(6, 3, 0));
+            }
+            finally
+            {
+                bus.Send(new InitialDecimalPoint());
+            }
+        }
+
+        [Fact]
         public void ABizExceptionOfAClickHandler_IsShownAsTips_AndTheProgramRunsOn()
         {
             MainForm mainForm = null;
@@ -114,12 +136,19 @@ namespace Tests
             {
                 box = mainForm?.IsHandleCreated == true ? (Form)mainForm.Invoke((Func<Form>)(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "提示"))) : null;
             }
-            Assert.Null(ended);
-            Assert.Equal("请选择工序", box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box));
-            mainForm.Invoke((MethodInvoker)box.Close);
-            Assert.True(ui.IsAlive);
-            mainForm.Invoke((MethodInvoker)mainForm.Close);
-            ui.Join();
+            try
+            {
+                Assert.Null(ended);
+                Assert.Equal("请选择工序", box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box));
+                mainForm.Invoke((MethodInvoker)box.Close);
+                Assert.True(ui.IsAlive);
+            }
+            finally
+            {
+                // a failed test leaves no window behind to block the next test's UI thread
+                if (ui.IsAlive) mainForm.Invoke((MethodInvoker)(() => Application.OpenForms.Cast<Form>().Reverse().ToList().ForEach(f => f.Close())));
+                ui.Join();
+            }
         }
     }
 

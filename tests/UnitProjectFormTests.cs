@@ -331,7 +331,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AContentChosenForALinkFillsEveryCellOfThatLink()
+        public void AContentChosenForALinkFillsTheClickedCell()
         {
             Open(UnitProjectId);
             SelectTemplate(103);
@@ -341,7 +341,6 @@ namespace Tests
             Ui(() =>
             {
                 BraroRia.Links.LinkUtils.SetLinkModel(cell, new CellPosition { Col = 1, Row = 5 }, "a100", null);
-                BraroRia.Links.LinkUtils.SetLinkModel(cell, new CellPosition { Col = 1, Row = 6 }, "a100", null);
                 cell.SelectRange(1, 5, 1, 5);
             });
 
@@ -349,7 +348,7 @@ namespace Tests
             Run(() => typeof(Control).GetMethod("OnMouseDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(cell, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) }),
                 Answer<GarroRa.Forms.Mains.UnitProjects.LinkContentSelectDialog>(f => { Choose(f, "测试工程"); Click(f, "确定"); }));
 
-            Assert.Equal(new[] { "测试工程", "测试工程" }, Ui(() => new[] { cell.GetCellString(1, 5, 0), cell.GetCellString(1, 6, 0) }));
+            Assert.Equal("测试工程", Ui(() => cell.GetCellString(1, 5, 0)));
         }
 
         [Fact]

@@ -91,9 +91,10 @@ namespace Tests
 
         public void Dispose()
         {
+            // the server first: the pkill below also matches it, and Mono's Kill of an ended process throws
+            try { _server.Kill(); } catch (InvalidOperationException) { }
             // the program the upgrader started runs under mono: found by its folder
             using (var kill = Process.Start("pkill", "-f " + _root)) kill.WaitForExit();
-            try { _server.Kill(); } catch (InvalidOperationException) { }
             try { Directory.Delete(_root, true); } catch (IOException) { }
         }
     }

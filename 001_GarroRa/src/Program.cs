@@ -1,6 +1,8 @@
+using BraroRia.Commands.Jians;
 using BraroRia.Handlers;
 using BraroRia.Models;
 using GarroRa.Commands.Apis.Common;
+using GarroRa.Commands.AppSettings;
 using GarroRa.Commands.Links;
 using GarroRa.Commands.Mains;
 using GarroRa.Forms;
@@ -141,6 +143,8 @@ namespace GarroRa
             bus.Register(new CollectHandlers());
             bus.Register(new GongLuHandlers());
             bus.Register(new JianV41CommandHanlders(bus, logFactory));
+            // 按保存的小数位数初始化合格率精度
+            bus.Send(new InitialDecimalPoint { DecimalPoint = bus.SendAndGetResult(new GetSettingsCommand(), m => m.ReturnSetting).DecimalPoint });
             bus.Register(new JianTFCommandHanlders());
             bus.Register(new LinkCommandHandlers(code => links.XFind(m => m.Id == code)));
             bus.Register(new OtherHandlers(bus));

@@ -21,7 +21,8 @@ namespace NY.Common.Logging
     public class LogFactory : ILogFactory
     {
         private readonly string _path;
-        private readonly object _sync = new object();
+        // one lock for every factory of the process: two factories may write the same file
+        private static readonly object _sync = new object();
 
         public LogFactory(string path = null)
         {

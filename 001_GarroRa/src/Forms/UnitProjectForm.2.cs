@@ -309,6 +309,12 @@ namespace GarroRa.Forms
             // canEdit is always false, so the dialog receives true for its last argument.
             var canEdit = false;
 
+            // The position is copied into locals before the dialog opens, so the result is written
+            // to the cell that was clicked.
+            var selectColumn = position.Col;
+            var selectRow = position.Row;
+            var selectSheet = position.Sheet;
+
             using (var dialog = new LinkContentSelectDialog(pathString, () =>
             {
                 var content = GetLinkContent(varContent.Note);
@@ -329,8 +335,7 @@ namespace GarroRa.Forms
 
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
-                    // 写入表格中所有该联动编码的格子
-                    _commandSender.Send(new FillLinkContentCommand { Cell = cell, LinkCode = varContent.Note, Content = dialog.ReturnContent });
+                    cell.SetCellString(selectColumn, selectRow, selectSheet, dialog.ReturnContent);
                     cell.SaveEdit();
                 }
             }
