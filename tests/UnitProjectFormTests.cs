@@ -352,6 +352,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ClickingTheRecordMadeCurrentAtLoadOpensIt()
+        {
+            Open(FullUnitProjectId);
+            SelectTemplate(103);
+            var first = Ui(() => InfoTree.CurrentNode);
+            AxCell Current() => Ui(() => _bus.SendAndGetResult(new NYAppCommon.Commands.CenterForms.Cells.GetCurrentCellCommand(), m => m.ReturnCell));
+            Assert.Null(Current());
+
+            Run(() => typeof(TreeView).GetMethod("OnNodeMouseClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(InfoTree, new object[] { new TreeNodeMouseClickEventArgs(first, MouseButtons.Left, 1, 0, 0) }));
+
+            Assert.NotNull(Current());
+        }
+
+        [Fact]
         public void ClosingTheUnitProjectEmptiesTheTrees()
         {
             Open(UnitProjectId);

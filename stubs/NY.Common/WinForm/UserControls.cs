@@ -12,7 +12,8 @@ namespace NY.Common.WinForm.UserControls
         public delegate void TreeNodeChangedHandle(TreeNode node, EventArgs args);
         public delegate void TreeNodeDoubleClickHandle(TreeNode node, EventArgs args);
 
-        /// <summary>Raised when the current node changes (by the user, or by SetCurrentNode with raiseEvent).</summary>
+        /// <summary>Raised when the current node changes (by the user, or by SetCurrentNode with raiseEvent), and when the user
+        /// clicks a node that was made current without the event.</summary>
         public event TreeNodeChangedHandle TreeNodeChanged;
         public event TreeNodeDoubleClickHandle TreeNodeDoubleClick;
 
@@ -20,6 +21,9 @@ namespace NY.Common.WinForm.UserControls
         private bool _settingNode;
 
         private TreeNode _currentNode;
+
+        // the last node the change event handed over
+        private TreeNode _raisedNode;
 
         /// <summary>The current node; a node no longer in this tree is not current.</summary>
         public TreeNode CurrentNode { get => _currentNode?.TreeView == this ? _currentNode : null; private set => _currentNode = value; }
@@ -47,7 +51,7 @@ namespace NY.Common.WinForm.UserControls
                 _settingNode = false;
             }
             Invalidate();
-            if (raiseEvent) TreeNodeChanged?.Invoke(node, EventArgs.Empty);
+            if (raiseEvent) RaiseTreeNodeChanged(node);
         }
 
         protected override void OnAfterSelect(TreeViewEventArgs e)
@@ -69,12 +73,24 @@ namespace NY.Common.WinForm.UserControls
             }
             CurrentNode = e.Node;
             Invalidate();
-            TreeNodeChanged?.Invoke(e.Node, EventArgs.Empty);
+            RaiseTreeNodeChanged(e.Node);
+        }
+
+        private void RaiseTreeNodeChanged(TreeNode node)
+        {
+            _raisedNode = node;
+            TreeNodeChanged?.Invoke(node, EventArgs.Empty);
         }
 
         protected override void OnNodeMouseClick(TreeNodeMouseClickEventArgs e)
         {
             base.OnNodeMouseClick(e);
+            // a click on the node that was made current without the event (the first record at load) hands it over
+            if (e.Button == MouseButtons.Left && e.Node == CurrentNode && e.Node != _raisedNode && (ModifierKeys & Keys.Control) != Keys.Control)
+            {
+                RaiseTreeNodeChanged(e.Node);
+                return;
+            }
             // Ctrl+click on the node that is already selected raises no AfterSelect: toggle it here.
             if (e.Button == MouseButtons.Left && e.Node == SelectedNode && (ModifierKeys & Keys.Control) == Keys.Control
                 && _selectedNodes.Count > 1 && _selectedNodes.Contains(e.Node))
