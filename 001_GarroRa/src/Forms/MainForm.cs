@@ -35,7 +35,6 @@ namespace GarroRa.Forms
     {
         private readonly ICommandSender _commandSender;
         private readonly IEventPublisher _eventPublisher;
-        private readonly ILogFactory _logFactory;
         private readonly ILog _log;
         private readonly SplitContainer _mainSplit = new SplitContainer { Dock = DockStyle.Fill };
         private readonly SplitContainer _leftSplit = new SplitContainer { Dock = DockStyle.Fill };
@@ -52,7 +51,6 @@ namespace GarroRa.Forms
         {
             _commandSender = commandSender;
             _eventPublisher = eventPublisher;
-            _logFactory = logFactory;
             _log = logFactory.Create<MainForm>();
 
             Text = "云上资料编制软件 - " + projectName;
@@ -165,15 +163,8 @@ namespace GarroRa.Forms
             var item = new ToolStripMenuItem(text) { Tag = typeof(T) };
             item.Click += (s, e) =>
             {
-                try
-                {
-                    var c = command();
-                    if (c != null) _commandSender.Send(c);
-                }
-                catch (Exception ex)
-                {
-                    Handle(new TipsExceptionCommand { Exception = ex });
-                }
+                var c = command();
+                if (c != null) _commandSender.Send(c);
             };
             return item;
         }
