@@ -25,6 +25,10 @@ namespace NY.Common.WinForm.UserControls
         // the last node the change event handed over
         private TreeNode _raisedNode;
 
+        // what is selecting: Mono selects on the mouse's release, on keys and on focus, and also the next node while it
+        // removes the selected one (Nodes.Clear), which is no choice of the user's; its events all say Unknown
+        private TreeViewAction _userAction = TreeViewAction.Unknown;
+
         /// <summary>The current node; a node no longer in this tree is not current.</summary>
         public TreeNode CurrentNode { get => _currentNode?.TreeView == this ? _currentNode : null; private set => _currentNode = value; }
 
@@ -57,8 +61,8 @@ namespace NY.Common.WinForm.UserControls
         protected override void OnAfterSelect(TreeViewEventArgs e)
         {
             base.OnAfterSelect(e);
-            if (_settingNode || e.Node == null) return;
-            if ((ModifierKeys & Keys.Control) == Keys.Control && e.Action == TreeViewAction.ByMouse)
+            if (_settingNode || e.Node == null || _userAction == TreeViewAction.Unknown) return;
+            if ((ModifierKeys & Keys.Control) == Keys.Control && _userAction == TreeViewAction.ByMouse)
             {
                 if (_selectedNodes.Contains(e.Node))
                 {
@@ -74,6 +78,19 @@ namespace NY.Common.WinForm.UserControls
             CurrentNode = e.Node;
             Invalidate();
             RaiseTreeNodeChanged(e.Node);
+        }
+
+        protected override void OnMouseUp(MouseEventArgs e) => AsUser(TreeViewAction.ByMouse, () => base.OnMouseUp(e));
+
+        protected override void OnKeyDown(KeyEventArgs e) => AsUser(TreeViewAction.ByKeyboard, () => base.OnKeyDown(e));
+
+        protected override void OnGotFocus(EventArgs e) => AsUser(TreeViewAction.ByKeyboard, () => base.OnGotFocus(e));
+
+        private void AsUser(TreeViewAction action, Action select)
+        {
+            _userAction = action;
+            try { select(); }
+            finally { _userAction = TreeViewAction.Unknown; }
         }
 
         private void RaiseTreeNodeChanged(TreeNode node)
