@@ -32,8 +32,8 @@ namespace NY.Common.WinForm.UserControls
         /// <summary>The current node; a node no longer in this tree is not current.</summary>
         public TreeNode CurrentNode { get => _currentNode?.TreeView == this ? _currentNode : null; private set => _currentNode = value; }
 
-        /// <summary>The selected nodes: the current node, plus those added with Ctrl+click.</summary>
-        public List<TreeNode> SelectedNodes => new List<TreeNode>(_selectedNodes);
+        /// <summary>The selected nodes: the current node, plus those added with Ctrl+click; none that is no longer in this tree.</summary>
+        public List<TreeNode> SelectedNodes => _selectedNodes.FindAll(m => m.TreeView == this);
 
         public Color CurrentNodeBackColor { get; set; } = SystemColors.Highlight;
 
