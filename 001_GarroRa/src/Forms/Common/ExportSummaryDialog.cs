@@ -17,18 +17,7 @@ namespace GarroRa.Forms.Common
     /// </summary>
     public class ExportSummaryDialog : NodeTreeFormBase
     {
-        public class NodeModel
-        {
-            public long Id { get; set; }
-            public string Title { get; set; }
-            public MbNodeType NodeType { get; set; }
-            public bool IsUser { get; set; }
-            public bool Checked { get; set; }
-            public long TableCellFileId { get; set; }
-            public long? BaoYanCellFileId { get; set; }
-            public long? YuanShiCellFileId { get; set; }
-            public List<NodeModel> ChildNodes { get; set; } = new List<NodeModel>();
-        }
+        public class NodeModel : ImportNodeModel<NodeModel> { }
 
         private static readonly string[] Headers = { "序号", "所在目录", "表格名称", "报验单", "原始记录", "检查项目合格率", "平均合格率" };
         private readonly ILog _log;

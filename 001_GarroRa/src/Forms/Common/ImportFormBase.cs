@@ -80,7 +80,7 @@ namespace GarroRa.Forms.Common
         }
     }
     /// <summary>
-    /// 导入树的节点（各导入窗口的 NodeModel 都是它）：模板或工序节点，以及单位工程的目录和表格（IsUser）
+    /// 导入树的节点（各导入、导出窗口的 NodeModel 都是它）：模板或工序节点，以及单位工程的目录和表格（IsUser）
     /// </summary>
     public class ImportNodeModel<T> where T : ImportNodeModel<T>
     {

@@ -14,18 +14,9 @@ namespace GarroRa.Forms.Common.ExportDialog
     /// <summary>
     /// 导出树的节点：模板（或表格包）节点，以及单位工程的目录和表格（IsUser）
     /// </summary>
-    public class NodeModel
+    public class NodeModel : ImportNodeModel<NodeModel>
     {
-        public long Id { get; set; }
-        public string Title { get; set; }
-        public MbNodeType NodeType { get; set; }
-        public bool IsUser { get; set; }
-        public bool Checked { get; set; }
         public long? XmlTemplateId { get; set; }
-        public long TableCellFileId { get; set; }
-        public long? BaoYanCellFileId { get; set; }
-        public long? YuanShiCellFileId { get; set; }
-        public List<NodeModel> ChildNodes { get; set; } = new List<NodeModel>();
     }
 
     /// <summary>
