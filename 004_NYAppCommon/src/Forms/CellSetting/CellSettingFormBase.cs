@@ -33,7 +33,7 @@ namespace NYAppCommon.Forms.CellSetting
             ShowInTaskbar = false;
             ClientSize = new Size(width, height);
 
-            _buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, Padding = new Padding(4) };
+            _buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, AutoSize = true, Padding = new Padding(4) };
             _table = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2, Padding = new Padding(6) };
             Controls.Add(_table);
             Controls.Add(_buttons);

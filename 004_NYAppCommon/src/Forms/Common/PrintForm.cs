@@ -35,7 +35,7 @@ namespace NYAppCommon.Forms.Common
                 _sheetListBox.Items.Add(string.IsNullOrEmpty(label) ? $"第{i + 1}页" : label, true);
             }
 
-            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, Padding = new Padding(4) };
+            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, AutoSize = true, Padding = new Padding(4) };
             buttons.Controls.Add(_singleColorCheckBox);
             var previewButton = new Button { Text = "打印预览", AutoSize = true };
             previewButton.Click += (s, e) => Print(true);
