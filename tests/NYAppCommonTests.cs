@@ -191,6 +191,19 @@ namespace Tests
         }
 
         [Fact]
+        public void JianSetting_SavedUnchanged_KeepsTheSharedUnit()
+        {
+            var cell = Open(CellUtils.GetContent(BraroRiaTests.JianCell("10m")));
+
+            _bus.Send(new NYAppCommon.Commands.CenterForms.CellSettings.ShowJianSettingCommand());
+            var form = Application.OpenForms.OfType<NYAppCommon.Forms.CellSetting.JianV42SettingForm>().Single();
+            form.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(m => m.Text == "保存").PerformClick();
+            form.Close();
+
+            Assert.Equal("m", BraroRia.Jians.JianUnity.JianUtils.GetJian(cell).PartAndUnits[""]);
+        }
+
+        [Fact]
         public void BuildRandomAndTest_FillTheEvaluationAreaAndItsStatistics()
         {
             var source = CellUtils.GetCell();

@@ -129,14 +129,14 @@ namespace NYAppCommon.Forms.CellSetting
             return string.Join(";", items);
         }
 
-        /// <summary>"名称=单位;名称=单位" to a dictionary (a name without unit gets an empty unit).</summary>
+        /// <summary>"名称=单位;名称=单位" to a dictionary (a name without unit gets an empty unit; "=单位", without name, is the shared unit).</summary>
         protected static Dictionary<string, string> ParseParts(string text)
         {
             var parts = new Dictionary<string, string>();
             foreach (var item in text.Split(';'))
             {
                 var pair = item.Split('=');
-                if (pair[0].Trim().Length > 0)
+                if (pair[0].Trim().Length > 0 || pair.Length > 1)
                 {
                     parts[pair[0].Trim()] = pair.Length > 1 ? pair[1].Trim() : "";
                 }
