@@ -331,7 +331,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AContentChosenForALinkFillsTheClickedCell()
+        public void AContentChosenForALinkFillsTheClickedCell_AndOneUndoTakesBackOnlyIt()
         {
             Open(UnitProjectId);
             SelectTemplate(103);
@@ -341,6 +341,8 @@ namespace Tests
             Ui(() =>
             {
                 BraroRia.Links.LinkUtils.SetLinkModel(cell, new CellPosition { Col = 1, Row = 5 }, "a100", null);
+                cell.SelectRange(4, 3, 4, 3);
+                _bus.Send(new DeleteTextCommand());
                 cell.SelectRange(1, 5, 1, 5);
             });
 
@@ -349,6 +351,9 @@ namespace Tests
                 Answer<GarroRa.Forms.Mains.UnitProjects.LinkContentSelectDialog>(f => { Choose(f, "测试工程"); Click(f, "确定"); }));
 
             Assert.Equal("测试工程", Ui(() => cell.GetCellString(1, 5, 0)));
+
+            Run(() => _bus.Send(new UnDoCommand()));
+            Assert.Equal(new[] { "", "" }, Ui(() => new[] { cell.GetCellString(1, 5, 0), cell.GetCellString(4, 3, 0) }));
         }
 
         [Fact]

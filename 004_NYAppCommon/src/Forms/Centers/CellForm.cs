@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using AxCELL50LibU;
@@ -72,7 +73,13 @@ namespace NYAppCommon.Forms.Centers
             _getLinkPathStringByCodeFunc = getLinkPathStringByCodeFunc;
 
             _cell = new AxCell { Dock = DockStyle.Fill };
-            _cell.MouseDoubleClick += (s, e) => _state?.CellDoubleClickAction?.Invoke(_cell, CellUtils.GetCurrentPosition(_cell));
+            _cell.MouseDoubleClick += (s, e) =>
+            {
+                var content = CellUtils.GetContent(_cell);
+                _state?.CellDoubleClickAction?.Invoke(_cell, CellUtils.GetCurrentPosition(_cell));
+                // what a double-click dialog wrote is an undo step of its own
+                if (!content.SequenceEqual(CellUtils.GetContent(_cell))) RecordChange();
+            };
             _cell.KeyDown += Cell_KeyDown;
             _cell.KeyUp += (s, e) => UpdateCurrentCellTagName();
             _cell.MouseUp += (s, e) => UpdateCurrentCellTagName();
@@ -242,12 +249,18 @@ namespace NYAppCommon.Forms.Centers
 
         private void RecordChange()
         {
+            var content = CellUtils.GetContent(_cell);
+            // a dialog's date is a typed edit as well: its step, taken after the dialog, is not taken twice
+            if (_lastContent != null && content.SequenceEqual(_lastContent))
+            {
+                return;
+            }
             if (_lastContent != null)
             {
                 _undoStack.Push(_lastContent);
             }
             _redoStack.Clear();
-            _lastContent = CellUtils.GetContent(_cell);
+            _lastContent = content;
             CellUtils.SetModified(_cell, true);
         }
 
