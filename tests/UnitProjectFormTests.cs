@@ -255,6 +255,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ReplacingTextInTheOpenRecordShowsItInTheEditor()
+        {
+            Open(UnitProjectId);
+            SelectTemplate(103);
+            Run(() => InfoTree.SetCurrentNode(AllNodes(InfoTree.Nodes).Single(m => m.Text.Trim() == "一层")));
+
+            Run(() => MenuItem("ReplaceTextMenuItem").PerformClick(), Answer<ReplaceTextDialog>(f => { f.FindText = "全"; f.ReplaceText = "全数"; Click(f, "替换"); }));
+
+            var cell = Ui(() => _bus.SendAndGetResult(new GetCurrentCellCommand(), m => m.ReturnCell));
+            Assert.Equal("全数", Ui(() => cell.GetCellString(4, 3, 0)));
+        }
+
+        [Fact]
         public void BuildsTheReportSheetAndTheOriginalRecordOfARecord()
         {
             Open(UnitProjectId);

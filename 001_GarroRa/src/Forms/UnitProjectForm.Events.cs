@@ -74,7 +74,7 @@ namespace GarroRa.Forms
         {
             var nodes = InfoTreeView.SelectedNodes.FindAll(m => m.Tag is InfoModel);
             SortInfoTreeNode(nodes);
-            ReplaceText(nodes);
+            ReplaceText(nodes, node => ReselectNode(InfoTreeView, node));
         }
 
         private void SetDateMenuItem_Click(object sender, EventArgs e)
@@ -295,7 +295,7 @@ namespace GarroRa.Forms
         {
             var nodes = GetPackageInfoNodes(PackageTreeView.SelectedNodes);
             SortPackageTreeNode(nodes);
-            ReplaceText(nodes);
+            ReplaceText(nodes, node => ReselectNode(PackageTreeView, node));
         }
 
         private void PackageSetDateMenuItem_Click(object sender, EventArgs e)
@@ -451,9 +451,9 @@ namespace GarroRa.Forms
         }
 
         /// <summary>
-        /// 替换所选表格（含报验单、原始记录）中的文字
+        /// 替换所选表格（含报验单、原始记录）中的文字，打开着的表格替换后重新打开
         /// </summary>
-        private void ReplaceText(List<TreeNode> nodes)
+        private void ReplaceText(List<TreeNode> nodes, Action<TreeNode> openNodeReplacedCallback)
         {
             if (_unitProject == null)
             {
@@ -479,6 +479,7 @@ namespace GarroRa.Forms
             _commandSender.Send(new AppendReplaceKeywordCommand { Keywords = findText });
             _commandSender.Send(new AppendReplaceTextCommand { Text = replaceText });
             _commandSender.Send(new SaveCellIfOpenCommand());
+            var openNode = _centerFormOpenNode;
             ProgressTaskForm.Start("替换表格内容", true, (progressReport, checkCancel, form) =>
             {
                 progressReport(-1, "");
@@ -516,6 +517,10 @@ namespace GarroRa.Forms
                     progressReport(NumberUtils.GetPercentage(current, nodes.Count), $"{current}/{nodes.Count}");
                 }
                 CellUtils.Release(cell);
+                if (nodes.Contains(openNode))
+                {
+                    openNodeReplacedCallback(openNode);
+                }
             }, null, null, null, _log, 500);
         }
 
