@@ -382,8 +382,9 @@ namespace GarroRa.Forms
                 {
                     dialog.StartPosition = FormStartPosition.Manual;
                     // The dialog sits at the left edge of the screen, vertically centred on the
-                    // mouse pointer.
-                    dialog.Location = new Point(0, Control.MousePosition.Y - dialog.Height / 2);
+                    // mouse pointer as far as the screen's working area allows.
+                    var area = Screen.FromPoint(Control.MousePosition).WorkingArea;
+                    dialog.Location = new Point(area.Left, Math.Max(area.Top, Math.Min(Control.MousePosition.Y - dialog.Height / 2, area.Bottom - dialog.Height)));
                     dialog.ShowDialog(this);
                 }
 
