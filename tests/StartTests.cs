@@ -55,7 +55,7 @@ namespace Tests
 
             // 001
             var links = bus.SendAndGetResult(new GetLinksCommand(), m => m.ReturnLinks);
-            Assert.Equal(11, links.Count);
+            Assert.Equal(12, links.Count);
             // UnitProjectForm reads the link contents by the codes of the link tree without checking
             Assert.All(links, l => Assert.True(session.UnitProjects[0].LinkSettings.ContainsKey(l.Id), l.Id));
             Assert.Single(bus.SendAndGetResult(new GetBaoYanTablesCommand(), m => m.ReturnTables));
