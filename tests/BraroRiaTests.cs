@@ -105,13 +105,20 @@ namespace Tests
             Assert.Equal("80.0%", S(cell, 9, 5));
         }
 
+        /// <summary>A sheet of strength grade C30 whose group strengths (每组鉴定值) are row 1, columns 1 to lastCol.</summary>
+        private static AxCell StrengthCell(int lastCol)
+        {
+            var cell = CellUtils.GetCell();
+            CellUtils.DefineAreaVar(cell, TestModelBase.MZJDZ_AREA_VAR, A(1, 1, lastCol, 1));
+            CellUtils.DefineCellVar(cell, TestModelBase.QDDJ_CELL_VAR, P(1, 2));
+            cell.SetCellString(1, 2, 0, "C30");
+            return cell;
+        }
+
         [Fact]
         public void CommonHandlers_FillTestNumber_WritesStrengthStatistics()
         {
-            var cell = CellUtils.GetCell();
-            CellUtils.DefineAreaVar(cell, TestModelBase.MZJDZ_AREA_VAR, A(1, 1, 3, 1));
-            CellUtils.DefineCellVar(cell, TestModelBase.QDDJ_CELL_VAR, P(1, 2));
-            cell.SetCellString(1, 2, 0, "C30");
+            var cell = StrengthCell(3);
             var formulas = new[] { "TestCount{}", "TestAverage{}", "TestFcukLambda3{}", "TestFcuMinLambda4fcuk{}", "TestFcukLambda1Sfcu{}" };
             for (int i = 0; i < formulas.Length; i++)
             {
@@ -123,6 +130,24 @@ namespace Tests
 
             // three groups: non-statistical method (λ3 = 1.15, λ4 = 0.95); λ1·Sfcu needs ten groups
             Assert.Equal(new[] { "3", "35", "34.5", "≥", "" }, Enumerable.Range(1, 5).Select(c => S(cell, c, 3)).ToArray());
+        }
+
+        [Fact]
+        public void CommonHandlers_FillTestNumber_ConcludesAtLeastForTheSmallestStrengthAtItsLimit()
+        {
+            var cell = StrengthCell(10);
+            LinkUtils.SetLinkModel(cell, P(1, 3), "c0", new List<string> { "TestCountConclusion{}" });
+            string FcuMinLine() => S(cell, 1, 3).Split(new[] { Environment.NewLine }, StringSplitOptions.None)[1];
+
+            // three groups: fcu,min = λ4·fcu,k = 0.95 × 30
+            for (int col = 1; col <= 3; col++) cell.SetCellString(col, 1, 0, col == 1 ? "28.5" : "37.5");
+            NewBus().Send(new FillTestNumberCommand { Cell = cell });
+            Assert.Equal("fcu,min=28.5≥λ\uE033fcu,k=28.5", FcuMinLine());
+
+            // ten groups: fcu,min = λ2·fcu,k = 0.90 × 30
+            for (int col = 1; col <= 10; col++) cell.SetCellString(col, 1, 0, col == 1 ? "27" : "35");
+            NewBus().Send(new FillTestNumberCommand { Cell = cell });
+            Assert.Equal("fcu,min=27≥λ\uE031fcu,k=27", FcuMinLine());
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace BraroRia.Formulas
                         // only; the comparisons use the unrounded values.
                         string v = $"mfcu={Math.Round(d.Value, 2)}{(d.Value >= fcuK_Lambda3.Value ? "≥" : "<")}λ\uE032fcu,k={Math.Round(fcuK_Lambda3.Value, 2)}";
                         v += Environment.NewLine;
-                        v += $"fcu,min={Math.Round(d1, 2)}{(d1 > fcuK_Lambda4.Value ? "≥" : "<")}λ\uE033fcu,k={Math.Round(fcuK_Lambda4.Value, 2)}";
+                        v += $"fcu,min={Math.Round(d1, 2)}{(d1 >= fcuK_Lambda4.Value ? "≥" : "<")}λ\uE033fcu,k={Math.Round(fcuK_Lambda4.Value, 2)}";
                         strValue = v;
                     }
                 }
@@ -69,7 +69,7 @@ namespace BraroRia.Formulas
                     {
                         string v = $"mfcu={Math.Round(d.Value, 2)}{(d.Value >= fcuK_Lambda1Sfcu.Value ? "≥" : "<")}fcu,k+λ\uE030Sfcu={Math.Round(fcuK_Lambda1Sfcu.Value, 2)}";
                         v += Environment.NewLine;
-                        v += $"fcu,min={Math.Round(d1, 2)}{(d1 > fcuK_Lambda2.Value ? "≥" : "<")}λ\uE031fcu,k={Math.Round(fcuK_Lambda2.Value, 2)}";
+                        v += $"fcu,min={Math.Round(d1, 2)}{(d1 >= fcuK_Lambda2.Value ? "≥" : "<")}λ\uE031fcu,k={Math.Round(fcuK_Lambda2.Value, 2)}";
                         strValue = v;
                     }
 
