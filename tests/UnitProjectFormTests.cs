@@ -361,9 +361,27 @@ namespace Tests
             Assert.Null(Current());
 
             Run(() => typeof(TreeView).GetMethod("OnNodeMouseClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(InfoTree, new object[] { new TreeNodeMouseClickEventArgs(first, MouseButtons.Left, 1, 0, 0) }));
+                .Invoke(InfoTree, new object[] { new TreeNodeMouseClickEventArgs(first, MouseButtons.Left, 1, first.Bounds.X, 0) }));
 
             Assert.NotNull(Current());
+        }
+
+        [Fact]
+        public void ClickingARecordAfterAnotherWasMovedIntoAFolderOpensIt()
+        {
+            _bus.Send(new AddFolderCommand { UnitProjectId = FullUnitProjectId, OfficialMb = true, MbNodeId = 103, SortNo = 1, Name = "二段" });
+            // the mouse finds the nodes only on screen
+            Ui(() => { _form.Parent.Visible = true; _form.Show(); });
+            Open(FullUnitProjectId);
+            SelectTemplate(103);
+            ClickRecord("段1");
+            Ui(() => Menu("InfoMenu").Show(InfoTree, 0, 0));
+            Run(() => ((ToolStripMenuItem)MenuItem("MoveInfoToolMenu")).DropDownItems.Cast<ToolStripItem>().Single(m => m.Text == "二段").PerformClick());
+            WaitIdle(() => Ui(() => InfoTree.Nodes.Cast<TreeNode>().Single(m => m.Text == "二段").Nodes.Count) == 1);
+
+            ClickRecord("段2");
+
+            Assert.Equal("段2", Ui(() => ((TreeNode)typeof(UnitProjectForm).GetField("_centerFormOpenNode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_form)).Text.Trim()));
         }
 
         [Fact]
@@ -538,6 +556,18 @@ namespace Tests
         private void Select(string title)
         {
             Ui(() => InfoTree.SetCurrentNode(AllNodes(InfoTree.Nodes).Single(m => m.Text.Trim() == title), false));
+        }
+
+        /// <summary>Clicks the record's text in the records tree as the mouse does: pressed and released on it.</summary>
+        private void ClickRecord(string title)
+        {
+            var node = Ui(() => AllNodes(InfoTree.Nodes).Single(m => m.Text.Trim() == title));
+            var at = Ui(() => new MouseEventArgs(MouseButtons.Left, 1, node.Bounds.X + 2, node.Bounds.Y + 2, 0));
+            Run(() =>
+            {
+                foreach (var name in new[] { "OnMouseDown", "OnMouseUp" })
+                    typeof(TreeView).GetMethod(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(InfoTree, new object[] { at });
+            });
         }
 
         private T Ui<T>(Func<T> func) => (T)_mbForm.Invoke(func);

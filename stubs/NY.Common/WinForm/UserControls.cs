@@ -25,9 +25,13 @@ namespace NY.Common.WinForm.UserControls
         // the last node the change event handed over
         private TreeNode _raisedNode;
 
-        // what is selecting: Mono selects on the mouse's release, on keys and on focus, and also the next node while it
-        // removes the selected one (Nodes.Clear), which is no choice of the user's; its events all say Unknown
+        // what is selecting: Mono selects on the mouse's release and on keys, and also the first node on focus and the next
+        // node while it removes the selected one (Nodes.Clear), which are no choice of the user's; its events all say Unknown
         private TreeViewAction _userAction = TreeViewAction.Unknown;
+
+        // the node a plain click made current: Mono's AfterSelect that may follow in the same mouse release hands it over
+        // no second time
+        private TreeNode _clickedNode;
 
         /// <summary>The current node; a node no longer in this tree is not current.</summary>
         public TreeNode CurrentNode { get => _currentNode?.TreeView == this ? _currentNode : null; private set => _currentNode = value; }
@@ -61,7 +65,7 @@ namespace NY.Common.WinForm.UserControls
         protected override void OnAfterSelect(TreeViewEventArgs e)
         {
             base.OnAfterSelect(e);
-            if (_settingNode || e.Node == null || _userAction == TreeViewAction.Unknown) return;
+            if (_settingNode || e.Node == null || _userAction == TreeViewAction.Unknown || e.Node == _clickedNode) return;
             if ((ModifierKeys & Keys.Control) == Keys.Control && _userAction == TreeViewAction.ByMouse)
             {
                 if (_selectedNodes.Contains(e.Node))
@@ -84,13 +88,11 @@ namespace NY.Common.WinForm.UserControls
 
         protected override void OnKeyDown(KeyEventArgs e) => AsUser(TreeViewAction.ByKeyboard, () => base.OnKeyDown(e));
 
-        protected override void OnGotFocus(EventArgs e) => AsUser(TreeViewAction.ByKeyboard, () => base.OnGotFocus(e));
-
         private void AsUser(TreeViewAction action, Action select)
         {
             _userAction = action;
             try { select(); }
-            finally { _userAction = TreeViewAction.Unknown; }
+            finally { _userAction = TreeViewAction.Unknown; _clickedNode = null; }
         }
 
         private void RaiseTreeNodeChanged(TreeNode node)
@@ -102,10 +104,14 @@ namespace NY.Common.WinForm.UserControls
         protected override void OnNodeMouseClick(TreeNodeMouseClickEventArgs e)
         {
             base.OnNodeMouseClick(e);
-            // a click on the node that was made current without the event (the first record at load) hands it over
-            if (e.Button == MouseButtons.Left && e.Node == CurrentNode && e.Node != _raisedNode && (ModifierKeys & Keys.Control) != Keys.Control)
+            // a plain click on a node (not on its plus/minus) makes it current and hands it over, whatever Mono's own selection
+            // is (Mono raises no AfterSelect on a click on the node it selected itself: on focus, on removing the selected one,
+            // or the node made current without the event, as the first record at load); the node that is current and handed
+            // over already is not handed over again (the records view would reopen its open record without the edit just typed)
+            if (e.Button == MouseButtons.Left && (ModifierKeys & Keys.Control) != Keys.Control && e.X >= e.Node.Bounds.Left - (ImageList?.ImageSize.Width ?? 0))
             {
-                RaiseTreeNodeChanged(e.Node);
+                _clickedNode = e.Node;
+                if (e.Node != CurrentNode || e.Node != _raisedNode) SetCurrentNode(e.Node);
                 return;
             }
             // Ctrl+click on the node that is already selected raises no AfterSelect: toggle it here.
