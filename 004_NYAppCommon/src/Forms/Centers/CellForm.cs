@@ -75,10 +75,9 @@ namespace NYAppCommon.Forms.Centers
             _cell = new AxCell { Dock = DockStyle.Fill };
             _cell.MouseDoubleClick += (s, e) =>
             {
-                var content = CellUtils.GetContent(_cell);
                 _state?.CellDoubleClickAction?.Invoke(_cell, CellUtils.GetCurrentPosition(_cell));
                 // what a double-click dialog wrote is an undo step of its own
-                if (!content.SequenceEqual(CellUtils.GetContent(_cell))) RecordChange();
+                RecordChange();
             };
             _cell.KeyDown += Cell_KeyDown;
             _cell.KeyUp += (s, e) => UpdateCurrentCellTagName();
@@ -250,7 +249,7 @@ namespace NYAppCommon.Forms.Centers
         private void RecordChange()
         {
             var content = CellUtils.GetContent(_cell);
-            // a dialog's date is a typed edit as well: its step, taken after the dialog, is not taken twice
+            // no step without a change (a double-click that opened nothing; a dialog's date, raised as a typed edit too)
             if (_lastContent != null && content.SequenceEqual(_lastContent))
             {
                 return;
