@@ -11,12 +11,15 @@ using BraroRia.Commands.Links;
 using BraroRia.Commands.Others;
 using BraroRia.Commands.Yuans;
 using GarroRa;
+using GarroRa.Commands.Apis.Common;
+using GarroRa.Commands.Apis.Info;
 using GarroRa.Commands.Apis.Master;
 using GarroRa.Commands.AppDatas;
 using GarroRa.Commands.AppSettings;
 using GarroRa.Commands.InfoChangedCells;
 using GarroRa.Commands.Links;
 using GarroRa.Commands.Mains;
+using GarroRa.Commands.Mbs;
 using GarroRa.Commands.PageUrls;
 using GarroRa.Commands.SystemTables;
 using GarroRa.Forms;
@@ -24,6 +27,7 @@ using GarroRa.Utils;
 using NY.Cell;
 using NY.Common.Bus;
 using NY.Common.Logging;
+using NY.Common.WinForm.Dialogs;
 using NYAppCommon.Commands.CenterForms.Cells;
 using Xunit;
 
@@ -146,6 +150,54 @@ namespace Tests
             finally
             {
                 // a failed test leaves no window behind to block the next test's UI thread
+                if (ui.IsAlive) mainForm.Invoke((MethodInvoker)(() => Application.OpenForms.Cast<Form>().Reverse().ToList().ForEach(f => f.Close())));
+                ui.Join();
+            }
+        }
+
+        [Fact]
+        public void TheMenusFastAddTable_AtTheTrialLimit_ShowsTheTrialMessage_AndAddsNoTable()
+        {
+            MainForm mainForm = null;
+            Bus bus = null;
+            var shown = new ManualResetEvent(false);
+            var ui = new Thread(() =>
+            {
+                bus = Program.Compose(Program.SignIn(_url, 1), _url, _url, new LogFactory(Path.Combine(Path.GetTempPath(), "StartTests.log")), out mainForm);
+                // the trial's 5 tables in the first unit project, 1#住宅楼
+                for (var i = 1; i <= 5; i++)
+                {
+                    var slot = bus.SendAndGetResult(new GetTempFileUploadInfoCommand { FileName = "cell.data", FileLength = 1 }, m => m.ReturnResult);
+                    QCloudUtils.Put(slot.PutUrl, slot.Authorization, new byte[1]);
+                    bus.Send(new AddInfoCommand { UnitProjectId = 11, OfficialMb = true, MbId = 105, Title = i.ToString("D3"), SortNo = i, SerialNumber = i, TableCellFilePath = slot.FilePath });
+                }
+                mainForm.Shown += (s, e) => shown.Set();
+                // not Program.Run: its ThreadException handler would outlive this test and send to this bus
+                Application.Run(mainForm);
+            });
+            ui.IsBackground = true;
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            int Tables() => bus.SendAndGetResult(new GetInfosCommand { UnitProjectId = 11 }, m => m.ReturnInfos).Count;
+            try
+            {
+                // shown: the templates loaded and the unit project opened; then the template 施工现场质量管理检查记录 selected in the templates' tree
+                Assert.True(shown.WaitOne(60000), "the main window did not show");
+                mainForm.Invoke((MethodInvoker)(() => bus.Send(new ShowMbNodeByIdCommand { NodeId = 105, IsSel = true })));
+                // 单位工程 → 快速添加表格 clicked; the message it shows is modal
+                var fastAddTable = mainForm.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text == "单位工程").DropDownItems.OfType<ToolStripMenuItem>().Single(m => m.Text == "快速添加表格");
+                mainForm.BeginInvoke((MethodInvoker)fastAddTable.PerformClick);
+                MessageDialog box = null;
+                for (var deadline = DateTime.Now.AddSeconds(20); box == null && DateTime.Now < deadline; Thread.Sleep(200))
+                {
+                    box = (MessageDialog)mainForm.Invoke((Func<MessageDialog>)(() => Application.OpenForms.OfType<MessageDialog>().FirstOrDefault()));
+                }
+                Assert.Equal(5, Tables());
+                Assert.Equal("试用期间只能新建5张表格！", box?.Controls.OfType<Label>().Single().Text);
+                mainForm.Invoke((MethodInvoker)box.Close);
+            }
+            finally
+            {
                 if (ui.IsAlive) mainForm.Invoke((MethodInvoker)(() => Application.OpenForms.Cast<Form>().Reverse().ToList().ForEach(f => f.Close())));
                 ui.Join();
             }

@@ -370,26 +370,8 @@ namespace GarroRa.Forms
             {
                 throw new UnOpenUnitProjectException();
             }
-            // Trial users may create only _trialTimes tables in total across the project; e.g.
-            // with a limit of 10 and 10 tables present, nothing is added. A limit of 0 or below
-            // means no limit.
-            if (_onTrail && _trialTimes > 0 && _infos.Count >= _trialTimes)
+            if (TrialLimitReached())
             {
-                var result = this.Invoke(() => MessageDialog.ShowMessageAndGetResultCode(this, string.Format("试用期间只能新建{0}张表格！", _trialTimes), new MessageDialog.ButtonItem
-                {
-                    Code = "1",
-                    Text = "点击续费"
-                }, new MessageDialog.ButtonItem
-                {
-                    Code = "2",
-                    Text = "取消",
-                    Key = Keys.Escape
-                }));
-
-                if (result == "1")
-                {
-                    System.Diagnostics.Process.Start(_buyPageUrl);
-                }
                 return;
             }
             //1、显示设置窗体，获取名称
@@ -697,6 +679,36 @@ namespace GarroRa.Forms
                 addingModel.Task.IsBackground = true;
                 addingModel.Task.Start();
             }, null, null, _log, 500);
+        }
+
+        /// <summary>
+        /// 试用期间表格数已满时提示续费，返回 true：不再新建表格
+        /// </summary>
+        private bool TrialLimitReached()
+        {
+            // Trial users may create only _trialTimes tables in total across the project; e.g.
+            // with a limit of 10 and 10 tables present, nothing is added. A limit of 0 or below
+            // means no limit.
+            if (_onTrail && _trialTimes > 0 && _infos.Count >= _trialTimes)
+            {
+                var result = this.Invoke(() => MessageDialog.ShowMessageAndGetResultCode(this, string.Format("试用期间只能新建{0}张表格！", _trialTimes), new MessageDialog.ButtonItem
+                {
+                    Code = "1",
+                    Text = "点击续费"
+                }, new MessageDialog.ButtonItem
+                {
+                    Code = "2",
+                    Text = "取消",
+                    Key = Keys.Escape
+                }));
+
+                if (result == "1")
+                {
+                    System.Diagnostics.Process.Start(_buyPageUrl);
+                }
+                return true;
+            }
+            return false;
         }
     }
 }

@@ -69,12 +69,7 @@ namespace GarroRa.Forms
             // The limit applies only on trial with a positive _trialTimes. Once the project
             // already holds that many tables, no package is built and the user is offered the
             // purchase page instead.
-            if (_onTrail && _trialTimes > 0 && _infos.Count >= _trialTimes)
-            {
-                var r = this.Invoke(() => MessageDialog.ShowMessageAndGetResultCode(this, string.Format("试用期间只能新建{0}张表格！", _trialTimes), new MessageDialog.ButtonItem[] { new MessageDialog.ButtonItem { Code = "1", Text = "点击续费" }, new MessageDialog.ButtonItem { Code = "2", Text = "取消", Key = Keys.Escape } }));
-                if (r == "1") Process.Start(_buyPageUrl);
-            }
-            else
+            if (!TrialLimitReached())
             {
                 // 为什么打开添加工序表格界面对话框先获取当前工序下关联表格数据
                 // 而不是直接打开对话框，然后让对话框自己获取相关数据

@@ -36,6 +36,10 @@ namespace GarroRa.Forms
             {
                 return;
             }
+            if (TrialLimitReached())
+            {
+                return;
+            }
 
             // Target folder: the selected folder, or the folder of the selected entry. Otherwise
             // it is null, which means the top level.
@@ -284,6 +288,10 @@ namespace GarroRa.Forms
             }
 
             if (this._currentTablePackage == null)
+            {
+                return;
+            }
+            if (TrialLimitReached())
             {
                 return;
             }
