@@ -414,12 +414,30 @@ namespace Tests
         }
 
         [Fact]
-        public void AContentChangedInTheUnitProjectInfoFillsANewTable()
+        public void CopyingAProcessToAnotherUnitProjectFillsItsLinkedCellsWithThatUnitsInformation()
+        {
+            _bus.Send(new SaveLinkSettingsCommand { UnitProjectId = FullUnitProjectId, LinkAndSettings = new Dictionary<string, string> { { "a100", "二号楼工程" } } });
+            Open(UnitProjectId);
+            Ui(() => _bus.Send(new TurnViewModeCommand { Mode = TurnViewModeCommand.ViewMode.Package }));
+            Ui(() => _bus.Publish(new ChangePackageNodeEvent { Package = TablePackage() }));
+            WaitIdle(() => Ui(() => PackageTree.Nodes.Count) > 0);
+            Ui(() => PackageTree.SetCurrentNode(PackageTree.Nodes[0], false));
+            Ui(() => Menu("PackageMenu").Show(PackageTree, 0, 0));
+
+            Run(() => ((ToolStripMenuItem)MenuItem("PackageCopyToUnitProjectMenuItem")).DropDownItems.Cast<ToolStripItem>().Single(m => m.Text == "2#楼").PerformClick());
+            WaitIdle(() => Infos(FullUnitProjectId).Any(m => m.Title == "一层"));
+
+            var cell = CellUtils.GetCell(Download(Infos(FullUnitProjectId).Single(m => m.Title == "一层").TableCellFileId));
+            Assert.Equal("二号楼工程", cell.GetCellString(1, 8, 0));
+        }
+
+        [Fact]
+        public void AContentChangedInTheUnitProjectInfoFillsANewTableWithItsFirstLine()
         {
             Open(UnitProjectId);
             SelectTemplate(103);
 
-            Run(() => _bus.Send(new ShowUnitProjectInfoEditCommand()), Answer<UnitProjectLinksSettingDialog>(f => { Choose(f, "工程名称"); Fill(f, "新工程"); Click(f, "确定"); }));
+            Run(() => _bus.Send(new ShowUnitProjectInfoEditCommand()), Answer<UnitProjectLinksSettingDialog>(f => { Choose(f, "工程名称"); Fill(f, "新工程" + Environment.NewLine + "另一工程"); Click(f, "确定"); }));
             Run(() => _bus.Send(new ShowAddTableCommand()), Answer<PartBuilderDialog>(f => { Fill(f, "三层"); Click(f, "确定"); }));
             WaitIdle(() => Infos(UnitProjectId).Any(m => m.Title == "三层"));
 

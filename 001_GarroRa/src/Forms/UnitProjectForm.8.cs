@@ -99,7 +99,7 @@ namespace GarroRa.Forms
                 string GetLinkContentFunc(string linkStr)
                 {
                     var m = Regex.Match(linkStr, @"\[url=(.*?)\]");
-                    var linkName = m.Groups[1].Value;
+                    var linkName = m.Success ? m.Groups[1].Value : linkStr;
                     if (toUnitProjectLinkAndSettings.TryGetValue(linkName, out string linkValue))
                     {
                         return linkValue;

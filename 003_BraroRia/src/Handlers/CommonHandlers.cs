@@ -283,6 +283,9 @@ namespace BraroRia.Handlers
             var fillAll = command.AllFill;
             var limitedSheet = command.LimitedSheet;
             var items = LinkUtils.GetCellLinkModels(cell);
+            // A link's content is its options, one a line: its first non-empty line is written, or null.
+            string GetLinkFirstValue(string code) => command?.GetLinkFirstValueFunc(code)?
+                .Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
             foreach (var item in items)
             {
                 if (limitedSheet.HasValue && item.Sheet != limitedSheet.Value)
@@ -316,7 +319,7 @@ namespace BraroRia.Handlers
                             {
                                 // The value comes from the command's lookup delegate and may be
                                 // null. What gets written is left to SetCellString.
-                                var value = command?.GetLinkFirstValueFunc(note);
+                                var value = GetLinkFirstValue(note);
                                 cell.SetCellString(item.Col, item.Row, item.Sheet, value);
                             }
                         }
@@ -325,7 +328,7 @@ namespace BraroRia.Handlers
                     {
                         if (string.IsNullOrEmpty(v))
                         {
-                            var value = command?.GetLinkFirstValueFunc(note);
+                            var value = GetLinkFirstValue(note);
                             cell.SetCellString(item.Col, item.Row, item.Sheet, value);
                         }
                     }

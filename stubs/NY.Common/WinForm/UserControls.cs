@@ -107,11 +107,13 @@ namespace NY.Common.WinForm.UserControls
             // a plain click on a node (not on its plus/minus) makes it current and hands it over, whatever Mono's own selection
             // is (Mono raises no AfterSelect on a click on the node it selected itself: on focus, on removing the selected one,
             // or the node made current without the event, as the first record at load); the node that is current and handed
-            // over already is not handed over again (the records view would reopen its open record without the edit just typed)
+            // over already is not handed over again (the records view would reopen its open record without the edit just typed),
+            // but it is left the only one selected
             if (e.Button == MouseButtons.Left && (ModifierKeys & Keys.Control) != Keys.Control && e.X >= e.Node.Bounds.Left - (ImageList?.ImageSize.Width ?? 0))
             {
                 _clickedNode = e.Node;
                 if (e.Node != CurrentNode || e.Node != _raisedNode) SetCurrentNode(e.Node);
+                else if (_selectedNodes.RemoveAll(m => m != e.Node) > 0) Invalidate();
                 return;
             }
             // Ctrl+click on the node that is already selected raises no AfterSelect: toggle it here.
