@@ -76,7 +76,7 @@ namespace NY.Common.WinForm.Forms
             }
         }
 
-        /// <summary>Runs the handler on a worker thread and waits for it, showing this form when it takes longer than showDelay ms.</summary>
+        /// <summary>Runs the handler on a worker thread and waits for it, showing this form when it takes longer than showDelay ms (and no outer task runs on the calling thread).</summary>
         public static void Start(string title, bool canCancel, Handler handle, WithoutResultCompleteHandler complete = null,
             ErrorHandler errorCaller = null, CancelHandler cancelCaller = null, ILog log = null, int showDelay = 500)
         {
@@ -122,7 +122,8 @@ namespace NY.Common.WinForm.Forms
             worker.SetApartmentState(ApartmentState.STA);
             worker.Start();
 
-            if (!done.WaitOne(Math.Max(0, showDelay)))
+            // A task started on another task's worker shows no window of its own: the outer task's window stands already.
+            if (!done.WaitOne(Math.Max(0, showDelay)) && _current == null)
             {
                 ShowDialog();
             }
