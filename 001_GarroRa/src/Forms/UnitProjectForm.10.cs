@@ -278,9 +278,8 @@ namespace GarroRa.Forms
         private InfoPackageModel AddPackage(long tablePackageId, string name, List<long> infoIds = null)
         {
             var packages = _infoPackages.XFindAll(m => m.TablePackageId == tablePackageId);
-            // Max throws on an empty sequence, so at least one package for this table package must
-            // already exist.
-            int sortNo = packages.Max(m => m.SortNo) + 1;
+            // The first package for this table package starts at 1; otherwise one past the highest.
+            int sortNo = packages?.Count > 0 ? packages.Max(m => m.SortNo) + 1 : 1;
 
             var id = _commandSender.SendAndGetResult<long, AddPackageCommand>(
                 new AddPackageCommand
@@ -312,9 +311,8 @@ namespace GarroRa.Forms
         private void AddPackageItem(long packageId, long infoId, long mbNodeId)
         {
             var package = _infoPackages.Find(m => m.Id == packageId);
-            // Items is read here before the null check below, so the package must already have at
-            // least one item; Find also returns null for an unknown id.
-            int sortNo = package.Items.Max(m => m.SortNo) + 1;
+            // An empty or missing item list starts at 1; Find also returns null for an unknown id.
+            int sortNo = package.Items?.Count > 0 ? package.Items.Max(m => m.SortNo) + 1 : 1;
 
             var itemId = _commandSender.SendAndGetResult<long, AddPackageItemCommand>(
                 new AddPackageItemCommand
@@ -642,7 +640,7 @@ namespace GarroRa.Forms
                         {
                             if (folderId != null)
                             {
-                                if (folderNode.Nodes.Contains(addingModel.TreeNode))
+                                if (folderNode != null && folderNode.Nodes.Contains(addingModel.TreeNode))
                                 {
                                     folderNode.Nodes.Remove(addingModel.TreeNode);
                                 }
