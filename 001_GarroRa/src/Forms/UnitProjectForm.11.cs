@@ -287,6 +287,7 @@ namespace GarroRa.Forms
             {
                 _commandSender.Send(new StartAddingPackageCommand { Enabled = false });
                 _addingTasks.Add(addingModel.InfoPackage.TablePackageId, addingModel);
+                var copiedTablePackage = _currentTablePackage;
                 // Each part becomes a new package folder; the tables are uploaded on a worker
                 // thread and every tree change goes through Invoke.
                 addingModel.Task = new Thread(() =>
@@ -324,16 +325,16 @@ namespace GarroRa.Forms
                                     packageFolderNode.Nodes.Add(infoNode);
                                 });
                             }
-                            if (_currentTablePackage != null && _currentTablePackage.DBTablePackageId.HasValue)
+                            if (copiedTablePackage != null && copiedTablePackage.DBTablePackageId.HasValue)
                             {
                                 var mbNodeIds = new List<long>();
-                                foreach (var item in _currentTablePackage.Items)
+                                foreach (var item in copiedTablePackage.Items)
                                 {
                                     mbNodeIds.Add(item.MbNodeId);
                                 }
                                 _commandSender.Send(new CompareTablePackageCommand()
                                 {
-                                    TBTablePackageId = _currentTablePackage.DBTablePackageId.Value,
+                                    TBTablePackageId = copiedTablePackage.DBTablePackageId.Value,
                                     InfoPackageId = newPackage.Id,
                                     MbNodeIds = mbNodeIds
                                 });
@@ -432,6 +433,8 @@ namespace GarroRa.Forms
             }
         }
 
+        private readonly object _linkContentsLock = new object();
+
         /// <summary>
         /// 保存联动内容
         /// </summary>
@@ -439,29 +442,35 @@ namespace GarroRa.Forms
         /// <param name="linkContent"></param>
         private void SaveLinkContent(string linkId, string linkContent)
         {
-            if (_unitProjectLinkContents.ContainsKey(linkId))
+            lock (_linkContentsLock)
             {
-                // An unchanged value returns before any save is queued, which avoids a background
-                // write on every call.
-                if (_unitProjectLinkContents[linkId] == linkContent) return;
-                _unitProjectLinkContents[linkId] = linkContent;
-            }
-            else
-            {
-                _unitProjectLinkContents.Add(linkId, linkContent);
+                if (_unitProjectLinkContents.ContainsKey(linkId))
+                {
+                    // An unchanged value returns before any save is queued, which avoids a
+                    // background write on every call.
+                    if (_unitProjectLinkContents[linkId] == linkContent) return;
+                    _unitProjectLinkContents[linkId] = linkContent;
+                }
+                else
+                {
+                    _unitProjectLinkContents.Add(linkId, linkContent);
+                }
             }
             // The whole dictionary is persisted off the UI thread and the result is not awaited.
-            // The same dictionary instance is passed, so a later edit can change it while the save
-            // is still reading it. Any failure is only logged.
+            // Saves and changes share a lock, so a save reads the current contents. Any failure
+            // is only logged.
             var result = ThreadPool.QueueUserWorkItem(obj =>
             {
                 try
                 {
-                    _commandSender.Send(new SaveLinkSettingsCommand()
+                    lock (_linkContentsLock)
                     {
-                        UnitProjectId = _unitProject.Id,
-                        LinkAndSettings = _unitProjectLinkContents
-                    });
+                        _commandSender.Send(new SaveLinkSettingsCommand()
+                        {
+                            UnitProjectId = _unitProject.Id,
+                            LinkAndSettings = _unitProjectLinkContents
+                        });
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -503,7 +512,7 @@ namespace GarroRa.Forms
 
                 // The sheet's part name, table name and work name come from the first node only.
                 // Each node's own values are written later, inside the loop.
-                var bydInfoPartName = IsBuZhiXiang(mbNodeInfo.NodeType) ? string.Empty : firstNode.Title;
+                var bydInfoPartName = mbNodeInfo != null && IsBuZhiXiang(mbNodeInfo.NodeType) ? string.Empty : firstNode.Title;
                 var bydInfoFbfxName = mbNodeInfo?.TableName;
                 var bydInfoWorkName = mbNodeInfo?.Title;
                 // Template entries use Title as their Id, so two system tables with the same title
