@@ -101,6 +101,7 @@ namespace GarroRa.Forms {
                     // TryParseExact and falls through to the next source.
                     string[] formats = { "yyyy年MM月dd日" };
                     if (DateTime.TryParseExact(dateStr, formats, CultureInfo.CurrentCulture, DateTimeStyles.None, out date)) {
+                        CellUtils.Release(workCell);
                         return date;
                     }
                 }
@@ -119,13 +120,14 @@ namespace GarroRa.Forms {
                         DateTime date;
                         string[] formats = { "yyyy年MM月dd日" };
                         if (DateTime.TryParseExact(dateStr, formats, CultureInfo.CurrentCulture, DateTimeStyles.None, out date)) {
+                            CellUtils.Release(workCell);
                             return date;
                         }
                     }
                 }
             }
-            // Release is reached only when no date is found. The early returns above leave the
-            // work cell unreleased.
+            // Release here covers the path where no date is found. The early returns above
+            // release the work cell themselves.
             CellUtils.Release(workCell);
             return null;
         }
@@ -636,6 +638,9 @@ namespace GarroRa.Forms {
                         }
                         nIndex++;
                         progressReport.Invoke(NumberUtils.GetPercentage(nIndex, nCount), string.Format("{0}/{1}", nIndex, nCount));
+                        if (checkCancel()) {
+                            return;
+                        }
                     }
                     //选中导航树的指定节点
                     clearedCallback?.Invoke(nodes[nodes.Count - 1]);
