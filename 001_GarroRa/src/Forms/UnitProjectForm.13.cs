@@ -64,10 +64,9 @@ namespace GarroRa.Forms
                         var folders = _folders.XFindAll(m => m.MbNodeId == jianMbNode.Id)?.OrderByAsc(m => m.SortNo) ?? new List<FolderModel>();
                         foreach (var jianFolder in folders)
                         {
-                            // The result is not null-checked before the foreach. If _infos is
-                            // null, this and the loose-info query below end in a
-                            // NullReferenceException.
-                            var infos = _infos?.XFindAll(m => m.MbNodeId == jianMbNode.Id && m.FolderId == jianFolder.Id).OrderByAsc(m => m.SortNo);
+                            // If _infos is null, this and the loose-info query below yield an
+                            // empty list.
+                            var infos = _infos?.XFindAll(m => m.MbNodeId == jianMbNode.Id && m.FolderId == jianFolder.Id).OrderByAsc(m => m.SortNo) ?? new List<InfoModel>();
                             foreach (var info in infos)
                             {
                                 jianInfos.Add(info);
@@ -77,7 +76,7 @@ namespace GarroRa.Forms
                         // Forms with no folder are appended after all foldered forms of the same
                         // child. For example, folders A (SortNo 1) and B (SortNo 2) plus one loose
                         // form give A's forms, then B's, then the loose form.
-                        var infos2 = _infos?.XFindAll(m => m.MbNodeId == jianMbNode.Id && (!m.FolderId.HasValue)).OrderByAsc(m => m.SortNo);
+                        var infos2 = _infos?.XFindAll(m => m.MbNodeId == jianMbNode.Id && (!m.FolderId.HasValue)).OrderByAsc(m => m.SortNo) ?? new List<InfoModel>();
                         foreach (var info in infos2)
                         {
                             jianInfos.Add(info);
