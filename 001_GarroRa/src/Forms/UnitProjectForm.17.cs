@@ -316,14 +316,14 @@ namespace GarroRa.Forms
         /// <param name="userFont">用户填写字体</param>
         private void UpdateCellFont(AxCell cell, string tableFont, string userFont)
         {
-            // Every position in the table gets at most one font. UserFill cells take tableFont and
-            // all other cells take userFont. An empty or null font leaves those cells as they are.
+            // Every position in the table gets at most one font. UserFill cells take userFont and
+            // all other cells take tableFont. An empty or null font leaves those cells as they are.
             var singlePositions = CellUtils.GetCellPositions(cell);
 
             foreach (var position in singlePositions)
             {
                 var inputType = CellUtils.GetInputType(cell, position.Sheet, position.Col, position.Row);
-                if (inputType == InputType.UserFill)
+                if (inputType != InputType.UserFill)
                 {
                     //表中字体
                     if (!string.IsNullOrEmpty(tableFont))
