@@ -231,7 +231,10 @@ namespace GarroRa.Forms
 
                                 foreach (var nodeItem in addingModel.TablePackage.Items)
                                 {
-                                    var info = AddTableForUpload2(addingModel.Packages[string.Format("{0}-{1}", nodeItem.MbNodeId, part)]);
+                                    var packageKey = string.Format("{0}-{1}", nodeItem.MbNodeId, part);
+                                    if (!addingModel.Packages.ContainsKey(packageKey))
+                                        continue;
+                                    var info = AddTableForUpload2(addingModel.Packages[packageKey]);
                                     AddPackageItem(package.Id, info.Id, info.MbNodeId);
                                     var infoNode = MappingPackageViewModeInfoNode(info);
                                     // Tree nodes belong to the UI thread, so every node change is
@@ -241,18 +244,18 @@ namespace GarroRa.Forms
                                         packageFolderNode.Nodes.Add(infoNode);
                                     });
                                 }
-                                // This compares against the package currently shown, which is not
-                                // necessarily the one being built.
-                                if (_currentTablePackage != null && _currentTablePackage.DBTablePackageId.HasValue)
+                                // This compares against the package being built, whichever package
+                                // is currently shown.
+                                if (addingModel.TablePackage.DBTablePackageId.HasValue)
                                 {
                                     var mbIds = new List<long>();
-                                    foreach (var item in _currentTablePackage.Items)
+                                    foreach (var item in addingModel.TablePackage.Items)
                                     {
                                         mbIds.Add(item.MbNodeId);
                                     }
                                     _commandSender.Send(new CompareTablePackageCommand
                                     {
-                                        TBTablePackageId = _currentTablePackage.DBTablePackageId.Value,
+                                        TBTablePackageId = addingModel.TablePackage.DBTablePackageId.Value,
                                         InfoPackageId = package.Id,
                                         MbNodeIds = mbIds
                                     });
