@@ -434,7 +434,7 @@ namespace GarroRa.Forms
                     //单位工程验评表
                     UniteMbNodeModel parentMbNodeInfo = mbNodeInfo;
                     string parentTableName = string.Empty;
-                    while (parentMbNodeInfo.NodeType != MbNodeType.Bu && parentMbNodeInfo.ParentNodeId != null)
+                    while (parentMbNodeInfo != null && parentMbNodeInfo.NodeType != MbNodeType.Bu && parentMbNodeInfo.ParentNodeId != null)
                     {
                         parentMbNodeInfo =
                             _commandSender.SendAndGetResult<UniteMbNodeModel, GetMbNodeInfoCommand>(
