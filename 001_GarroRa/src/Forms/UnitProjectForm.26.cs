@@ -272,6 +272,7 @@ namespace GarroRa.Forms {
                 // one adding run per table package can be in flight. The entry is removed in the
                 // finally block below.
                 owner._addingTasks.Add(addingModel.InfoPackage.TablePackageId, addingModel);
+                var copiedTablePackage = owner._currentTablePackage;
                 // Packages are added on a worker thread. Every tree or progress-bar change below
                 // goes through owner.Invoke so it runs on the UI thread.
                 addingModel.Task = new Thread(()=> {
@@ -298,8 +299,11 @@ namespace GarroRa.Forms {
                             var package = owner.AddPackage(addingModel.InfoPackage.TablePackageId, part, null);
                             var packageFolderNode = owner.MappingPackageNode(package);
                             foreach (var m in addingModel.InfoPackage.Items.OrderBy(m => m.SortNo, true)) {
-                                // The lookup uses the same key built in PrepareTables, so every
-                                // item needs a prepared entry for this part.
+                                // The lookup uses the same key built in PrepareTables; items
+                                // without a prepared entry for this part are skipped.
+                                if (!addingModel.Packages.ContainsKey($"{m.MbNodeId}-{part}")) {
+                                    continue;
+                                }
                                 var info = owner.AddTableForUpload2(addingModel.Packages[$"{m.MbNodeId}-{part}"]);
                                 owner.AddPackageItem(package.Id, info.Id, info.MbNodeId);
                                 var infoNode = owner.MappingPackageViewModeInfoNode(info);
@@ -308,16 +312,16 @@ namespace GarroRa.Forms {
                                 }));
                             }
 
-                            // The compare command runs only when the current table package is
-                            // linked to a database table package. It receives the template ids of
-                            // every item in that package.
-                            if (owner._currentTablePackage != null && owner._currentTablePackage.DBTablePackageId.HasValue) {
+                            // The compare command runs only when the table package current at
+                            // start is linked to a database table package. It receives the
+                            // template ids of every item in that package.
+                            if (copiedTablePackage != null && copiedTablePackage.DBTablePackageId.HasValue) {
                                 var mbNodeIds = new List<long>();
-                                foreach (var xx in owner._currentTablePackage.Items) {
+                                foreach (var xx in copiedTablePackage.Items) {
                                     mbNodeIds.Add(xx.MbNodeId);
                                 }
                                 owner._commandSender.Send(new CompareTablePackageCommand() {
-                                    TBTablePackageId = owner._currentTablePackage.DBTablePackageId.Value, // 优先级对比用的
+                                    TBTablePackageId = copiedTablePackage.DBTablePackageId.Value, // 优先级对比用的
                                     InfoPackageId = package.Id, //包名对比用的
                                     MbNodeIds = mbNodeIds//表名对比用的
                                 });
