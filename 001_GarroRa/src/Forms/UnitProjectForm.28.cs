@@ -93,6 +93,8 @@ namespace GarroRa.Forms
         , IEventHandler<UpdateCellEvent>
         , IEventHandler<RefreshDataEvent>
     {
+        private readonly object _linkContentsLock = new object();
+
         // Stores one link setting and, only when its value actually changes, saves all of the
         // project's link settings in the background. A null content removes the entry instead of
         // storing it.
@@ -100,7 +102,10 @@ namespace GarroRa.Forms
         {
             if (content == null)
             {
-                RemoveLinkContent(linkId);
+                lock (_linkContentsLock)
+                {
+                    RemoveLinkContent(linkId);
+                }
 
                 return;
             }
@@ -111,18 +116,21 @@ namespace GarroRa.Forms
             // the dialog cost nothing.
             if (currentContent != content)
             {
-                if (_unitProjectLinkContents.ContainsKey(linkId))
+                lock (_linkContentsLock)
                 {
-                    _unitProjectLinkContents[linkId] = content;
-                }
-                else
-                {
-                    _unitProjectLinkContents.Add(linkId, content);
+                    if (_unitProjectLinkContents.ContainsKey(linkId))
+                    {
+                        _unitProjectLinkContents[linkId] = content;
+                    }
+                    else
+                    {
+                        _unitProjectLinkContents.Add(linkId, content);
+                    }
                 }
 
                 // The save runs on a thread-pool thread so the dialog stays responsive. The whole
-                // dictionary is passed, not just the changed entry, and later calls can modify it
-                // while a queued save is still reading it.
+                // dictionary is passed, not just the changed entry; saves and changes share a lock,
+                // so each save reads the current contents and the last save stores the latest state.
                 ThreadPool.QueueUserWorkItem(state
                     =>
                 {
@@ -130,11 +138,14 @@ namespace GarroRa.Forms
                     // there would end the process.
                     try
                     {
-                        _commandSender.Send(new SaveLinkSettingsCommand
-                                            {
-                                                UnitProjectId = _unitProject.Id,
-                                                LinkAndSettings = _unitProjectLinkContents
-                                            });
+                        lock (_linkContentsLock)
+                        {
+                            _commandSender.Send(new SaveLinkSettingsCommand
+                                                {
+                                                    UnitProjectId = _unitProject.Id,
+                                                    LinkAndSettings = _unitProjectLinkContents
+                                                });
+                        }
                     }
                     catch (Exception e)
                     {
