@@ -117,10 +117,7 @@ namespace GarroRa.Forms
                 cell.SaveEdit();
                 var mbNode = _commandSender.SendAndGetResult<UniteMbNodeModel, GetMbNodeInfoCommand>(new GetMbNodeInfoCommand { MbNodeId = info.MbNodeId, OfficialMb = info.OfficialMb }, c => c.ReturnInfo);
                 string infoFbfxName = mbNode?.TableName;
-                // mbNode is dereferenced here without a null check, although the line above
-                // tolerates a null result; a missing template node ends this delegate at this
-                // point.
-                var infoPartName = IsBuZhiXiang(mbNode.NodeType) ? string.Empty : info.Title;
+                var infoPartName = mbNode != null && IsBuZhiXiang(mbNode.NodeType) ? string.Empty : info.Title;
                 // A cell without a stored setting gets a fresh default model, so the dialog always
                 // receives values.
                 var baoYanSetting = BaoYanModel.GetBaoYanSetting(cell) ?? new
@@ -181,7 +178,7 @@ namespace GarroRa.Forms
                 cell.SaveEdit();
                 var infoMbNode = _commandSender.SendAndGetResult<UniteMbNodeModel, GetMbNodeInfoCommand>(new GetMbNodeInfoCommand { MbNodeId = info.MbNodeId, OfficialMb = info.OfficialMb }, r => r.ReturnInfo);
                 string infoFbfxName = infoMbNode?.TableName;
-                var infoPartName = IsBuZhiXiang(infoMbNode.NodeType) ? string.Empty : info.Title;
+                var infoPartName = infoMbNode != null && IsBuZhiXiang(infoMbNode.NodeType) ? string.Empty : info.Title;
                 var bydTableNameDataSettings = BraroRia.BaoYan.BydTableNameDataSettings.GetBaoYanSettingFromCell(cell);
 
                 // A cell with no stored settings gets defaults built from the record's part and
@@ -227,15 +224,17 @@ namespace GarroRa.Forms
                         // Only an OK result is saved back into the cell; on cancel the null result
                         // skips the save.
                         afterFormSettings?.ResaveThisBaoYanSettings2Cell(cell);
-                        // The fill uses the settings loaded before the dialog, not
-                        // afterFormSettings, and even runs when the dialog was cancelled; the
-                        // table title is not filled.
-                        _commandSender.Send(new FillBydInfoCommand()
+                        // The fill uses the settings confirmed in the dialog and is skipped when
+                        // the dialog was cancelled; the table title is not filled.
+                        if (afterFormSettings is not null)
                         {
-                            Cell = cell,
-                            BydTableNameDataSettingsModel = bydTableNameDataSettings,
-                            FillTableTitle = false
-                        });
+                            _commandSender.Send(new FillBydInfoCommand()
+                            {
+                                Cell = cell,
+                                BydTableNameDataSettingsModel = afterFormSettings,
+                                FillTableTitle = false
+                            });
+                        }
                     }
                 }
             });
