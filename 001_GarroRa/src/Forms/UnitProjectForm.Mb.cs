@@ -416,6 +416,10 @@ namespace GarroRa.Forms
                         var packageFolderNode = this.MappingPackageNode(infoPackage);
                         foreach (var item in addingModel.TablePackage.Items)
                         {
+                            if (!addingModel.Packages.ContainsKey($"{item.MbNodeId}-{part}"))
+                            {
+                                continue;
+                            }
                             var newInfo = AddTableForUpload2(addingModel.Packages[$"{item.MbNodeId}-{part}"]);
                             // Each table is linked to the package right after it is saved, in item
                             // order.
@@ -425,17 +429,17 @@ namespace GarroRa.Forms
                                 packageFolderNode.Nodes.Add(infoNode);
                             });
                         }
-                        // The comparison runs only when the selected package is tied to a database
-                        // package. It uses the item list of the package selected at this moment.
-                        if (this._currentTablePackage != null && this._currentTablePackage.DBTablePackageId != null)
+                        // The comparison runs only when the added package is tied to a database
+                        // package. It uses that package's item list.
+                        if (addingModel.TablePackage.DBTablePackageId != null)
                         {
                             var mbNodeIds = new List<long>();
-                            foreach (var item in this._currentTablePackage.Items)
+                            foreach (var item in addingModel.TablePackage.Items)
                             {
                                 mbNodeIds.Add(item.MbNodeId);
                             }
                             this._commandSender.Send(new CompareTablePackageCommand {
-                                TBTablePackageId = this._currentTablePackage.DBTablePackageId.Value,
+                                TBTablePackageId = addingModel.TablePackage.DBTablePackageId.Value,
                                 InfoPackageId = infoPackage.Id,
                                 MbNodeIds = mbNodeIds
                             });
@@ -506,10 +510,10 @@ namespace GarroRa.Forms
                             this._isShowCurrent = false;
                         }
 
-                        // Only the first item of the selected package is checked, because of the
+                        // Only the first item of the added package is checked, because of the
                         // break. If its template is a static table, the build collection view is
                         // opened on the UI thread.
-                        foreach (var item in this._currentTablePackage.Items)
+                        foreach (var item in addingModel.TablePackage.Items)
                         {
                             var mbNodeModel = this._commandSender.SendAndGetResult(new GetMbNodeInfoCommand {
                                 MbNodeId = item.MbNodeId,
