@@ -39,7 +39,7 @@ namespace GarroRa.Handlers
         /// <summary>
         /// Loaded from disk in the constructor and written back by the save thread whenever
         /// _listChanged is set. Additions, removals and flag changes are made under _listLocker,
-        /// but reads and searches happen outside the lock.
+        /// but some reads and searches happen outside the lock.
         /// </summary>
         private List<ChangedFileModel> _list = new List<ChangedFileModel>();
         private bool _listChanged;
@@ -128,13 +128,17 @@ namespace GarroRa.Handlers
         {
             // Only the newest entry for this unit project, info and cell type counts. Older
             // entries are already marked deleted by the save handler.
-            var model = _list
-                .XFindAll(m =>
-                    m.UnitProjectId == command.UnitProjectId &&
-                    m.InfoId == command.InfoId &&
-                    m.CellFileType == command.CellFileType)
-                .OrderByDesc(m => (m.DateTime))
-                .FirstOrDefault();
+            ChangedFileModel model;
+            lock (_listLocker)
+            {
+                model = _list
+                    .XFindAll(m =>
+                        m.UnitProjectId == command.UnitProjectId &&
+                        m.InfoId == command.InfoId &&
+                        m.CellFileType == command.CellFileType)
+                    .OrderByDesc(m => (m.DateTime))
+                    .FirstOrDefault();
+            }
             if (model == null) return;
             // A synced entry with a future DeletedTime is still served. One with DeletedTime at
             // MinValue, or already past, is treated as gone.
@@ -151,15 +155,15 @@ namespace GarroRa.Handlers
             {
                 throw new ArgumentNullException("FileData");
             }
-            var list = _list.XFindAll(m =>
-                    m.UnitProjectId == command.UnitProjectId &&
-                    m.InfoId == command.InfoId &&
-                    m.CellFileType == command.CellFileType);
-            // Earlier versions are retired with DeletedTime at MinValue so that the sync thread
-            // never uploads them. Only the new file below is pending.
-            if (list?.Count > 0)
+            lock (_listLocker)
             {
-                lock (_listLocker)
+                var list = _list.XFindAll(m =>
+                        m.UnitProjectId == command.UnitProjectId &&
+                        m.InfoId == command.InfoId &&
+                        m.CellFileType == command.CellFileType);
+                // Earlier versions are retired with DeletedTime at MinValue so that the sync thread
+                // never uploads them. Only the new file below is pending.
+                if (list?.Count > 0)
                 {
                     for (int i = 0; i < list.Count; i++)
                     {
@@ -195,15 +199,15 @@ namespace GarroRa.Handlers
         public void Handle(RemoveFileDataCommand command)
         {
             if (ClientLoginType.ReadOnly) return;
-            var list = _list.XFindAll(m =>
-                 m.UnitProjectId == command.UnitProjectId &&
-                 m.InfoId == command.InfoId &&
-                 m.CellFileType == command.CellFileType);
-            // Marking with MinValue hides the data at once. The clear thread deletes the file on
-            // its next pass.
-            if (list?.Count > 0)
+            lock (_listLocker)
             {
-                lock (_listLocker)
+                var list = _list.XFindAll(m =>
+                     m.UnitProjectId == command.UnitProjectId &&
+                     m.InfoId == command.InfoId &&
+                     m.CellFileType == command.CellFileType);
+                // Marking with MinValue hides the data at once. The clear thread deletes the file on
+                // its next pass.
+                if (list?.Count > 0)
                 {
                     for (int i = 0; i < list.Count; i++)
                     {
@@ -220,16 +224,22 @@ namespace GarroRa.Handlers
         public void Handle(GetFileCountCommand command)
         {
             // Counts only entries not yet synced or removed, which means pending uploads.
-            command.ReturnAmount = _list.XFindAll(m => !m.Deleted).Count;
+            lock (_listLocker)
+            {
+                command.ReturnAmount = _list.XFindAll(m => !m.Deleted).Count;
+            }
         }
 
         public void Handle(GetUnSyncFilesCommand command)
         {
             command.ReturnUnSyncFiles = new List<string>();
-            var list = _list.XFindAll(m => !m.Deleted);
-            foreach (var item in list)
+            lock (_listLocker)
             {
-                command.ReturnUnSyncFiles.Add(PathUtils.GetChangeCellPath(_projectId, item.Id));
+                var list = _list.XFindAll(m => !m.Deleted);
+                foreach (var item in list)
+                {
+                    command.ReturnUnSyncFiles.Add(PathUtils.GetChangeCellPath(_projectId, item.Id));
+                }
             }
         }
 
