@@ -103,6 +103,11 @@ namespace Tests
             Assert.Equal(3, open.Count(v => v >= 10 && v <= 20));
             Assert.Equal(new[] { "5", "3", "60.0%" }, new[] { S(cell, 7, 3), S(cell, 8, 3), S(cell, 9, 3) });
             Assert.Equal("80.0%", S(cell, 9, 5));
+
+            // failing values left unmarked still count as failed in the average
+            bus.Send(new FillRandomCommand(cell, RandomFillingRangeType.All, () => 60, 1, 2, 1, null, false, null, () => 100, () => 100,
+                RandomFailNumberIconType.ShanJiaoXing, 1.3, null));
+            Assert.Equal("80%", S(cell, 9, 5));
         }
 
         /// <summary>A sheet of strength grade C30 whose group strengths (每组鉴定值) are row 1, columns 1 to lastCol.</summary>

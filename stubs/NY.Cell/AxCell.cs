@@ -294,12 +294,6 @@ namespace AxCELL50LibU {
             }
         }
 
-        /// <summary>The cell's image index; -1 = no image (a mark set through CellUtils reads as 0).</summary>
-        public int GetCellImageIndex(int col, int row, int sheet) {
-            var item = Item(col, row, sheet);
-            return item == null ? -1 : item.ImageIndex;
-        }
-
         /// <summary>Adds an image file to the workbook's image list; returns its 0-based index, -1 if the file can't be read.</summary>
         public int AddImage(string fileName) {
             try {

@@ -416,8 +416,7 @@ namespace NY.Cell {
         }
 
         /// <summary>
-        /// Marks take image slot 0 (GetCellImageIndex reads 0 on a marked cell: the pass-rate count of the
-        /// random areas counts a value as failed by that), the kind is kept for painting.
+        /// Marks take image slot 0; the kind is kept for painting.
         /// </summary>
         private static void SetMark(AxCell cell, CellPosition position, string mark) {
             var item = cell.WriteItem(position.Col, position.Row, position.Sheet);

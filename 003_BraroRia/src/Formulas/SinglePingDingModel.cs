@@ -445,6 +445,7 @@ namespace BraroRia.Formulas
             {
                 #region 计算出所有的取样位置
                 List<CellPosition> cellPositions = new List<CellPosition>();
+                List<double[]> cellLimits = new List<double[]>();
                 List<LinkModel> linkModels = LinkUtils.GetCellLinkModels(cell);
                 foreach (LinkModel linkModel in linkModels)
                 {
@@ -457,12 +458,14 @@ namespace BraroRia.Formulas
                     foreach (string item in linkModel.Formula)
                     {
                         CellArea randomCellArea = null;
+                        double[] limits = null;
                         FormulaModelBase formulaModelBase = Analyzer.AnalyzeModel(item);
                         if (formulaModelBase != null)
                         {
                             if (formulaModelBase is SinglePingDingModel)
                             {
                                 SinglePingDingModel model = (SinglePingDingModel)formulaModelBase;
+                                limits = new double[] { model.AllowMinValue, model.AllowMaxValue };
                                 randomCellArea = new CellArea
                                 {
                                     Sheet = model.Sheet,
@@ -475,6 +478,7 @@ namespace BraroRia.Formulas
                             else if (formulaModelBase is MultiplePingDingModel)
                             {
                                 MultiplePingDingModel model = (MultiplePingDingModel)formulaModelBase;
+                                limits = new double[] { model.AllowMinValue, model.AllowMaxValue };
                                 randomCellArea = new CellArea
                                 {
                                     Sheet = model.Sheet,
@@ -491,6 +495,10 @@ namespace BraroRia.Formulas
                             if (p?.Count > 0)
                             {
                                 cellPositions.AddRange(p);
+                                for (int k = 0; k < p.Count; k++)
+                                {
+                                    cellLimits.Add(limits);
+                                }
                             }
                         }
                     }
@@ -500,17 +508,17 @@ namespace BraroRia.Formulas
                 #region 
                 int totalNumber = 0;
                 int totalPassNumber = 0;
-                foreach (CellPosition p in cellPositions)
+                for (int i = 0; i < cellPositions.Count; i++)
                 {
+                    CellPosition p = cellPositions[i];
                     string strValue = CellUtils.GetCellString(cell, p);
                     double dValue;
                     if (!string.IsNullOrEmpty(strValue) && double.TryParse(strValue, out dValue))
                     {
                         totalNumber++;
-                        // A cell counts as passed when its image index is not 0, so this result
-                        // depends on the images UpdateRandomCellStyle set. It must run after
-                        // styling, not by comparing against limits.
-                        if (cell.GetCellImageIndex(p.Col, p.Row, p.Sheet) != 0)
+                        // Each cell is compared against its formula's inclusive limits, as the
+                        // per-area statistics do, whether or not failing cells are marked.
+                        if (dValue >= cellLimits[i][0] && dValue <= cellLimits[i][1])
                         {
                             totalPassNumber++;
                         }
@@ -834,8 +842,6 @@ namespace BraroRia.Formulas
                 }
             }
 
-            // Styling must come before the statistics. UpdateAveratePassRate later reads the
-            // images set here.
             UpdateRandomCellStyle(parameters.Cell, this, parameters.UnPassRandomNumberShowTag, parameters.FailNumberIcon,
                 isClear);
             UpdateStatInfo(parameters.Cell, new CellArea
