@@ -187,7 +187,7 @@ namespace BraroRia.Handlers
             }
 
             // 清空数据；
-            string[] clearAreaVarList = new[] { CellVars.BuZiCollectionVars.AREAVAR_CHECK_RESULT, CellVars.BuZiCollectionVars.AREAVAR_JIAN_AMOUNT, CellVars.BuZiCollectionVars.AREAVAR_XIANG, CellVars.BuZiCollectionVars.AREAVAR_ZI, CellVars.BuZiCollectionVars.AREAVAR_XH, "合格率[]", "合格率不带百分号[]" };
+            string[] clearAreaVarList = new[] { CellVars.BuZiCollectionVars.AREAVAR_CHECK_RESULT, CellVars.BuZiCollectionVars.AREAVAR_JIAN_AMOUNT, CellVars.BuZiCollectionVars.AREAVAR_XIANG_AMOUNT, CellVars.BuZiCollectionVars.AREAVAR_XIANG, CellVars.BuZiCollectionVars.AREAVAR_ZI, CellVars.BuZiCollectionVars.AREAVAR_XH, "合格率[]", "合格率不带百分号[]" };
             // Clears sheet 0 before it is copied, so new pages start with the template layout and
             // no leftover data.
             foreach (string clearAreaVar in clearAreaVarList)
@@ -330,7 +330,7 @@ namespace BraroRia.Handlers
             else
             {
                 List<BuZiCollectCommand.ZiItemModel> ziItems = command.GetZiListFunc.Invoke();
-                itemSheetCount = (ziItems.Count + needItemCount - 1) / needItemCount;
+                itemSheetCount = (ziItems.FindAll(m => m.GetJianAmountFunc.Invoke() > 0).Count + needItemCount - 1) / needItemCount;
                 cell.SetSheetLabel(sheetStart, $"第1页");
                 if (itemSheetCount > 1)
                 {
@@ -670,7 +670,7 @@ namespace BraroRia.Handlers
             }
 
             // 清空数据；
-            string[] clearAreaVarList = new[] { CellVars.XiangCollectionVars.AREAVAR_CHECK_RESULT1, CellVars.XiangCollectionVars.AREAVAR_CHECK_RESULT2, CellVars.XiangCollectionVars.AREAVAR_JYPMC, CellVars.XiangCollectionVars.AREAVAR_JYPRL, CellVars.XiangCollectionVars.AREAVAR_PART, CellVars.XiangCollectionVars.AREAVAR_XH, "合格率[]", "合格率不带百分号[]" };
+            string[] clearAreaVarList = new[] { CellVars.XiangCollectionVars.AREAVAR_CHECK_RESULT1, CellVars.XiangCollectionVars.AREAVAR_CHECK_RESULT2, CellVars.XiangCollectionVars.AREAVAR_JYPMC, CellVars.XiangCollectionVars.AREAVAR_JYPRL, CellVars.XiangCollectionVars.AREAVAR_PART, CellVars.XiangCollectionVars.AREAVAR_XH, CellVars.XiangCollectionVars.AREAVAR_GUANGDONG_FANGJIAN_XH, "合格率[]", "合格率不带百分号[]" };
             foreach (string clearAreaVar in clearAreaVarList)
             {
                 List<CellPosition> positions = NY.Cell.CellUtils.GetCellPositions(cell, NY.Cell.CellUtils.GetAreaVarArea(cell, clearAreaVar));
