@@ -867,6 +867,7 @@ namespace BraroRia.Handlers
                     {
                         // The format gives zero-padded month and day, for example 2024年03月05日.
                         cell.SetCellString(item.Col, item.Row, item.Sheet, dateTime.ToString("yyyy年MM月dd日"));
+                        returnAmount++;
                     }
                 }
             }
