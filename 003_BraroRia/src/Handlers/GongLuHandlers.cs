@@ -176,7 +176,7 @@ namespace BraroRia.Handlers
 				double? value = valueCell.Value;
 				double? measuredValue = value.HasValue && designValue.HasValue ? designValue.Value + value.Value : (double?)null;
 
-				int rowIndex = i / cols;
+				int rowIndex = (i / cols) * 2;
 				int colIndex = i % cols;
 				CellPosition measuredValuePosition = valuePositions[rowIndex, colIndex];
 				CellUtils.SetCellString(cell, measuredValuePosition, measuredValue.HasValue ? measuredValue.Value.ToString() : null);
@@ -209,7 +209,7 @@ namespace BraroRia.Handlers
 				double? value = valueCell.Value;
 				double? measuredValue = value.HasValue && designValue.HasValue ? designValue.Value + value.Value : (double?)null;
 
-				int rowIndex = i / cols;
+				int rowIndex = (i / cols) * 3;
 				int colIndex = i % cols;
 				CellPosition designValuePosition = valuePositions[rowIndex, colIndex];
 				CellUtils.SetCellString(cell, designValuePosition, designValue.HasValue ? designValue.Value.ToString() : null);
