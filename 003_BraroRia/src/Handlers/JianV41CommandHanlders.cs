@@ -1075,9 +1075,9 @@ namespace BraroRia.Handlers
 					else
 					{
                         Dictionary<string, double> originalCapacityAmounts = AnayleCapacity(originalCapacity);
-                        // This assumes the previous text still parses; a null result here would
-                        // throw.
-                        if (originalCapacityAmounts.Count != capacityAmounts.Count)
+                        // Previous text that no longer parses is treated as a changed number of
+                        // parts.
+                        if (originalCapacityAmounts == null || originalCapacityAmounts.Count != capacityAmounts.Count)
 						{
                             buildRange = BuildRange.Full;
 						}
