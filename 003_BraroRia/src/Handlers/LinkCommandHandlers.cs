@@ -314,9 +314,8 @@ namespace BraroRia.Handlers
 
             var totalSheets = cell.GetTotalSheets();
 
-            // Uses <= so sheet index totalSheets is also visited; the other handler loops with <
-            // over the same count.
-            for (var sheet = 0; sheet <= totalSheets; sheet++)
+            // Sheet indices run from 0 to totalSheets - 1.
+            for (var sheet = 0; sheet < totalSheets; sheet++)
             {
                 var cols = cell.GetCols(sheet);
                 var rows = cell.GetRows(sheet);
