@@ -527,9 +527,8 @@ namespace BraroRia.Links {
                 }
                 string[] nameArr = varName.Split(',');
                 int col, row, sheet;
-                // Names with fewer than three comma parts throw IndexOutOfRange here instead of
-                // being skipped.
-                if (!(int.TryParse(nameArr[0], out col) && int.TryParse(nameArr[1], out row) && int.TryParse(nameArr[2], out sheet))) {
+                // Names with fewer than three comma parts are skipped.
+                if (nameArr.Length < 3 || !(int.TryParse(nameArr[0], out col) && int.TryParse(nameArr[1], out row) && int.TryParse(nameArr[2], out sheet))) {
                     continue;
                 }
                 string jsonstr = "";
