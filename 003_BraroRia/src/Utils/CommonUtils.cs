@@ -82,7 +82,7 @@ namespace BraroRia.Utils
                     maxCanValue = startValue - 1 / mi;
                 }
                 // 生产一个随机数
-                retValue = RandomUtils.CreateRandom().Next(Convert.ToInt32(Math.Floor(minCanValue * mi)), Convert.ToInt32(Math.Floor(maxCanValue * mi)) + 1) / mi;
+                retValue = RandomUtils.CreateRandom().Next(Convert.ToInt32(Math.Round(minCanValue * mi)), Convert.ToInt32(Math.Floor(maxCanValue * mi)) + 1) / mi;
                 // Clamps the result back into [minValue, maxValue] in case the chosen side has no
                 // room and the integer range runs past the limit.
                 if (retValue >= maxValue)
@@ -93,9 +93,9 @@ namespace BraroRia.Utils
             else
             {
                 // 生产一个随机数
-                retValue = RandomUtils.CreateRandom().Next(Convert.ToInt32(Math.Floor(startValue * mi)), Convert.ToInt32(Math.Floor(endValue * mi)) + 1) / mi;
+                retValue = RandomUtils.CreateRandom().Next(Convert.ToInt32(Math.Round(startValue * mi)), Convert.ToInt32(Math.Floor(endValue * mi)) + 1) / mi;
             }
-            // A passing value comes from the scaled integers floor(startValue*mi) to
+            // A passing value comes from the scaled integers round(startValue*mi) to
             // floor(endValue*mi) inclusive, then is divided back by mi.
             return retValue;
         }
@@ -150,7 +150,7 @@ namespace BraroRia.Utils
                         maxCanValue = fittingMinValue - 1 / mi;
                     }
                     // 生产一个随机数
-                    value = RandomUtils.CreateRandom().Next(Convert.ToInt32(Math.Floor(minCanValue * mi)), Convert.ToInt32(Math.Floor(maxCanValue * mi)) + 1) / mi;
+                    value = RandomUtils.CreateRandom().Next(Convert.ToInt32(Math.Round(minCanValue * mi)), Convert.ToInt32(Math.Floor(maxCanValue * mi)) + 1) / mi;
                     if (value > maxValue)
                         value = maxValue;
                     if (value < minValue)
@@ -162,7 +162,7 @@ namespace BraroRia.Utils
                 else
                 {
                     // 生产一个随机数
-                    value = RandomUtils.CreateRandom().Next(Convert.ToInt32(Math.Floor(fittingMinValue * mi)), Convert.ToInt32(Math.Floor(fittingMaxValue * mi)) + 1) / mi;
+                    value = RandomUtils.CreateRandom().Next(Convert.ToInt32(Math.Round(fittingMinValue * mi)), Convert.ToInt32(Math.Floor(fittingMaxValue * mi)) + 1) / mi;
                 }
                 retValue.Add(value);
             }
@@ -304,10 +304,10 @@ namespace BraroRia.Utils
                         tAreas.Add(varValue.Name, area);
                 }
             }
-            // A new sheet is inserted at toSheet and the source is copied into it; fromSheet is
-            // still used as the source index after the insert.
+            // A new sheet is inserted at toSheet and the source is copied into it; the source
+            // index moves up by one when the insert lands at or before it.
             cell.InsertSheet(toSheet, 1);
-            cell.CopySheet(toSheet, fromSheet);
+            cell.CopySheet(toSheet, toSheet <= fromSheet ? fromSheet + 1 : fromSheet);
             // The recorded variables are defined again with their saved positions, whose Sheet is
             // still fromSheet.
             foreach (var value in tCells.Keys)
