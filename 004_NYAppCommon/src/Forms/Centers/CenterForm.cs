@@ -505,7 +505,7 @@ namespace NYAppCommon.Forms.Centers
 			{
 				TurnPageByIdAction = (string id) =>
 				{
-					if (!(_openInfoState.Infos?.Count > 0))
+					if (!(_openInfoState?.Infos?.Count > 0))
 					{
 						return;
 					}
@@ -519,7 +519,7 @@ namespace NYAppCommon.Forms.Centers
 				},
 				GetCellByIdFunc = (string id) =>
 				{
-					if (!(_openInfoState.Infos?.Count > 0))
+					if (!(_openInfoState?.Infos?.Count > 0))
 					{
 						return null;
 					}
@@ -534,7 +534,7 @@ namespace NYAppCommon.Forms.Centers
 				},
 				GetCellContentByIdFunc = (string id) =>
 				{
-					if (!(_openInfoState.Infos?.Count > 0))
+					if (!(_openInfoState?.Infos?.Count > 0))
 					{
 						return null;
 					}
@@ -550,7 +550,7 @@ namespace NYAppCommon.Forms.Centers
 				},
 				SetCellContentByIdAction = (string id, byte[] cellContent) =>
 				{
-					if (!(_openInfoState.Infos?.Count > 0))
+					if (!(_openInfoState?.Infos?.Count > 0))
 					{
 						return;
 					}
@@ -565,7 +565,7 @@ namespace NYAppCommon.Forms.Centers
 				},
 				OpenCell2ByIdAction = (string id, byte[] cellContent) =>
 				{
-					if (!(_openInfoState.Infos?.Count > 0))
+					if (!(_openInfoState?.Infos?.Count > 0))
 					{
 						return;
 					}
@@ -578,7 +578,7 @@ namespace NYAppCommon.Forms.Centers
 				},
 				CloseCell2ByIdAction = (string id) =>
 				{
-					if (!(_openInfoState.Infos?.Count > 0))
+					if (!(_openInfoState?.Infos?.Count > 0))
 					{
 						return;
 					}
@@ -591,7 +591,7 @@ namespace NYAppCommon.Forms.Centers
 				},
 				TurnCellDesignStateAction = (bool designState) =>
 				{
-					if (!(_openInfoState.Infos?.Count > 0))
+					if (!(_openInfoState?.Infos?.Count > 0))
 					{
 						return;
 					}
@@ -607,7 +607,7 @@ namespace NYAppCommon.Forms.Centers
 				},
 				TurnCellReadonlyStateAction = (bool cellReadonly) =>
 				{
-					if (!(_openInfoState.Infos?.Count > 0))
+					if (!(_openInfoState?.Infos?.Count > 0))
 					{
 						return;
 					}
@@ -632,7 +632,7 @@ namespace NYAppCommon.Forms.Centers
 				},
 				GetCellReadonlyStateFunc = () =>
 				{
-					if (!(_openInfoState.Infos?.Count > 0))
+					if (!(_openInfoState?.Infos?.Count > 0))
 					{
 						return false;
 					}
@@ -893,7 +893,7 @@ namespace NYAppCommon.Forms.Centers
 						int cols = printCell.GetCols(i);
 						for (int j = 0; j < cols; j++)
 						{
-							fileInfoCellWidth += printCell.GetColWidth(1, j, 0);
+							fileInfoCellWidth += printCell.GetColWidth(1, j, i);
 						}
 
 						var control = Guid.NewGuid().ToString();
