@@ -161,6 +161,7 @@ namespace NYAppCommon.Forms.Common
             {
                 return;
             }
+            UpdateAxiseListContent();
             // Sends each selected entry's content through a separate call, in selection order.
             foreach (TreeNode node in selectedNodes)
             {
