@@ -426,9 +426,7 @@ namespace GarroRa.Forms
                         OfficialMb = info.OfficialMb,
                     }, m => m.ReturnInfo);
                     var infoFbfxName = mbNodeInfo?.TableName;
-                    // mbNodeInfo is dereferenced here without a null check, unlike the line above.
-                    // The node lookup is expected to return a result for every info.
-                    var infoPartName = IsBuZhiXiang(mbNodeInfo.NodeType) ? string.Empty : info.Title;
+                    var infoPartName = mbNodeInfo != null && IsBuZhiXiang(mbNodeInfo.NodeType) ? string.Empty : info.Title;
                     bool? autoFill = null;
                     string autoFillSubffix = null, text = null;
                     // Dialog choice depends on the data. With both part and table name, the full
@@ -543,7 +541,7 @@ namespace GarroRa.Forms
                         OfficialMb = info.OfficialMb,
                     }, m => m.ReturnInfo);
                     var infoFbfxName = mbNodeInfo?.TableName;
-                    var infoPartName = IsBuZhiXiang(mbNodeInfo.NodeType) ? string.Empty : info.Title;
+                    var infoPartName = mbNodeInfo != null && IsBuZhiXiang(mbNodeInfo.NodeType) ? string.Empty : info.Title;
 
                     var bydWorkNameDataSettings = BydWorkNameDataSettings.GetBaoYanSettingFromCell(cell);
                     // When no settings are stored, defaults are built from cell data. If that also
