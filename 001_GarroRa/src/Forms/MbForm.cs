@@ -449,8 +449,8 @@ namespace GarroRa.Forms
                         {
                             using (var web = new WebClient())
                             {
-                                var ziptData = web.DownloadData(mb.MbDataUrl);
-                                mbDataContainer = Encoding.UTF8.GetString(ziptData);
+                                var mbData = web.DownloadData(mb.MbDataUrl);
+                                mbDataContainer = Encoding.UTF8.GetString(mbData);
                                 IOUtils.CreateDirectoryForFileIfNot(filePath);
                                 // The local copy is written encrypted. A later run reads it
                                 // through the File.Exists branch above.

@@ -500,19 +500,19 @@ namespace GarroRa.Forms
                 var baoYanDanList = _commandSender.SendAndGetResult<List<BaoYanDanModel>, GetBaoYanDanListCommand>
                     (new GetBaoYanDanListCommand(), m => m.ReturnBaoYanDanList) ?? new List<BaoYanDanModel>();
                 //工序
-                var firstNode = (InfoModel)ListExtensions.FirstOrDefault(nodes).Tag;
+                var firstInfo = (InfoModel)ListExtensions.FirstOrDefault(nodes).Tag;
                 //表格参数数据
                 var mbNodeInfo = _commandSender.SendAndGetResult<UniteMbNodeModel, GetMbNodeInfoCommand>(new GetMbNodeInfoCommand()
                 {
-                    MbNodeId = firstNode.MbNodeId,
-                    OfficialMb = firstNode.OfficialMb
+                    MbNodeId = firstInfo.MbNodeId,
+                    OfficialMb = firstInfo.OfficialMb
                 }, m => m.ReturnInfo);
 
                 var defaultTableId = _commandSender.SendAndGetResult<string, GetDefaultBydCommand>(new GetDefaultBydCommand(), m => m.ReturnTableId);
 
                 // The sheet's part name, table name and work name come from the first node only.
                 // Each node's own values are written later, inside the loop.
-                var bydInfoPartName = mbNodeInfo != null && IsBuZhiXiang(mbNodeInfo.NodeType) ? string.Empty : firstNode.Title;
+                var bydInfoPartName = mbNodeInfo != null && IsBuZhiXiang(mbNodeInfo.NodeType) ? string.Empty : firstInfo.Title;
                 var bydInfoFbfxName = mbNodeInfo?.TableName;
                 var bydInfoWorkName = mbNodeInfo?.Title;
                 // Template entries use Title as their Id, so two system tables with the same title

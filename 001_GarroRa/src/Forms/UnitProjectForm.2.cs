@@ -118,10 +118,9 @@ namespace GarroRa.Forms
                     {
                         JianV4CellChangeCommand command = new JianV4CellChangeCommand();
 
-                        // A missing or empty copy-source variable means the table is not marked as
-                        // a copy source, and copyFromRightup is then true. Any non-empty value
-                        // makes it false.
-                        bool copyFromRightup = string.IsNullOrEmpty(cell.GetStringVarContent(command.IsCopySourceKey));
+                        // The table counts as a copy source when the IsCopySourceKey variable is
+                        // empty or absent. Any non-empty value marks it as not being the source.
+                        bool isCopySource = string.IsNullOrEmpty(cell.GetStringVarContent(command.IsCopySourceKey));
 
                         _commandSender.Send<JianV4CellChangeCommand>(new JianV4CellChangeCommand
                         {
@@ -138,7 +137,7 @@ namespace GarroRa.Forms
                             RandomLess2Precision = appSetting.RandomLess2DecimalDigits,
                             UnPassRandomNumberShowTag = appSetting.RandomPassPercentStart > 0,
                             RandomFailNumberIcon = GetRandomFailNumberIcon(appSetting.FailNumberIcon),
-                            IsCopySourceTable = copyFromRightup,
+                            IsCopySourceTable = isCopySource,
 
                         });
 

@@ -385,10 +385,10 @@ namespace GarroRa.Forms
                             foreach (var item in package.Items.OrderBy(m => m.SortNo, true))
                             {
                                 var infoId = item.InfoId;
-                                var mb = _infos.Find(m => m.Id == infoId);
-                                if (mb != null)
+                                var info = _infos.Find(m => m.Id == infoId);
+                                if (info != null)
                                 {
-                                    TreeNode childNode = MappingPackageViewModeInfoNode(mb);
+                                    TreeNode childNode = MappingPackageViewModeInfoNode(info);
                                     childNode.ToolTipText = item.SortNo.ToString();
                                     childNode.EnsureVisible();
                                     parentNode.Nodes.Add(childNode);

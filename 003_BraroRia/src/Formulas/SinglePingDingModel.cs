@@ -313,8 +313,8 @@ namespace BraroRia.Formulas
             {
                 // Limits are re-ordered here so that a model built without Analyze still compares
                 // correctly.
-                double domain = Math.Max(model.AllowMaxValue, model.AllowMinValue);
-                double codomain = Math.Min(model.AllowMaxValue, model.AllowMinValue);
+                double upperLimit = Math.Max(model.AllowMaxValue, model.AllowMinValue);
+                double lowerLimit = Math.Min(model.AllowMaxValue, model.AllowMinValue);
 
                 for (int i = 0; i < randomCellPositions.Count; i++)
                 {
@@ -331,7 +331,7 @@ namespace BraroRia.Formulas
                         // style and black text.
                         if (double.TryParse(value, out dValue))
                         {
-                            if (dValue > domain || dValue < codomain)
+                            if (dValue > upperLimit || dValue < lowerLimit)
                             {
                                 isPass = false;
                                 isFail = true;

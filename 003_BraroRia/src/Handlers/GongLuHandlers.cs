@@ -781,7 +781,7 @@ namespace BraroRia.Handlers
 
 					for (int i = 0; i < randomList.Count; i++)
 					{
-						bool passFlag = !randomList[i];
+						bool overProof = !randomList[i];
 						double designValue = projectInfoModel.DesignValues[i];
 
 						double minValue;
@@ -806,7 +806,7 @@ namespace BraroRia.Handlers
 						}
 
 						double value;
-						if (passFlag)
+						if (overProof)
 						{
 							value = CommonUtils.CreateRandomNumber(false, decimalDigits, minValue, maxValue, minPermitValue, maxPermitValue);
 						}
@@ -819,7 +819,7 @@ namespace BraroRia.Handlers
 						{
 							Value = value,
 							DesignValue = designValue,
-							OverProof = passFlag
+							OverProof = overProof
 						});
 					}
 				}

@@ -207,8 +207,8 @@ namespace BraroRia.Handlers {
                 int top = 0;
                 int right = 0;
                 int bottom = 0;
-                int col = 0;
-                cell.GetAreaVar(name, ref left, ref top, ref right, ref bottom, ref col);
+                int areaSheet = 0;
+                cell.GetAreaVar(name, ref left, ref top, ref right, ref bottom, ref areaSheet);
                 // A zero coordinate means the area could not be resolved, so it is skipped rather
                 // than clearing from the sheet edge.
                 if (left == 0 || top == 0 || right == 0 || bottom == 0) {
@@ -219,11 +219,11 @@ namespace BraroRia.Handlers {
                 // layout of the first page.
                 for (int sheet = 0; sheet < totalSheets; sheet++) {
                     for (int row = top; row <= bottom; row++) {
-                        for (int colr = left; colr <= right; colr++) {
-                            cell.SetCellString(colr, row, sheet, "");
+                        for (int col = left; col <= right; col++) {
+                            cell.SetCellString(col, row, sheet, "");
                             // Also resets any image in each cell, so over-limit marks do not
                             // survive the clearing.
-                            cell.SetCellImage(colr, row, sheet, -1, 2, 2, 2);
+                            cell.SetCellImage(col, row, sheet, -1, 2, 2, 2);
                         }
                     }
                 }

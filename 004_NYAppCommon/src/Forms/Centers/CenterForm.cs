@@ -330,8 +330,8 @@ namespace NYAppCommon.Forms.Centers
 
 					if (tab.Tag is PageForm)
 					{
-						var oldCellForm = (PageForm)tab.Tag;
-						BackPageForm(oldCellForm);
+						var oldPageForm = (PageForm)tab.Tag;
+						BackPageForm(oldPageForm);
 					}
 
 					TableTab.TabPages.Remove(tab);
@@ -698,8 +698,8 @@ namespace NYAppCommon.Forms.Centers
 
 					if (tab.Tag is PageForm)
 					{
-						var oldCellForm = (PageForm)tab.Tag;
-						BackPageForm(oldCellForm);
+						var oldPageForm = (PageForm)tab.Tag;
+						BackPageForm(oldPageForm);
 					}
 
 					TableTab.TabPages.Remove(tab);
@@ -1817,11 +1817,11 @@ namespace NYAppCommon.Forms.Centers
 			// The four values are filled by reference from the current selection.
 			cellControl.GetSelectRange(ref startCol, ref startRow, ref endCol, ref endRow);
 
-			for(int r = startCol; r <= endCol; r++)
+			for(int col = startCol; col <= endCol; col++)
             {
-                for(int c = startRow; c <= endRow; c++)
+                for(int row = startRow; row <= endRow; row++)
                 {
-					cellControl.SetCheckCell(r, c, sheet, "", 2);
+					cellControl.SetCheckCell(col, row, sheet, "", 2);
                 }
             }			
         }
@@ -1849,11 +1849,11 @@ namespace NYAppCommon.Forms.Centers
 			int startCol = 0, startRow = 0, endCol = 0, endRow = 0;
 			cellControl.GetSelectRange(ref startCol, ref startRow, ref endCol, ref endRow);
 
-			for (int r = startCol; r <= endCol; r++)
+			for (int col = startCol; col <= endCol; col++)
 			{
-				for (int c = startRow; c <= endRow; c++)
+				for (int row = startRow; row <= endRow; row++)
 				{
-					cellControl.SetNormalCell(r, c, sheet);	
+					cellControl.SetNormalCell(col, row, sheet);	
 				}
 			}
 		}
