@@ -497,21 +497,21 @@ namespace GarroRa.Forms
                             // records without a folder are appended after all folders.
                             foreach (var folder in folders.OrderBy(m => m.SortNo, true))
                             {
-                                var mfNode = MappingFolderNode(folder);
-                                mfNode.EnsureVisible();
-                                InfoTreeView.Nodes.Add(mfNode);
+                                var folderNode = MappingFolderNode(folder);
+                                folderNode.EnsureVisible();
+                                InfoTreeView.Nodes.Add(folderNode);
 
-                                foreach (var mi in infos.FindAll(m => m.FolderId == folder.Id).OrderBy(m => m.SortNo, true))
+                                foreach (var info in infos.FindAll(m => m.FolderId == folder.Id).OrderBy(m => m.SortNo, true))
                                 {
-                                    var ttnode = MappingInfoNode(mi);
-                                    ttnode.EnsureVisible();
-                                    mfNode.Nodes.Add(ttnode);
+                                    var infoNode = MappingInfoNode(info);
+                                    infoNode.EnsureVisible();
+                                    folderNode.Nodes.Add(infoNode);
                                 }
                             }
-                            var miits = infos.FindAll(m => !m.FolderId.HasValue).OrderBy(m => m.SortNo, true);
-                            foreach (var mi in miits)
+                            var looseInfos = infos.FindAll(m => !m.FolderId.HasValue).OrderBy(m => m.SortNo, true);
+                            foreach (var info in looseInfos)
                             {
-                                var node = MappingInfoNode(mi);
+                                var node = MappingInfoNode(info);
                                 node.EnsureVisible();
                                 InfoTreeView.Nodes.Add(node);
                             }

@@ -35,12 +35,12 @@ namespace BraroRia.Formulas
         {
             double[] mzjdzList = GetMZJDZList(parameters.Cell);
             // When the average is null, the result cell is cleared, not written as 0.
-            double? d = CollectionUtils.Average(mzjdzList, m => m);
+            double? mean = CollectionUtils.Average(mzjdzList, m => m);
             string strValue = null;
-            if (d.HasValue)
+            if (mean.HasValue)
             {
                 // Math.Round uses banker's rounding, so 25.25 becomes 25.2.
-                strValue = Math.Round(d.Value, 1).ToString();
+                strValue = Math.Round(mean.Value, 1).ToString();
             }
             else
             {

@@ -41,8 +41,8 @@ namespace BraroRia.Formulas
             double[] mzjdzList = GetMZJDZList(parameters.Cell);
             if (CollectionUtils.HasLength(mzjdzList))
             {
-                double? d = CollectionUtils.Average(mzjdzList, m => m);
-                double d1 = CollectionUtils.Min(mzjdzList, m => m);
+                double? mean = CollectionUtils.Average(mzjdzList, m => m);
+                double fcuMin = CollectionUtils.Min(mzjdzList, m => m);
 
                 // Below 10 values the λ3/λ4 thresholds are used; 10 or more use the λ1·Sfcu and λ2
                 // thresholds.
@@ -50,27 +50,27 @@ namespace BraroRia.Formulas
                 {
                     double? fcuK_Lambda3 = GetFcukLambda3(parameters.Cell);
                     double? fcuK_Lambda4 = GetFcukLambda4(parameters.Cell);
-                    if (d.HasValue && fcuK_Lambda3.HasValue && fcuK_Lambda4.HasValue)
+                    if (mean.HasValue && fcuK_Lambda3.HasValue && fcuK_Lambda4.HasValue)
                     {
                         // Builds two lines: the mean compared with one threshold, and the minimum
                         // compared with the other. Values are rounded to 2 decimals for display
                         // only; the comparisons use the unrounded values.
-                        string v = $"mfcu={Math.Round(d.Value, 2)}{(d.Value >= fcuK_Lambda3.Value ? "≥" : "<")}λ\uE032fcu,k={Math.Round(fcuK_Lambda3.Value, 2)}";
-                        v += Environment.NewLine;
-                        v += $"fcu,min={Math.Round(d1, 2)}{(d1 >= fcuK_Lambda4.Value ? "≥" : "<")}λ\uE033fcu,k={Math.Round(fcuK_Lambda4.Value, 2)}";
-                        strValue = v;
+                        string conclusion = $"mfcu={Math.Round(mean.Value, 2)}{(mean.Value >= fcuK_Lambda3.Value ? "≥" : "<")}λ\uE032fcu,k={Math.Round(fcuK_Lambda3.Value, 2)}";
+                        conclusion += Environment.NewLine;
+                        conclusion += $"fcu,min={Math.Round(fcuMin, 2)}{(fcuMin >= fcuK_Lambda4.Value ? "≥" : "<")}λ\uE033fcu,k={Math.Round(fcuK_Lambda4.Value, 2)}";
+                        strValue = conclusion;
                     }
                 }
                 else
                 {
                     double? fcuK_Lambda1Sfcu = GetFcukLambda1Sfcu(parameters.Cell);
                     double? fcuK_Lambda2 = GetFcukLambda2(parameters.Cell);
-                    if (d.HasValue && fcuK_Lambda1Sfcu.HasValue && fcuK_Lambda2.HasValue)
+                    if (mean.HasValue && fcuK_Lambda1Sfcu.HasValue && fcuK_Lambda2.HasValue)
                     {
-                        string v = $"mfcu={Math.Round(d.Value, 2)}{(d.Value >= fcuK_Lambda1Sfcu.Value ? "≥" : "<")}fcu,k+λ\uE030Sfcu={Math.Round(fcuK_Lambda1Sfcu.Value, 2)}";
-                        v += Environment.NewLine;
-                        v += $"fcu,min={Math.Round(d1, 2)}{(d1 >= fcuK_Lambda2.Value ? "≥" : "<")}λ\uE031fcu,k={Math.Round(fcuK_Lambda2.Value, 2)}";
-                        strValue = v;
+                        string conclusion = $"mfcu={Math.Round(mean.Value, 2)}{(mean.Value >= fcuK_Lambda1Sfcu.Value ? "≥" : "<")}fcu,k+λ\uE030Sfcu={Math.Round(fcuK_Lambda1Sfcu.Value, 2)}";
+                        conclusion += Environment.NewLine;
+                        conclusion += $"fcu,min={Math.Round(fcuMin, 2)}{(fcuMin >= fcuK_Lambda2.Value ? "≥" : "<")}λ\uE031fcu,k={Math.Round(fcuK_Lambda2.Value, 2)}";
+                        strValue = conclusion;
                     }
 
                 }

@@ -1272,7 +1272,7 @@ namespace BraroRia.Handlers
 					else
 					{
 						int count = projectValue.ValueCells.Count;
-						int p1 = projectValue.ValueCells.XFindAll(m => !m.OverProof).Count;
+						int passCount = projectValue.ValueCells.XFindAll(m => !m.OverProof).Count;
 
 						// For percentage-based projects each value is shown as a percentage of its
 						// own design value, e.g. 4.5 on design 50 averages as 9; a zero design
@@ -1289,11 +1289,11 @@ namespace BraroRia.Handlers
 						}
 						// Pass rate in percent counts points not marked over tolerance, e.g. 18 of
 						// 20 gives 90.00.
-						double p2 = p1 * 1.0 / count * 100;
+						double passRate = passCount * 1.0 / count * 100;
 
 						if (projectSetting.RecordPosition != null)
 						{
-							CellUtils.SetCellString(cell, projectSetting.RecordPosition, string.Format(PingDingBiaoMainPageSeeDetailsTemplate, count, p1));
+							CellUtils.SetCellString(cell, projectSetting.RecordPosition, string.Format(PingDingBiaoMainPageSeeDetailsTemplate, count, passCount));
 						}
 						if (projectSetting.AverageValuePosition != null)
 						{
@@ -1301,7 +1301,7 @@ namespace BraroRia.Handlers
 						}
 						if (projectSetting.PassRatePosition != null)
 						{
-							CellUtils.SetCellString(cell, projectSetting.PassRatePosition, p2.ToString("0.00"));
+							CellUtils.SetCellString(cell, projectSetting.PassRatePosition, passRate.ToString("0.00"));
 						}
 						if (projectSetting.PassDescriptionPosition != null)
 						{

@@ -16,14 +16,14 @@ namespace BraroRia.Jians.Ver1 {
         /// Expects exactly four ";"-separated numbers; on any failure all outputs are zero and
         /// false is returned.
         /// </summary>
-        private static bool SplitRandomString(string random, out double v1, out double v2, out double v3, out double v4) {
+        private static bool SplitRandomString(string random, out double startValue, out double endValue, out double minValue, out double maxValue) {
             string[] strs = (random ?? string.Empty).Split(";".ToCharArray());
             if (strs?.Length == 4) {
-                if (double.TryParse(strs[0], out v1) && double.TryParse(strs[1], out v2) && double.TryParse(strs[2], out v3) && double.TryParse(strs[3], out v4)) {
+                if (double.TryParse(strs[0], out startValue) && double.TryParse(strs[1], out endValue) && double.TryParse(strs[2], out minValue) && double.TryParse(strs[3], out maxValue)) {
                     return true;
                 }
             }
-            v1 = v2 = v3 = v4 = 0;
+            startValue = endValue = minValue = maxValue = 0;
             return false;
         }
 
@@ -141,14 +141,14 @@ namespace BraroRia.Jians.Ver1 {
                     Number = itemModel?.No
                 };
                 if (itemModel != null) {
-                    double n1, n2, n3, n4;
+                    double startValue, endValue, minValue, maxValue;
                     // The four random numbers map in order to start, end, min and max values.
-                    if (SplitRandomString(itemModel.RandomNum, out n1, out n2, out n3, out n4)) {
+                    if (SplitRandomString(itemModel.RandomNum, out startValue, out endValue, out minValue, out maxValue)) {
                         proj.RandomParameter = new RandomParameter() {
-                            StartValue = n1,
-                            EndValue = n2,
-                            MinValue = n3,
-                            MaxValue = n4
+                            StartValue = startValue,
+                            EndValue = endValue,
+                            MinValue = minValue,
+                            MaxValue = maxValue
                         }; 
                     }
                 }
@@ -292,21 +292,21 @@ namespace BraroRia.Jians.Ver1 {
                         if (paramterText.StartsWith("全")) {
                             model.IsCheckFull = true;
                         } else if (paramterText.IndexOf("<") != -1) {
-                            double d1, d2;
-                            if (!FormulaUtils.SplitMutipleAndMinValue(paramterText, out d1, out d2)) {
+                            double multiple, minCheckNumber;
+                            if (!FormulaUtils.SplitMutipleAndMinValue(paramterText, out multiple, out minCheckNumber)) {
                                 // A malformed "a<b" rejects the whole formula, unlike an
                                 // unparseable plain number.
                                 return null;
                             }
-                            model.CheckMultiple = d1;
-                            model.MinCheckNumber = d2;
+                            model.CheckMultiple = multiple;
+                            model.MinCheckNumber = minCheckNumber;
                         } else {
-                            double d1;
-                            if (double.TryParse(paramterText, out d1)) {
+                            double checkNumber;
+                            if (double.TryParse(paramterText, out checkNumber)) {
                                 // Amounts below 1 are ignored and leave every option unset, which
                                 // the caller treats as a full check.
-                                if (d1 >= 1) {
-                                    model.CheckNumber = d1;
+                                if (checkNumber >= 1) {
+                                    model.CheckNumber = checkNumber;
                                 }
                             }
                         }
