@@ -120,14 +120,14 @@ namespace GarroRa.Forms
 
             // Groups templates by province, then by trade, making one type node per pair.
             // Templates within a group are listed by SortNo, highest first.
-            foreach (var g1 in mbInfos.Grouping(m => m.Province))
+            foreach (var provinceGroup in mbInfos.Grouping(m => m.Province))
             {
-                foreach (var g2 in g1.Value.Grouping(m => m.Profession))
+                foreach (var professionGroup in provinceGroup.Value.Grouping(m => m.Profession))
                 {
                     // Each tree change is a separate Invoke. The UI thread stays responsive
                     // between templates, but a large set means many cross-thread calls.
-                    var mbTreeNode = this.Invoke(() => CreateMbTypeNode((Province)g1.Key, (Profession)g2.Key));
-                    var infos = g2.Value.OrderByDesc(m => m.SortNo);
+                    var mbTreeNode = this.Invoke(() => CreateMbTypeNode((Province)provinceGroup.Key, (Profession)professionGroup.Key));
+                    var infos = professionGroup.Value.OrderByDesc(m => m.SortNo);
                     foreach (var item in infos)
                     {
                         var mb = item;

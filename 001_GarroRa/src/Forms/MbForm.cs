@@ -415,8 +415,8 @@ namespace GarroRa.Forms
             foreach (var provKv in province)
             {
                 var provinceId = provKv.Key;
-                var fes = CollectionUtils.Grouping(provKv.Value, m => m.Profession);
-                foreach (var profKv in fes)
+                var professionGroups = CollectionUtils.Grouping(provKv.Value, m => m.Profession);
+                foreach (var profKv in professionGroups)
                 {
                     var professionId = profKv.Key;
                     // Inside one province and profession, templates are ordered by SortNo, and

@@ -115,15 +115,15 @@ namespace GarroRa.Forms
             List<VarInfo> varInfos = CellUtils.GetAllVars(cell);
             foreach (var varInfo in varInfos)
             {
-                CellPosition cp = LinkUtils.GetLinkPositionFromVarName(varInfo.Name);
-                if (cp != null)
+                CellPosition linkPosition = LinkUtils.GetLinkPositionFromVarName(varInfo.Name);
+                if (linkPosition != null)
                 {
                     //读取当前变量名的链接内容
-                    LinkModel linkCode = LinkUtils.GetCellLinkModel(cell, cp);
+                    LinkModel linkCode = LinkUtils.GetCellLinkModel(cell, linkPosition);
                     string nextCellString = string.Empty;
                     // RowNoBeyondArea keeps the lookup within the row's area, so a link cell at
                     // the row end gets an empty neighbour string and never matches.
-                    CellPosition nextPosition = CellUtils.GetNextPosition(cell, cp, CellUtils.NextPositionDirection.RowNoBeyondArea);
+                    CellPosition nextPosition = CellUtils.GetNextPosition(cell, linkPosition, CellUtils.NextPositionDirection.RowNoBeyondArea);
                     if (nextPosition != null)
                     {
                         nextCellString = CellUtils.GetCellString(cell, nextPosition);
@@ -132,7 +132,7 @@ namespace GarroRa.Forms
                     // for every position that GetLinkPositionFromVarName resolves.
                     if (parentsLinkCode.Contains(linkCode.Note) && nextCellString == "资料号")
                     {
-                        return cp;
+                        return linkPosition;
                     }
                 }
             }

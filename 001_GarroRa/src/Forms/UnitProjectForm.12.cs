@@ -387,7 +387,7 @@ namespace GarroRa.Forms {
                     }
                 }
 
-                var r = this._commandSender.SendAndGetResult<byte[], BuildYuanCommand>(new BuildYuanCommand()
+                var yuanShiData = this._commandSender.SendAndGetResult<byte[], BuildYuanCommand>(new BuildYuanCommand()
                 {
                     Cell = cell2,
                     ProjectInfoName = info.Title,
@@ -426,7 +426,7 @@ namespace GarroRa.Forms {
                 }, m => m.ReturnCellContent);
                 // From here on cell2 holds the generated record table, and the part name, capacity
                 // and fonts are stamped onto it.
-                cell2.SetContent(r);
+                cell2.SetContent(yuanShiData);
 
                 this._commandSender.Send(new FillPartNameCommand()
                 {
@@ -459,14 +459,14 @@ namespace GarroRa.Forms {
                 {
                     var yuanShiGzFileContent = this.GetFileData(info.Id, InfoCellFileType.YuanShi, info.YuanShiCellFileId.Value);
                     cell2.SetContent(yuanShiGzFileContent);
-                    var fc = this._commandSender.SendAndGetResult<int, FillBaoYanDateTimeCommand>(new FillBaoYanDateTimeCommand()
+                    var filledCount = this._commandSender.SendAndGetResult<int, FillBaoYanDateTimeCommand>(new FillBaoYanDateTimeCommand()
                     {
                         Cell = cell2,
                         DateTime = primaryDate
                     }, m => m.ReturnFillAmount);
                     // The record is written back only when at least one date cell was filled,
                     // which avoids a needless save.
-                    if (fc > 0)
+                    if (filledCount > 0)
                     {
                         this.SaveYuanShiCell(info, cell2.GetContent());
                     }

@@ -542,25 +542,25 @@ namespace GarroRa.Forms
 
         private void PackagePrintMenuItem_Click(object sender, System.EventArgs e)
         {
-            var parentTn = PackageTreeView.CurrentNode;
-            if (!(parentTn.Tag is InfoPackageModel))
+            var packageNode = PackageTreeView.CurrentNode;
+            if (!(packageNode.Tag is InfoPackageModel))
             {
                 return;
             }
-            if (!(parentTn.Nodes.Count > 0))
+            if (!(packageNode.Nodes.Count > 0))
             {
                 return;
             }
             var items = new List<PackagePrintForm.NodeModel>();
-            foreach (TreeNode tn in parentTn.Nodes)
+            foreach (TreeNode childNode in packageNode.Nodes)
             {
                 // Every child of a work-step node is assumed to hold an InfoModel; a child with
                 // any other tag makes this cast throw.
-                var info = (InfoModel)tn.Tag;
+                var info = (InfoModel)childNode.Tag;
                 var item = new PackagePrintForm.NodeModel
                 {
                     Id = info.Id,
-                    Title = tn.Text,
+                    Title = childNode.Text,
                 };
                 // File contents are fetched lazily, so only the sheets actually printed are
                 // loaded. Original and inspection sheets are offered only if their file ids exist.

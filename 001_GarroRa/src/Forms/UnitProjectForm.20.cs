@@ -560,7 +560,7 @@ namespace GarroRa.Forms
         {
             string tag;
 
-            var f = new ProjectSettingDialog(
+            var dialog = new ProjectSettingDialog(
             this._commandSender, this._eventPublisher, this._logFactory,
             "修改工程概况",
             linkId =>
@@ -570,7 +570,7 @@ namespace GarroRa.Forms
                 // 如果标签内进行分行处理，数据带入后，所有行显示为双击标签弹出窗口主题。
                 return content?.Split(Environment.NewLine.ToCharArray())?.FirstOrDefault();
             },
-            (f2, projectTagValues) =>
+            (settingDialog, projectTagValues) =>
             {
                 // 保存工程概况
                 var projectName = projectTagValues.GetDictionaryValue("a100");
@@ -578,13 +578,13 @@ namespace GarroRa.Forms
                 // the user can fill them in.
                 if (string.IsNullOrEmpty(projectName))
                 {
-                    MessageBox.Show(f2, "请填写工程名称！");
+                    MessageBox.Show(settingDialog, "请填写工程名称！");
                     return;
                 }
                 var unitProjectName = projectTagValues.GetDictionaryValue("a101");
                 if (string.IsNullOrEmpty(unitProjectName))
                 {
-                    MessageBox.Show(f2, "请填写单位工程名称！");
+                    MessageBox.Show(settingDialog, "请填写单位工程名称！");
                     return;
                 }
 
@@ -631,14 +631,14 @@ namespace GarroRa.Forms
 
 
                 // Setting OK here is what makes the outer ShowDialog reach the type-saving branch.
-                f2.DialogResult = DialogResult.OK;
-                f2.Close();
+                settingDialog.DialogResult = DialogResult.OK;
+                settingDialog.Close();
             }, this._projectInformationType, "切换工程概况");
-            f.StartPosition = FormStartPosition.CenterScreen;
-            if (f.ShowDialog(this) == DialogResult.OK)
+            dialog.StartPosition = FormStartPosition.CenterScreen;
+            if (dialog.ShowDialog(this) == DialogResult.OK)
             {
                 // Tag must be set by the dialog before it returns OK; a null Tag would throw here.
-                tag = f.Tag.ToString();
+                tag = dialog.Tag.ToString();
                 this._commandSender.Send(new SaveProjectInformationTypeCommand()
                 {
                     ProjectId = this._projectId,

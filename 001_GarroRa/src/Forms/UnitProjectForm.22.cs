@@ -455,14 +455,14 @@ namespace GarroRa.Forms
                 var rootNodeOfficialMbs = output.AddReturn(new InfoSelectorNodeModel() { NodeId = "officemb", Title = "官方模板", Childs = new List<InfoSelectorNodeModel>() });
 
                 //先按大省，后按专业排列-大省
-                foreach (var g1 in returnMbs.Mbs.XGroup(m => m.Province))
+                foreach (var provinceGroup in returnMbs.Mbs.XGroup(m => m.Province))
                 {
                     //先按大省，后按专业排列-专业
-                    foreach (var g2 in g1.List.XGroup(m => m.Profession))
+                    foreach (var professionGroup in provinceGroup.List.XGroup(m => m.Profession))
                     {
                         //大省-专业
-                        int province = g1.Key;
-                        int profession = g2.Key;
+                        int province = provinceGroup.Key;
+                        int profession = professionGroup.Key;
                         var rootNodeProvince = rootNodeOfficialMbs.Childs.AddReturn(new InfoSelectorNodeModel()
                         {
                             NodeId = $"mb_group_{province}_{profession}",
@@ -470,7 +470,7 @@ namespace GarroRa.Forms
                             Childs = new List<InfoSelectorNodeModel>()
                         });
 
-                        foreach (var mb in g2.List.OrderByDesc(m => m.SortNo))
+                        foreach (var mb in professionGroup.List.OrderByDesc(m => m.SortNo))
                         {
                             //模板
                             var rootNodeMb = rootNodeProvince.Childs.AddReturn(new InfoSelectorNodeModel()

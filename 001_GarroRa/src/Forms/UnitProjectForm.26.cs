@@ -317,8 +317,8 @@ namespace GarroRa.Forms {
                             // template ids of every item in that package.
                             if (copiedTablePackage != null && copiedTablePackage.DBTablePackageId.HasValue) {
                                 var mbNodeIds = new List<long>();
-                                foreach (var xx in copiedTablePackage.Items) {
-                                    mbNodeIds.Add(xx.MbNodeId);
+                                foreach (var packageItem in copiedTablePackage.Items) {
+                                    mbNodeIds.Add(packageItem.MbNodeId);
                                 }
                                 owner._commandSender.Send(new CompareTablePackageCommand() {
                                     TBTablePackageId = copiedTablePackage.DBTablePackageId.Value, // 优先级对比用的

@@ -279,16 +279,16 @@ namespace GarroRa.Forms
             var info = node.Tag as InfoModel;
             if (info != null)
             {
-                // t counts the icons to make room for; each icon takes three leading spaces, e.g.
-                // "A1" with an attachment becomes "   A1".
-                int t = 0;
+                // iconCount counts the icons to make room for; each icon takes three leading
+                // spaces, e.g. "A1" with an attachment becomes "   A1".
+                int iconCount = 0;
                 if (info.HasAttachment)
                 {
-                    t++;
+                    iconCount++;
                 }
                 // Padding is computed from the current length, so calling this twice on the same
                 // text adds the spaces twice.
-                node.Text = node.Text.PadLeft(node.Text.Length + t * 3);
+                node.Text = node.Text.PadLeft(node.Text.Length + iconCount * 3);
             }
         }
         /// <summary>
@@ -426,12 +426,12 @@ namespace GarroRa.Forms
             node.SelectedImageKey = nodeType.ToString();
             // Same attachment padding as AdjustNodeText, done inline: three spaces when there is
             // an attachment.
-            int t = 0;
+            int iconCount = 0;
             if (info.HasAttachment)
             {
-                t++;
+                iconCount++;
             }
-            node.Text = node.Text.PadLeft(node.Text.Length + t * 3);
+            node.Text = node.Text.PadLeft(node.Text.Length + iconCount * 3);
             return node;
         }
         /// <summary>

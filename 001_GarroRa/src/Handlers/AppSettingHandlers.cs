@@ -247,14 +247,14 @@ namespace GarroRa.Handlers
                 // Maps the decimal point count to a number format, e.g. 2 gives "0.00". Values
                 // outside 0 to 3 fall back to "0".
                 var DecimalPoint = _data.DecimalPoint;
-                string tmpstr = "0";
-                if (DecimalPoint == 0) tmpstr = "0";
-                else if (DecimalPoint == 1) tmpstr = "0.0";
-                else if (DecimalPoint == 2) tmpstr = "0.00";
-                else if (DecimalPoint == 3) tmpstr = "0.000";
+                string numberFormat = "0";
+                if (DecimalPoint == 0) numberFormat = "0";
+                else if (DecimalPoint == 1) numberFormat = "0.0";
+                else if (DecimalPoint == 2) numberFormat = "0.00";
+                else if (DecimalPoint == 3) numberFormat = "0.000";
                 // Sent before the file write, so the new precision applies even if saving the file
                 // then fails.
-                _commandSender.Send(new ChangePercisionCommand { Decimalpoint = tmpstr });
+                _commandSender.Send(new ChangePercisionCommand { Decimalpoint = numberFormat });
                 var file = PathUtils.GetAppSettingsFilePath();
                 // The settings folder may not exist on first save.
                 IOUtils.CreateDirectoryForFileIfNot(file);
