@@ -1104,8 +1104,8 @@ namespace BraroRia.Handlers
 
 					if (linkModel.Note == "e50301" || linkModel.Note == "e50101")
 					{
-						int num1 = linkModel.Position.Sheet + 1;
-						CellUtils.SetCellString(cell, linkModel.Position, num1.ToString());
+						int pageNumber = linkModel.Position.Sheet + 1;
+						CellUtils.SetCellString(cell, linkModel.Position, pageNumber.ToString());
 					}
 
 					if (!string.IsNullOrEmpty(tableName))
@@ -1457,10 +1457,10 @@ namespace BraroRia.Handlers
 			{
 				foreach (var pageValue in pageNumForPageModel)
 				{
-					List<PingDingSubPageModel> vs = pageValue.Value;
-					if (vs.Count > index)
+					List<PingDingSubPageModel> subPages = pageValue.Value;
+					if (subPages.Count > index)
 					{
-						PingDingSubPageModel p = vs[index];
+						PingDingSubPageModel p = subPages[index];
 						p.Sheet = minPageNum + num;
 						p.PageIndex = num;
 						subPageModels.Add(p);
@@ -1555,8 +1555,8 @@ namespace BraroRia.Handlers
 						{
 							// The start sheet number is the one-based index of the sheet the link
 							// sits on.
-							int num1 = linkModel.Position.Sheet + 1;
-							CellUtils.SetCellString(cell, linkModel.Position, num1.ToString());
+							int pageNumber = linkModel.Position.Sheet + 1;
+							CellUtils.SetCellString(cell, linkModel.Position, pageNumber.ToString());
 						}
 					}
 				}

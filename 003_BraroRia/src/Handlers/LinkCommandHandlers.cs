@@ -127,9 +127,9 @@ namespace BraroRia.Handlers
                 {
                     // Reuses an existing link model so fields other than Note, such as Formula,
                     // survive relinking.
-                    var linkM = LinkUtils.GetCellLinkModel(cell, pos) ?? new LinkModel(pos.Col, pos.Row, pos.Sheet, null, null);
-                    linkM.Note = node.Id;
-                    LinkUtils.SetLinkModel(cell, pos, linkM);
+                    var linkModel = LinkUtils.GetCellLinkModel(cell, pos) ?? new LinkModel(pos.Col, pos.Row, pos.Sheet, null, null);
+                    linkModel.Note = node.Id;
+                    LinkUtils.SetLinkModel(cell, pos, linkModel);
 
                     if (backColor != null)
                     {

@@ -421,8 +421,7 @@ namespace BraroRia.Links {
                 // over.
                 formulas = null;
             }
-            var nlink = new LinkModel(link.Col,link.Row,newSheet,link.Note,formulas);
-            return nlink;
+            return new LinkModel(link.Col,link.Row,newSheet,link.Note,formulas);
         }
         /// <summary>
         /// 复制联动代码（解析公式并替换页码）
