@@ -492,7 +492,7 @@ namespace GarroRa.Forms
                     // inspection sheet is made.
                     if (info != null && info.BaoYanCellFileId != null && isCopyBy)
                     {
-                        CellUtils.SetContent(cell, GetFileData(info.Id, InfoCellFileType.BaoYan, long.Parse(info.BaoYanCellFileId.ToString())));
+                        CellUtils.SetContent(cell, GetFileData(info.Id, InfoCellFileType.BaoYan, info.BaoYanCellFileId.Value));
 
                         YunnNanMaterialNoProcess(cell, sortNo);
                         return cell;
@@ -507,7 +507,7 @@ namespace GarroRa.Forms
                 {
                     if (info != null && info.YuanShiCellFileId != null && isCopyYs)
                     {
-                        CellUtils.SetContent(cell, GetFileData(info.Id, InfoCellFileType.YuanShi, long.Parse(info.YuanShiCellFileId.ToString())));
+                        CellUtils.SetContent(cell, GetFileData(info.Id, InfoCellFileType.YuanShi, info.YuanShiCellFileId.Value));
                         return cell;
                     }
                     else

@@ -745,7 +745,7 @@ namespace GarroRa.Forms {
                         var newNode = this.Invoke(() => {
                             SetCurrentFormActive();
                             TreeNode infoNode = MappingInfoNode(newInfo);
-                            ((TreeView)InfoTreeView).Nodes.Add(infoNode);
+                            InfoTreeView.Nodes.Add(infoNode);
                             return infoNode;
                         });
                         buildedCallback?.Invoke(newNode);

@@ -245,18 +245,16 @@ namespace GarroRa.Forms
 
         void ICommandHandler<GetInfoMbNodeIdsCommand>.Handle(GetInfoMbNodeIdsCommand command)
         {
-            var command2 = command;
             // The result is null, not empty, when no project data is loaded. Distinct ensures each
             // template node id is reported once, however many infos use it.
-            command2.ReturnMbNodeIds = _infos?.Mapping(m => m.MbNodeId).Distinct();
+            command.ReturnMbNodeIds = _infos?.Mapping(m => m.MbNodeId).Distinct();
         }
 
         void ICommandHandler<GetInfoTablePackageIdsCommand>.Handle(GetInfoTablePackageIdsCommand command)
         {
-            var command2 = command;
             // Same rule as the template ids: null when no packages are loaded, otherwise each
             // package id appears once.
-            command2.ReturnTablePackageIds = _infoPackages?.Mapping(m => m.TablePackageId).Distinct();
+            command.ReturnTablePackageIds = _infoPackages?.Mapping(m => m.TablePackageId).Distinct();
         }
 
         void ICommandHandler<OpenUnitProjectCommand>.Handle(OpenUnitProjectCommand command)

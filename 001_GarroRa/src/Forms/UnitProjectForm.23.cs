@@ -31,7 +31,6 @@ using GarroRa.Events.UnitProjects;
 using GarroRa.Forms.Common.Package;
 using GarroRa.Models;
 using GarroRa.Utils;
-using Select = System.Windows.Forms.Clipboard;
 using System.IO;
 using GarroRa.Forms.Common;
 using ExportDialog = GarroRa.Forms.Common.ExportDialog;

@@ -149,9 +149,8 @@ namespace GarroRa.Forms
                 //获取新的报验单
                 if (sourceInfo.BaoYanCellFileId != null && isCopyBy)
                 {
-                    // The nullable file id is turned into a long through its string form. This
-                    // branch only runs when the id is non-null.
-                    var cellBy = CellUtils.GetCell(GetFileData(sourceInfo.Id, InfoCellFileType.BaoYan, long.Parse(sourceInfo.BaoYanCellFileId.ToString())));
+                    // This branch only runs when the file id is non-null.
+                    var cellBy = CellUtils.GetCell(GetFileData(sourceInfo.Id, InfoCellFileType.BaoYan, sourceInfo.BaoYanCellFileId.Value));
                     _commandSender.Send(new FillSerialNumberCommand { Cell = cellBy, SerialNumber = serialNumber });
 
                     //查找报验单自定义数据
@@ -214,7 +213,7 @@ namespace GarroRa.Forms
                 {
                     // The raw record is taken from the source table and renumbered for the new
                     // serial number.
-                    var cellYs = CellUtils.GetCell(GetFileData(sourceInfo.Id, InfoCellFileType.YuanShi, long.Parse(sourceInfo.YuanShiCellFileId.ToString())));
+                    var cellYs = CellUtils.GetCell(GetFileData(sourceInfo.Id, InfoCellFileType.YuanShi, sourceInfo.YuanShiCellFileId.Value));
 
                     var allVars = CellUtils.GetAllVars(cellYs);
                     CellPosition positionTjph = new CellPosition();

@@ -830,7 +830,7 @@ namespace BraroRia.Formulas
                 {
                     CellPosition position = cellPositions[i];//由外部指定行列。
                     double randomTestValue = randomNumbers[i];
-                    parameters.Cell.D(position.Col, position.Row, position.Sheet, Convert.ToDouble(randomTestValue));//set random value.
+                    parameters.Cell.D(position.Col, position.Row, position.Sheet, randomTestValue);//set random value.
                 }
             }
             else

@@ -529,7 +529,7 @@ namespace BraroRia.Handlers
 											// Same pass-rate rule as GenerateQualifiedNumber,
 											// applied to the check amount after it has been
 											// capped.
-											passAmountPercent = originalAmount == 0 ? 0 : Convert.ToDouble(Math.Round(passAmountCount / originalAmount, saveNumber, MidpointRounding.AwayFromZero) * 100);
+											passAmountPercent = originalAmount == 0 ? 0 : Math.Round(passAmountCount / originalAmount, saveNumber, MidpointRounding.AwayFromZero) * 100;
 										}
 
 
@@ -680,7 +680,7 @@ namespace BraroRia.Handlers
 										{
 											passAmountCount = Convert.ToInt32(Math.Ceiling(getPassPercentFunc() * 1.0 * total / 100));
 											noPassAmount = total - passAmountCount;
-											passAmountPercent = total == 0 ? 0 : Convert.ToDouble(Math.Round(passAmountCount / total, saveNumber, MidpointRounding.AwayFromZero) * 100);
+											passAmountPercent = total == 0 ? 0 : Math.Round(passAmountCount / total, saveNumber, MidpointRounding.AwayFromZero) * 100;
 										}
 
 										checkResult = passAmountPercent.ToString(decimalpoint) + "%";
@@ -860,7 +860,7 @@ namespace BraroRia.Handlers
 					{
 						double value = randomValues[i];
 						//随机数直接写到方格子上
-						cell.D(position.Col, position.Row, position.Sheet, Convert.ToDouble(value));
+						cell.D(position.Col, position.Row, position.Sheet, value);
 
 						//方格子颜色设置
 						if (unPassRandomNumberShowTag)
@@ -1242,7 +1242,7 @@ namespace BraroRia.Handlers
 				noPassAmount = checkAmounts - passAmount;
 				// The division is done in double because passAmount is a double. For example 17 of
 				// 20 gives 0.85, which becomes 85. A zero check amount gives 0% instead of NaN.
-				passAmountPercent = checkAmounts == 0 ? 0 : Convert.ToDouble(Math.Round(passAmount / checkAmounts, saveNumber, MidpointRounding.AwayFromZero) * 100);
+				passAmountPercent = checkAmounts == 0 ? 0 : Math.Round(passAmount / checkAmounts, saveNumber, MidpointRounding.AwayFromZero) * 100;
 			}
 
 			newQualifiedNumType[QualifiedNumType.TotalCheckAmount] = totalCheckAmount;
@@ -1293,7 +1293,7 @@ namespace BraroRia.Handlers
 					// ceil(6.51) = 7.
 					passAmount = Convert.ToInt32(Math.Ceiling(checkAmount * getPassPercentFunc() / 100));
 					noPassAmount = checkAmount - passAmount;
-					passAmountPercent = checkAmount == 0 ? 0 : Convert.ToDouble(Math.Round(passAmount / checkAmount, saveNumber, MidpointRounding.AwayFromZero) * 100);
+					passAmountPercent = checkAmount == 0 ? 0 : Math.Round(passAmount / checkAmount, saveNumber, MidpointRounding.AwayFromZero) * 100;
 				}
 				checkResult = passAmountPercent.ToString(decimalpoint) + "%";
 
@@ -1387,7 +1387,7 @@ namespace BraroRia.Handlers
 				// In non-random mode the typed pass count is not used for the record or the random
 				// cells.
 				double noPassAmount = checkAmount - passAmount;
-				double passAmountPercent = checkAmount == 0 ? 0 : Convert.ToDouble(Math.Round(passAmount / checkAmount, saveNumber, MidpointRounding.AwayFromZero) * 100);
+				double passAmountPercent = checkAmount == 0 ? 0 : Math.Round(passAmount / checkAmount, saveNumber, MidpointRounding.AwayFromZero) * 100;
 				result = passAmountPercent.ToString(decimalpoint) + "%";
 
 				//生成记录表

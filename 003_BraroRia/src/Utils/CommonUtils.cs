@@ -51,7 +51,7 @@ namespace BraroRia.Utils
             // and 3.45 with minUseDigits 1, digits is 2 and values step by 0.01.
             int digits = Math.Max(Math.Max(GetDigLength(startValue), GetDigLength(endValue)), minUseDigits);
             double retValue;
-            double mi = Convert.ToDouble(Math.Pow(10, digits));
+            double mi = Math.Pow(10, digits);
             if (!pass)
             {
                 // 随机判断是要大于上限还是小于下限
@@ -121,7 +121,7 @@ namespace BraroRia.Utils
             for (var i = 0; i < count; i++)
             {
                 double value;
-                double mi = Convert.ToDouble(Math.Pow(10, digits));
+                double mi = Math.Pow(10, digits);
                 // The first failCount entries are the failing values; the later shuffle spreads
                 // them out. A negative failCount makes every entry pass.
                 if (i < failCount)
