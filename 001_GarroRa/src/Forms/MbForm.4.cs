@@ -207,9 +207,7 @@ namespace GarroRa.Forms
         /// </summary>
         private SelfMbNodeModel GetSelfNodeById(long nodeId)
         {
-            var node = _selfNodes?.XFind(m => m.Id == nodeId);
-
-            return node;
+            return _selfNodes?.XFind(m => m.Id == nodeId);
         }
 
         private void MbForm_Shown(object sender, EventArgs e)

@@ -408,8 +408,7 @@ namespace GarroRa.Forms
                 (linkId) =>
                 {
                     //得到需要显示的链接值
-                    var value = GetLinkContent(linkId);
-                    return value;
+                    return GetLinkContent(linkId);
                 }
             });
         }

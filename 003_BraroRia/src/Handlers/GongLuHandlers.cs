@@ -63,8 +63,7 @@ namespace BraroRia.Handlers
 				// A single cell is returned directly as a 1×1 grid.
 				if (cellPositions.Count == 1)
 				{
-					CellPosition[,] cellPositions2 = new CellPosition[,] { { cellPositions[0] } };
-					return cellPositions2;
+					return new CellPosition[,] { { cellPositions[0] } };
 				}
 
 				List<int> rows = cellPositions.Mapping(m => m.Row).Distinct().OrderByAsc(m => m);

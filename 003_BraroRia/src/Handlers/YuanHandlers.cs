@@ -949,8 +949,7 @@ namespace BraroRia.Handlers {
 
             protected virtual string XiangName {
                 get {
-                    var str = _fbfxPath?.Length >= 3 ? _fbfxPath[2] : null;
-                    return str;
+                    return _fbfxPath?.Length >= 3 ? _fbfxPath[2] : null;
                 }
             }
 
@@ -1985,8 +1984,7 @@ namespace BraroRia.Handlers {
                     PageCount = pageCount,
                 });
 
-                var bytes = CellUtils.GetContent(cell);
-                return bytes;
+                return CellUtils.GetContent(cell);
             }
 
 

@@ -86,8 +86,7 @@ namespace GarroRa.Forms.Common.BaoYanDataSettings
         {
             // Plain join with no separator, e.g. "Slab" + "-3F" gives "Slab-3F"; an empty box adds
             // nothing.
-            var testStr = TableNameTextBox.Text + AdditionalContentTextBox.Text;
-            return testStr;
+            return TableNameTextBox.Text + AdditionalContentTextBox.Text;
         }
 
         protected override string GetSecondOptionConcatStr()
