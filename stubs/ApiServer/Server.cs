@@ -1,6 +1,6 @@
-// Stand-in for the web API server (the "site") that 001_GarroRa's ApiHandlers and MasterApiHandlers call, and for its
+// Stand-in for the web API server (the "site") that GarroRa's ApiHandlers and MasterApiHandlers call, and for its
 // sign-in and file storage. Not the maker's server: a small store written from the client's calls
-// (001_GarroRa/src/Handlers/ApiHandlers.cs, MasterApiHandlers.cs).
+// (GarroRa/src/Handlers/ApiHandlers.cs, MasterApiHandlers.cs).
 //
 // Contract with the client's ApiRequest:
 // * Routes: {base}/clientApi/{projectId}/{path} (ApiHandlers) and {base}/clientApi/project/{path} (MasterApiHandlers);
