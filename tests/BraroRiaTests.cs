@@ -135,6 +135,11 @@ namespace Tests
 
             // three groups: non-statistical method (λ3 = 1.15, λ4 = 0.95); λ1·Sfcu needs ten groups
             Assert.Equal(new[] { "3", "35", "34.5", "≥", "" }, Enumerable.Range(1, 5).Select(c => S(cell, c, 3)).ToArray());
+
+            // a group merged down into the next row leaves the groups after it on its row in the count
+            CellUtils.MergeCells(cell, A(2, 1, 2, 2));
+            NewBus().Send(new FillTestNumberCommand { Cell = cell });
+            Assert.Equal("3", S(cell, 1, 3));
         }
 
         [Fact]

@@ -32,13 +32,13 @@ namespace Tests
   ""Session"": { ""TrialTimes"": 5, ""LoginType"": { ""IsManager"": true, ""ProvinceFilterConfig"": -1 } },
   ""Projects"": [ { ""Id"": 1, ""Name"": ""测试工程"", ""Section"": ""MyProjects"", ""ProjectInformationType"": ""1"" } ],
   ""UnitProjects"": [ { ""Id"": 11, ""ProjectId"": 1, ""Name"": ""1#楼"", ""PureName"": ""1#楼"", ""SortNo"": 1 } ],
-  ""Mbs"": [ { ""MbId"": 1, ""Name"": ""建筑工程验收表格"", ""Province"": 0, ""Profession"": 1, ""SortNo"": 1, ""MbVersion"": 1 } ],
+  ""Mbs"": [ { ""MbId"": 101, ""Name"": ""建筑工程验收表格"", ""Province"": 0, ""Profession"": 1, ""SortNo"": 1, ""MbVersion"": 1 } ],
   ""MbNodes"": [
-    { ""Id"": 101, ""MbId"": 1, ""ParentNodeId"": null, ""NodeType"": 3, ""Title"": ""地基与基础"", ""TableName"": ""地基与基础"", ""SortNo"": 1 },
-    { ""Id"": 102, ""MbId"": 1, ""ParentNodeId"": 101, ""NodeType"": 4, ""Title"": ""土方"", ""TableName"": ""土方"", ""SortNo"": 1 },
-    { ""Id"": 103, ""MbId"": 1, ""ParentNodeId"": 102, ""NodeType"": 2, ""Title"": ""土方开挖检验批"", ""TableName"": ""土方开挖检验批"", ""SortNo"": 1, ""CellInfoId"": 901 },
-    { ""Id"": 104, ""MbId"": 1, ""ParentNodeId"": null, ""NodeType"": 0, ""Title"": ""施工管理"", ""TableName"": ""施工管理"", ""SortNo"": 2 },
-    { ""Id"": 105, ""MbId"": 1, ""ParentNodeId"": 104, ""NodeType"": 1, ""Title"": ""施工现场检查记录"", ""TableName"": ""施工现场检查记录"", ""SortNo"": 1, ""CellInfoId"": 902 }
+    { ""Id"": 101, ""MbId"": 101, ""ParentNodeId"": null, ""NodeType"": 3, ""Title"": ""地基与基础"", ""TableName"": ""地基与基础"", ""SortNo"": 1 },
+    { ""Id"": 102, ""MbId"": 101, ""ParentNodeId"": 101, ""NodeType"": 4, ""Title"": ""土方"", ""TableName"": ""土方"", ""SortNo"": 1 },
+    { ""Id"": 103, ""MbId"": 101, ""ParentNodeId"": 102, ""NodeType"": 2, ""Title"": ""土方开挖检验批"", ""TableName"": ""土方开挖检验批"", ""SortNo"": 1, ""CellInfoId"": 901 },
+    { ""Id"": 104, ""MbId"": 101, ""ParentNodeId"": null, ""NodeType"": 0, ""Title"": ""施工管理"", ""TableName"": ""施工管理"", ""SortNo"": 2 },
+    { ""Id"": 105, ""MbId"": 101, ""ParentNodeId"": 104, ""NodeType"": 1, ""Title"": ""施工现场检查记录"", ""TableName"": ""施工现场检查记录"", ""SortNo"": 1, ""CellInfoId"": 902 }
   ],
   ""Files"": [ { ""Id"": 901, ""Name"": ""a.cell"", ""Data"": ""Q0VMTCA5MDE="" }, { ""Id"": 902, ""Name"": ""b.cell"", ""Data"": ""Q0VMTCA5MDI="" } ]
 }";
@@ -114,6 +114,11 @@ namespace Tests
             Assert.Contains("土方开挖检验批(1)", titles);
             Assert.DoesNotContain("施工管理", titles);
             Assert.DoesNotContain("施工现场检查记录", titles);
+
+            // picking a node there shows that node in the template tree, not the template whose id is the same
+            var hasTable = (NY.Common.WinForm.UserControls.MyTreeView)Tree("MBForHasTableTreeView");
+            Ui(() => hasTable.SetCurrentNode(NY.Common.Utils.TreeNodeUtils.GetAllNodes(hasTable).First(m => m.Text == "地基与基础"), true));
+            Assert.Equal(101L, Ui(() => (((NY.Common.WinForm.UserControls.MyTreeView)Tree("MbTreeView")).CurrentNode.Tag as MbNodeModel)?.Id));
         }
 
         [Fact]

@@ -18,7 +18,8 @@
 //   PUT {PutUrl} with header Authorization stores the bytes; a *FilePath sent to info/add and the others becomes a
 //   record of Files, whose id is returned. common/getFileUrl(2) and mb/getCellFileUrl answer {base}/files/{id}, which
 //   serves the bytes. mb/getProjectMbs and mb/getMbInfo give MbDataUrl={base}/mbdata/{mbId}: the template package
-//   {"Nodes":[MbNodes of that MbId]} as plain JSON text (MbForm keeps its local copy encrypted).
+//   {"Nodes":[MbNodes of that MbId]} as plain JSON text (the client decrypts it as it comes and caches it so; the
+//   stand-in's decryption passes plain text through).
 //
 // Data file: one JSON object, read at start and written back after every change (pass a copy of demo-data.json).
 //   Session {BuyPageUrl, TrialTimes, GongLuEnabled, LoginType {ReadOnly, IsEnterpriseMode, IsManager, AllowStructed,

@@ -146,11 +146,9 @@ namespace BraroRia.Utils
                                 values.Add(value);
                             }
                         }
-                        // Jumps to the end of any merged range so that a merged block is read
-                        // once; it also moves row, which affects the column loops that follow on
-                        // the same row.
+                        // Jumps to the end of any merged range on this row, so that a merged
+                        // block is read once from its top-left cell.
                         var position = CellUtils.GetMergeRangeEndPosition(cell, sheetIndex, col, row);
-                        row = position.Row;
                         col = position.Col;
                     }
                 }

@@ -153,9 +153,8 @@ namespace GarroRa.Forms
                         var path = PathUtils.GetMbDataFilePath(info.MbId, info.MbVersion);
                         if (File.Exists(path))
                         {
-                            // The cached file holds the encrypted text, so nodeJson is ciphertext
-                            // on this branch too and both branches go through the same Decrypt
-                            // call below.
+                            // The cached file holds the text as downloaded, so both branches
+                            // go through the same Decrypt call below.
                             nodeJson = File.ReadAllText(path, UTF8Encoding.UTF8);
                         }
                         else
@@ -163,17 +162,16 @@ namespace GarroRa.Forms
                             using (var client = new System.Net.WebClient())
                             {
                                 var data = client.DownloadData(info.MbDataUrl);
-                                // The downloaded bytes are treated as text already in the
-                                // encrypted form. They are written back wrapped in one more
-                                // Encrypt while the in-memory nodeJson is left unchanged, so the
-                                // first download and a later cache read decrypt different text.
+                                // The downloaded bytes are the package text already in the
+                                // encrypted form, and the cache keeps them as they came, so the
+                                // first download and a later cache read decrypt the same text.
                                 nodeJson = UTF8Encoding.UTF8.GetString(data);
 
 
                                 // The cache folder may not exist on first use, and WriteAllText
                                 // fails without it.
                                 IOUtils.CreateDirectoryForFileIfNot(path);
-                                File.WriteAllText(path, SecurityHelper.Encrypt(nodeJson), UTF8Encoding.UTF8);
+                                File.WriteAllText(path, nodeJson, UTF8Encoding.UTF8);
                             }
                         }
                         
@@ -619,8 +617,7 @@ namespace GarroRa.Forms
             }
 
             // The ids of MbModel, MbNodeModel and SelfMbNodeModel are compared only against a node
-            // of the same Tag type. If the Tag is none of these, filterId stays 0 and only a node
-            // of those types with id 0 would match.
+            // of the same Tag type. If the Tag is none of these, no node matches.
             var filterId = 0L;
 
             if (node.Tag is MbModel)
@@ -638,21 +635,21 @@ namespace GarroRa.Forms
 
             foreach (var nodeItem in TreeNodeUtils.GetAllNodes(MbTreeView))
             {
-                if (nodeItem.Tag is MbModel && ((MbModel)nodeItem.Tag).MbId == filterId)
+                if (node.Tag is MbModel && nodeItem.Tag is MbModel && ((MbModel)nodeItem.Tag).MbId == filterId)
                 {
                     MbTreeView.SetCurrentNode(nodeItem, true);
                     nodeItem.EnsureVisible();
 
                     break;
                 }
-                else if (nodeItem.Tag is MbNodeModel && ((MbNodeModel)nodeItem.Tag).Id == filterId)
+                else if (node.Tag is MbNodeModel && nodeItem.Tag is MbNodeModel && ((MbNodeModel)nodeItem.Tag).Id == filterId)
                 {
                     MbTreeView.SetCurrentNode(nodeItem, true);
                     nodeItem.EnsureVisible();
 
                     break;
                 }
-                else if (nodeItem.Tag is SelfMbNodeModel && ((SelfMbNodeModel)nodeItem.Tag).Id == filterId)
+                else if (node.Tag is SelfMbNodeModel && nodeItem.Tag is SelfMbNodeModel && ((SelfMbNodeModel)nodeItem.Tag).Id == filterId)
                 {
                     MbTreeView.SetCurrentNode(nodeItem, true);
                     nodeItem.EnsureVisible();

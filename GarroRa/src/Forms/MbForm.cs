@@ -452,9 +452,9 @@ namespace GarroRa.Forms
                                 var mbData = web.DownloadData(mb.MbDataUrl);
                                 mbDataContainer = Encoding.UTF8.GetString(mbData);
                                 IOUtils.CreateDirectoryForFileIfNot(filePath);
-                                // The local copy is written encrypted. A later run reads it
-                                // through the File.Exists branch above.
-                                File.WriteAllText(filePath, SecurityHelper.Encrypt(mbDataContainer), Encoding.UTF8);
+                                // The local copy is written as downloaded, still encrypted. A
+                                // later run reads it through the File.Exists branch above.
+                                File.WriteAllText(filePath, mbDataContainer, Encoding.UTF8);
                             }
                         }
                         progressReport(progressMainPercentage, 100, "获取官方模板表格-" + mb.Name);
